@@ -10,7 +10,7 @@ using System.Runtime.InteropServices;
 
 namespace VRRS100
 {
-    internal static class NativeMethods
+    internal static partial class NativeMethods
     {
         #region "サービス"
 
