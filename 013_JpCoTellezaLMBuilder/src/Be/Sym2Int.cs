@@ -11,7 +11,7 @@ namespace Jp.Co.Telleza.LMBuilder.Be
 {
     public class Sym2Int
     {
-        public static List<string> Convert(string srcPath, string symbolPath, int? startIndex, int? endIndex)
+        public static List<string> Convert(string srcPath, string symbolPath, int? startIndex, int? endIndex = null)
         {
             return Convert(File.ReadAllLines(srcPath), symbolPath, startIndex, endIndex);
         }

@@ -30,17 +30,18 @@ namespace Jp.Co.Telleza.LMBuilder.Fe
             // A null path skips the user dictionary and goes straight to conversion; this is the
             // only branch on the optional argument, so a dictionary path that is an empty string
             // is still treated as a path and passed on.
+            IDictionary<string, ISet<string>> userDictionary = new Dictionary<string, ISet<string>>();
             if (dictionaryPath != null)
             {
                 // Loading runs before the vocabulary is opened, so an unreadable or malformed
                 // dictionary file throws here, before the output file is created or touched.
-                LoadUserDictionary(dictionaryPath);
+                userDictionary = LoadUserDictionary(dictionaryPath);
             }
 
             // Both File.ReadLines and the iterator method are lazy, so nothing is read or
             // converted on this line; the work starts only when the sequence is enumerated by the
             // write on the next line.
-            var lines = GraphemeToPhoneme(File.ReadLines(infilePath));
+            var lines = GraphemeToPhoneme(File.ReadLines(infilePath), userDictionary);
             // WriteAllLines creates or overwrites the output file and then pulls converted lines
             // one at a time, so the whole vocabulary is never held in memory. A malformed input
             // line, such as one without '+', therefore throws during this call, after the output
@@ -92,7 +93,7 @@ namespace Jp.Co.Telleza.LMBuilder.Fe
         /// <summary>
         /// 読みを音素列に変換し、行単位で返す。音素列に変換できない読みは出力しない
         /// </summary>
-        private static IEnumerable<string> GraphemeToPhoneme(IEnumerable<string> lines)
+        private static IEnumerable<string> GraphemeToPhoneme(IEnumerable<string> lines, IDictionary<string, ISet<string>> userDictionary)
         {
             // Lines are pulled one at a time as the caller enumerates, and nothing carries over
             // from one line to the next.
@@ -107,7 +108,9 @@ namespace Jp.Co.Telleza.LMBuilder.Fe
                 // Readings are separated by '&', so "ねこ&にゃんこ" gives two readings. An empty
                 // segment, from "&&", a trailing '&' or an empty reading field, becomes an empty
                 // string that the final check later drops.
-                string[] kanaTexts = buffer[1].Split("&");
+                // The user dictionary's readings of the word are added to those in the line.
+                string[] kanaTexts = buffer[1].Split("&")
+                    .Union(userDictionary.TryGetValue(word, out var userKana) ? userKana : new HashSet<string>()).ToArray();
 
                 // Each reading is converted on its own and yields at most one output line, so an
                 // input line with three usable readings produces three output lines.

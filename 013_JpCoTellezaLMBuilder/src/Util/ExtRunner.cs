@@ -27,6 +27,7 @@ namespace Jp.Co.Telleza.LMBuilder.Util {
         private static string MecabRootDir { get; }
         private static string MecabDir { get; }
         private static string PathEnv { get; }
+        private static string LibPathEnv { get; }
 
         /// <summary>
         /// Runs once, before first use of ExtRunner, so the PATH seen by all later tool launches
@@ -47,6 +48,7 @@ namespace Jp.Co.Telleza.LMBuilder.Util {
             MecabRootDir = Path.Join(OssRootDir, "mecab");
             MecabDir = Path.Join(MecabRootDir, "bin");
             PathEnv = "PATH";
+            LibPathEnv = OperatingSystem.IsWindows() ? "PATH" : "LD_LIBRARY_PATH";
 
             // The new entries go first, so these tools win over same-named programs already on
             // PATH.
@@ -58,12 +60,12 @@ namespace Jp.Co.Telleza.LMBuilder.Util {
                     Path.Join(Directory.GetCurrentDirectory(), MitlmDir),
                     Path.Join(Directory.GetCurrentDirectory(), MecabDir),
                     Environment.GetEnvironmentVariable(PathEnv)));
-            Environment.SetEnvironmentVariable(PathEnv,
+            Environment.SetEnvironmentVariable(LibPathEnv,
                 string.Join(Path.PathSeparator,
                     Path.Join(Directory.GetCurrentDirectory(), KaldiLibDir),
                     Path.Join(Directory.GetCurrentDirectory(), OpenFstLibDir),
                     Path.Join(Directory.GetCurrentDirectory(), MitlmLibDir),
-                    Environment.GetEnvironmentVariable(PathEnv)));
+                    Environment.GetEnvironmentVariable(LibPathEnv)));
         }
 
         /// <summary>
@@ -85,9 +87,10 @@ namespace Jp.Co.Telleza.LMBuilder.Util {
             string[] args,
             DataReceivedEventHandler stdOutCb,
             DataReceivedEventHandler stdErrCb,
-            string[] stdInData) {
+            string[] stdInData = null) {
             // The returned task completes when the tool exits, so callers must wait on it. A
             // non-zero exit faults it with InvalidOperationException.
+            if (!OperatingSystem.IsWindows() && execName.EndsWith(".exe")) execName = execName[..^4];
             return Task.Run(() => {
                 using (var process = new Process()) {
                     var startInfo = process.StartInfo;
@@ -153,9 +156,9 @@ namespace Jp.Co.Telleza.LMBuilder.Util {
         public virtual Task Run(
             string execName,
             string[] args,
-            DataReceivedEventHandler stdOutCb,
-            string[] stdInData) {
-            return Run(execName, args, stdOutCb, this.ErrorHandler, stdInData);
+            DataReceivedEventHandler stdOutCb = null,
+            string[] input = null) {
+            return Run(execName, args, stdOutCb, this.ErrorHandler, input);
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Jp.Co.Telleza.LMBuilder.Util {
             string outputPath,
             System.Action<TextWriter> beginFunc,
             System.Func<string, TextWriter, bool> lineFunc,
-            System.Action<TextWriter> endFunc) {
+            System.Action<TextWriter> endFunc = null) {
             // FileMode.Create truncates an existing output file.
             using (TextWriter output = new StreamWriter(new FileStream(outputPath, FileMode.Create))) {
                 beginFunc?.Invoke(output);
