@@ -708,7 +708,7 @@ namespace VRRS100
                 if ((ret == SQLiteDB.TypeSqliteErrorCode.Success) && (ConfigData!.Data.Settings.InputData))
                 {
                     // Json設定が有効
-                    if (SettingData!.GetJsonFile(path + @"\" + @"settings_input.json") == SQLiteDB.TypeSqliteErrorCode.Success)
+                    if (SettingData!.GetJsonFile(path + @"\" + @"settings_input.json") == InfoSetting.TypeSettingErrorCode.Success)
                     {
                         if (sqlite.BeginTransaction() == SQLiteDB.TypeSqliteErrorCode.Success)
                         {
@@ -1696,7 +1696,7 @@ namespace VRRS100
         /// </summary>
         private void TestStart()
         {
-            if (ConfigData!.Data.Debug)
+            if (ConfigData!.Data.Debug != null)
             {
             }
         }

@@ -12,7 +12,7 @@ using System.Text;
 using Microsoft.Win32;
 using VRRS100.Json;
 using VRRS100.Logic.Sys;
-using VRRS100.Logic.Transcribe.TextConvert;
+using static VRRS100.Logic.Transcribe.TextConvert;
 
 namespace VRRS100.Info
 {

@@ -28,7 +28,7 @@ namespace VRRS100.Info
       {
         // Only an exact match with Used gives true, so any other stored code, including one
         // outside the enum, reads as unused.
-        if (_rs100Settings.SystemSettings.System.FileSavePeriod.Usage == (long)File.TypeFileSavePeriodUsage.Used) { return true; }
+        if (_rs100Settings.SystemSettings.System.FileSavePeriod.Usage == (long)TypeFileSavePeriodUsage.Used) { return true; }
         return false;
       }
     }
@@ -157,7 +157,7 @@ namespace VRRS100.Info
       {
         // Usage is checked first, so when saving is unused the result is Off whatever Select
         // holds.
-        if (_rs100Settings.SystemSettings.SpeechRecognition.TextSaving.AutomaticTextSaving.Usage == (long)TypeAutomaticTextSavingUsage.Unused)
+        if (_rs100Settings.SystemSettings.SpeechRecognition.TextSaving.AutomaticTextSaving.Usage == (long)TypeAutomaticTextSavingUsage.Off)
         {
           return TypeAutomaticTextSaving.Off;
         }
@@ -186,7 +186,7 @@ namespace VRRS100.Info
       get
       {
         // True only for the Cti login method; every other stored method code gives false.
-        if (_rs100Settings.SecuritySettings.LoginSetting.Method == (long)TypeMethod.Cti) { return true; }
+        if (_rs100Settings.SecuritySettings.LoginSetting.Method == (long)TypeLoginSettingMethod.CTI) { return true; }
         return false;
       }
     }

@@ -894,7 +894,7 @@ namespace VRRS100.Info
                 // ModelType is 1.
                 for (int i = 0; i < list.Count; i++)
                 {
-                    if (list[i].BaseModel == select && list[i].ModelSelect != (long)TypeLM_ModelSelect.Making && list[i].ModelSelect != (long)TypeLM_ModelSelect.MakingComp)
+                    if (list[i].BaseModel == select && list[i].ModelSelect != (long)TypeLM_ModelSelect.None_Creating && list[i].ModelSelect != (long)TypeLM_ModelSelect.Select_Creating)
                     {
                         // For example, candidates at indexes 2 (type 0), 4 (type 1), 6 (type 0)
                         // and 7 (type 1) give 2, then 4, then stay at 4, then 7. The result is the
@@ -925,8 +925,8 @@ namespace VRRS100.Info
         }
 
         /// <summary>
-        /// Records an error when data is outside the range from TypeDisabled.Disabled to
-        /// TypeDisabled.Enabled.
+        /// Records an error when data is outside the range from TypeEnabled.Disabled to
+        /// TypeEnabled.Enabled.
         /// </summary>
         private void CheckSettingEnabled(string name, long data, ref string msg)
         {
@@ -934,12 +934,12 @@ namespace VRRS100.Info
             // earliest problem. The caller must start msg as null.
             if (msg == null)
             {
-                if (data < (long)TypeDisabled.Disabled || data > (long)TypeDisabled.Enabled)
+                if (data < (long)TypeEnabled.Disabled || data > (long)TypeEnabled.Enabled)
                 {
                     // The message is three lines joined by CRLF: the range error naming the
                     // setting, the allowed range, and the given value. The unit slots are left
                     // empty because these are flags.
-                    msg = string.Format("{0}\r\n{1}\r\n{2}", string.Format(CHECK_SETTING_NUM_RANGE_ERROR, name), string.Format(CHECK_SETTING_RANGE, (long)TypeDisabled.Disabled, string.Empty, (long)TypeDisabled.Enabled, string.Empty), string.Format(CHECK_SETTING_VALUE, data, string.Empty));
+                    msg = string.Format("{0}\r\n{1}\r\n{2}", string.Format(CHECK_SETTING_NUM_RANGE_ERROR, name), string.Format(CHECK_SETTING_RANGE, (long)TypeEnabled.Disabled, string.Empty, (long)TypeEnabled.Enabled, string.Empty), string.Format(CHECK_SETTING_VALUE, data, string.Empty));
                 }
             }
         }

@@ -17,11 +17,7 @@ using System.Data.SQLite;
 using System.Data;
 using System.Text.RegularExpressions;
 
-using VRRS100.Exceptions;
 using VRRS100.Logic;
-using VRRS100.Logic.Search;
-using VRRS100.Logic.Detail;
-using VRRS100.Logic.Common;
 using VRRS100.Json;
 
 using VRRS100.Logic.Transcribe;

@@ -12,11 +12,8 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using VRRS100.Logic.Sys;
-using VRRS100.Logic.Json;
 using VRRS100.Json;
 using Newtonsoft.Json.Linq;
-using static VRRS100.Logic.Json.LogicJson;
-using VRRS100.Logic.File;
 
 namespace VRRS100.Info
 {

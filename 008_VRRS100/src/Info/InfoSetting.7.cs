@@ -1034,7 +1034,7 @@ namespace VRRS100.Info
         public string GetCallReasonValue(InfoIndex.TypeCallReason callReason)
         {
             // 未分類の場合
-            if (callReason == InfoIndex.TypeCallReason.NotClassified)
+            if (callReason == InfoIndex.TypeCallReason.None)
             {
                 // The not-classified case returns the fixed name constant without searching the
                 // configured list.

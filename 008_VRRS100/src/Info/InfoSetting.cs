@@ -1,7 +1,4 @@
 using VRRS100.Json;
-using VRRS100.Log;
-using VRRS100.UIcomponents;
-using VRRS100.Utils;
 
 using Microsoft.VisualBasic.Devices;
 

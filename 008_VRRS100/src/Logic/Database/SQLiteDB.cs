@@ -5,11 +5,11 @@ using System.Data.SQLite;
 using System.IO;
 using System.Reflection;
 using System.Text;
-using VR_RS100;
+using static VRRS100.VR_RS100;
 using VRRS100.Info;
 using VRRS100.Json;
 using VRRS100.Logic.Sys;
-using VRRS100.Logic.Sys.Notification;
+using static VRRS100.Logic.Sys.Notification;
 
 namespace VRRS100.Logic.Database
 {
@@ -1249,7 +1249,7 @@ namespace VRRS100.Logic.Database
                     using (SQLiteCommand command = _connection.CreateCommand())
                     {
                         command.CommandText = string.Format(SQL_UPDATE_INDEX_TRANSCRIBE, id);
-                        long tmp = (long)InfoIndex.TypeTranscribeResult.Requesting;
+                        long tmp = (long)InfoIndex.TypeTranscribeResult.Transcribe;
                         command.Parameters.Add(new SQLiteParameter("@transcribeResult", tmp));
 
                         eRet = ExecuteNonQuery(command);
@@ -1392,7 +1392,7 @@ namespace VRRS100.Logic.Database
                     using (SQLiteCommand command = _connection.CreateCommand())
                     {
                         command.CommandText = string.Format(SQL_UPDATE_SAVE_PERIOD, time);
-                        long tmp = (long)InfoIndex.TypeRecord.Periods;
+                        long tmp = (long)InfoIndex.TypeRecord.DeleteObject;
                         command.Parameters.Add(new SQLiteParameter("@record", tmp));
 
                         eRet = ExecuteNonQuery(command);
@@ -2474,8 +2474,8 @@ namespace VRRS100.Logic.Database
                                     arrayTables[reader.GetInt64(1)].Add(reader.GetString(2));
                                 }
 
-                                tables.NgWord = arrayTables[(int)InfoSetting.TypeSpecificWord.NG].ToArray();
-                                tables.RequiredWord = arrayTables[(int)InfoSetting.TypeSpecificWord.Required].ToArray();
+                                tables.NgWord = arrayTables[(int)InfoSetting.TypeSpecificWord.NgWord].ToArray();
+                                tables.RequiredWord = arrayTables[(int)InfoSetting.TypeSpecificWord.RequiredWord].ToArray();
                             }
                         }
                     }
@@ -2636,11 +2636,11 @@ namespace VRRS100.Logic.Database
                                     arrayTables[reader.GetInt64(0)].Add(item);
                                 }
 
-                                tables.FirstName = arrayTables[(int)InfoSetting.TypeWordDomain.FirtName].ToArray();
+                                tables.FirstName = arrayTables[(int)InfoSetting.TypeWordDomain.FirstName].ToArray();
                                 tables.LastName = arrayTables[(int)InfoSetting.TypeWordDomain.LastName].ToArray();
-                                tables.PlaceName = arrayTables[(int)InfoSetting.TypeWordDomain.Place].ToArray();
-                                tables.ProductName = arrayTables[(int)InfoSetting.TypeWordDomain.Product].ToArray();
-                                tables.CorporateName = arrayTables[(int)InfoSetting.TypeWordDomain.Company].ToArray();
+                                tables.PlaceName = arrayTables[(int)InfoSetting.TypeWordDomain.PlaceName].ToArray();
+                                tables.ProductName = arrayTables[(int)InfoSetting.TypeWordDomain.ProductName].ToArray();
+                                tables.CorporateName = arrayTables[(int)InfoSetting.TypeWordDomain.CorporateName].ToArray();
                             }
                         }
                     }

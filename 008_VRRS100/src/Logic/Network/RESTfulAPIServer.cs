@@ -1018,7 +1018,7 @@ namespace VRRS100.Logic.Network
                 {
                     while (timeout > 0)
                     {
-                        if (TaskIndexDBWrite.GetClientResponse(ref dbCode) == InfoIndex.TypeUpdateIndexStatus.None)
+                        if (TaskIndexDBWrite.GetClientResponse(ref dbCode) == InfoIndex.TypeUpdateIndexStatus.NoRequest)
                         {
                             TaskIndexDBWrite.SetClientRequest(json);
                             while(timeout > 0)
@@ -1077,7 +1077,7 @@ namespace VRRS100.Logic.Network
                 json.Type = UPDATE_INDEX_TYPE_DELETE;
                 if (apiCode == TypeApiErrorCode.OK)
                 {
-                    if (TaskIndexDBWrite.GetClientResponse(ref dbCode) == InfoIndex.TypeUpdateIndexStatus.None)
+                    if (TaskIndexDBWrite.GetClientResponse(ref dbCode) == InfoIndex.TypeUpdateIndexStatus.NoRequest)
                     {
                         TaskIndexDBWrite.SetClientRequest(json);
                         while (TaskIndexDBWrite.GetClientResponse(ref dbCode) != InfoIndex.TypeUpdateIndexStatus.Complete)

@@ -72,19 +72,19 @@ namespace VRRS100.Logic.Sys
             // treat a negative result as unknown.
             switch (recordingMethod)
             {
-            case TypeRecordingMethod.G711_uLaw_8K_8Bit:
+            case TypeRecordingMethod.G711_uLaw_8K_8Bit_Mono:
                 sampleRate = 8000;
                 channels = 1;
                 sampleSiz = 1;
                 break;
 
-            case TypeRecordingMethod.PCM_8K_16Bit:
+            case TypeRecordingMethod.PCM_8K_16Bit_Mono:
                 sampleRate = 8000;
                 channels = 1;
                 sampleSiz = 2;
                 break;
 
-            case TypeRecordingMethod.PCM_16K_16Bit:
+            case TypeRecordingMethod.PCM_16K_16Bit_Mono:
                 sampleRate = 16000;
                 channels = 1;
                 sampleSiz = 2;
@@ -693,7 +693,7 @@ namespace VRRS100.Logic.Sys
         /// <param name="path">削除するファイルのパス</param>
         /// <param name="emptyDirDelete">指定したパスのディレクトリが空ならディレクトリも削除する</param>
         /// <param name="errorLog">削除に失敗した場合はログに記録するか</param>
-        public bool DeleteFile(string path, bool emptyDirDelete, bool errorLog)
+        public bool DeleteFile(string path, bool emptyDirDelete, bool errorLog = true)
         {
             try
             {
@@ -947,7 +947,7 @@ namespace VRRS100.Logic.Sys
         /// <param name="dir">フォルダパス</param>
         /// <param name="pattern">削除するファイルパターン</param>
         /// <returns>TRUE：成功、FALSE：失敗</returns>
-        public bool DeleteDirectoryInFile(string dir, string pattern)
+        public bool DeleteDirectoryInFile(string dir, string pattern = null)
         {
             DirectoryInfo directoryInfo;
             FileInfo[] fileInfo;

@@ -109,7 +109,7 @@ namespace VRRS100.Logic.Sys
             SQLiteDB index = new SQLiteDB();
             try
             {
-                ulong retDB = index.ConnectionOpen("index_caltevex.db", dbPassword);
+                ulong retDB = (ulong)index.ConnectionOpen("index_caltevex.db", dbPassword);
                 if (retDB == 0)
 				{
                     TaskIndexDBWrite.ReloadNotification(index);
@@ -175,7 +175,7 @@ namespace VRRS100.Logic.Sys
         /// 통지 기입
         /// </summary>
         /// <param name="code">통지 코드</param>
-		public void WriteNotification(TypeNotificationCode code, string msg)
+		public void WriteNotification(TypeNotificationCode code, string msg = null)
         {
             try
             {

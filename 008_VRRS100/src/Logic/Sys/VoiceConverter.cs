@@ -3,7 +3,7 @@ using System.IO;
 using System.IO.MemoryMappedFiles;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
-using VR_RS100;
+using static VRRS100.VR_RS100;
 
 namespace VRRS100.Logic.Sys
 {

@@ -18,7 +18,7 @@ using System.Threading.Tasks;
 using VRRS100.Info;
 using VRRS100.Json;
 using VRRS100.Logic.Sys;
-using VR_RS100;
+using static VRRS100.VR_RS100;
 
 namespace VRRS100.Logic.Transcribe
 {

@@ -15,7 +15,7 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Text;
-using VRRS100.Info.InfoSetting;
+using static VRRS100.Info.InfoSetting;
 using VRRS100.Json;
 using VRRS100.Logic.Database;
 using VRRS100.Logic.Sys;

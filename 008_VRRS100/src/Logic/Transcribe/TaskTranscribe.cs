@@ -19,7 +19,7 @@ using System.Threading.Tasks;
 using System.Runtime.Remoting;
 using System.Net.WebSockets;
 
-using VR_RS100;
+using static VRRS100.VR_RS100;
 
 using VRRS100;
 

@@ -1905,7 +1905,7 @@ namespace VRRS100.Logic.Transcribe
 
                         //入力データ追加
                         writeText.Clear();
-                        if (index.PlayFlag == TypePlayFlag.No)
+                        if (index.PlayFlag == TypePlayFlag.NoPlay)
                         {
                             AppendDataQuotationMarks(ref writeText, TEXT_SAVE_DATA_NO_PLAY, _trSetting.TextSaveMarks);
                         }
