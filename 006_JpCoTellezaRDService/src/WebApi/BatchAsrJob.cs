@@ -1,7 +1,7 @@
 /*
  * Runs one batch recognition job kept in its own directory. The constructor reads the job's
  * settings file. Each Process call transcribes one audio file and writes a success or error JSON
- * file for it. The done and failed lists feed the progress summary. State moves QUEUED →
+ * file for it. The done and failed lists feed the progress summary. State moves WAITING →
  * PROCESSING → DONE through ProcessStart, Process and ProcessEnd, and Cancel can send it to
  * CANCELING or DELETING. DELETING is final because the setter ignores any later change.
  * BatchAsrJobId maps a job to a directory under the batch root, and BatchAsrJobTable holds live
@@ -120,7 +120,7 @@ namespace Jp.Co.Telleza.RDService.WebApi
         /// </summary>
         public bool ProcessStart()
         {
-            if (State != JobState.QUEUED)
+            if (State != JobState.WAITING)
             {
                 // Cannot start job
                 return false;
