@@ -3,7 +3,8 @@
  * each token written "表記+読み+品詞_原形" (surface + reading + part of speech joined by '-' +
  * '_' + base form), e.g. "東京+トーキョー+名詞-固有名詞-地域-一般_東京". Numbers before a counter are
  * spelled out by ConvertNumber (counters from data/ja/common/josushi.txt), the text is made
- * full-width, and MeCab (with the IPA dictionary) splits it into words. Punctuation becomes "<sp>".
+ * full-width, and MeCab (with the IPA dictionary) splits it into words. Symbols other than letters
+ * (punctuation, brackets, spaces) become "<sp>".
  * A user dictionary ("表記 読み" lines) is compiled into a MeCab user dictionary first, so its words
  * come out whole, as "表記+読み&読み+名詞-固有名詞-一般_表記" with all the readings of that surface.
  */
@@ -84,7 +85,7 @@ namespace Jp.Co.Telleza.LMBuilder.Fe.TextNormalizer
                 }
                 var surface = tab[0];
                 var features = tab[1].Split(',');
-                if (features[0] == "記号")
+                if (features[0] == "記号" && features[1] != "アルファベット")
                 {
                     tokens.Add("<sp>");
                     continue;
