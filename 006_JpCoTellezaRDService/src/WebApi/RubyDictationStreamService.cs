@@ -72,6 +72,11 @@ namespace Jp.Co.Telleza.RDService.WebApi
                     RDLogger.Debug("{0} Starting stream recognition. [ClientIPAddr={1}]", RDLogger.CallerInfo(), clientAddr);
                     buffer = new WebSocketAsrBuffer(context, websocket, engine.Format, dictation.User);
                     dictation.DoRecognize(buffer, engine);
+                    // Answer or start the close handshake before the socket is disposed.
+                    if (websocket.State == WebSocketState.Open || websocket.State == WebSocketState.CloseReceived)
+                    {
+                        await websocket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "close", CancellationToken.None);
+                    }
                 }
             }
             catch (Exception ex)
