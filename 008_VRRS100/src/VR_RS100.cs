@@ -28,7 +28,7 @@ namespace VRRS100
     /// Hosts the service; the Windows service controller calls OnStart, OnStop, OnShutdown and
     /// OnSessionChange, and all later work runs on the two timer threads.
     /// </summary>
-    public class VR_RS100 : ServiceBase
+    public partial class VR_RS100 : ServiceBase
     {
         /// <summary>
         /// Main state-machine timer; AutoReset is false and OnTimedEvent re-enables it as its last
