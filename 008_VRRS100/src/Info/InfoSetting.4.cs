@@ -889,7 +889,7 @@ namespace VRRS100.Info
                     }
                 }
 
-                // A candidate has BaseModel equal to select and is not in the Making or MakingComp
+                // A candidate has BaseModel equal to select and is not in a creating (None_Creating or Select_Creating)
                 // state. The first candidate is taken, and a later one replaces it only when its
                 // ModelType is 1.
                 for (int i = 0; i < list.Count; i++)
