@@ -451,7 +451,7 @@ namespace Jp.Co.Telleza.RDService.WebApi
         /// </summary>
         public List<BatchAsrJobSummary> GetSummary(string prefix)
         {
-            var keys = JobTable.Keys.Where(x => x.StartsWith(prefix)).ToList();
+            var keys = JobTable.Keys.Where(x => x.StartsWith(prefix + Path.DirectorySeparatorChar)).ToList();
             keys.Sort();
 
             List<BatchAsrJobSummary> summarys = new List<BatchAsrJobSummary>();

@@ -198,8 +198,8 @@ namespace Jp.Co.Telleza.RDService.WebApi
             }
 
             /// <summary>
-            /// The requested Id, minus any trailing '/', acts as a prefix, so a partial id lists
-            /// every job that starts with it.
+            /// The requested Id, minus any trailing '/', acts as a prefix of whole path parts, so
+            /// container/user lists that user's jobs and not those of a user whose id starts with it.
             /// </summary>
             public SummaryApiResponse GetSummary(BatchAsrJobId jobInfo)
             {
