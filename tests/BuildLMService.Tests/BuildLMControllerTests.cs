@@ -4,14 +4,15 @@ using System.Reflection;
 using Jp.Co.Telleza.BuildLMService;
 using Jp.Co.Telleza.BuildLMService.Controllers;
 using Jp.Co.Telleza.BuildLMService.Model;
+using Jp.Co.Telleza.BuildLMService.Util;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Xunit;
 
 namespace BuildLMService.Tests
 {
-    // The service as Program builds it, with the rpm stand-in on PATH answering for a tool folder of
-    // the test's own that holds one base model.
+    // The service as Program builds it, with the rpm stand-in on PATH. Its tool folder: one of the
+    // tests' own holding one base model (route tests), or BuildLM's build output (POST test).
     public class ServiceFixture : IDisposable
     {
         public static readonly string RepoDir = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", ".."));
@@ -21,8 +22,7 @@ namespace BuildLMService.Tests
         public ServiceFixture()
         {
             File.WriteAllText(Path.Join(ToolDir, "BuildLM"), "");
-            BuildLMControllerTests.PlaceModel(Path.Join(ToolDir, "data", "ja"), "base1");
-            Environment.SetEnvironmentVariable("LMBUILDTOOL_DIR", ToolDir);
+            ServiceTests.PlaceModel(Path.Join(ToolDir, "data", "ja"), "base1");
             Environment.SetEnvironmentVariable("PATH", Path.Join(RepoDir, "stubs", "rpm") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             Factory = new WebApplicationFactory<Startup>();
         }
@@ -34,15 +34,18 @@ namespace BuildLMService.Tests
         }
     }
 
-    public class BuildLMControllerTests : IClassFixture<ServiceFixture>, IDisposable
-    {
-        private static readonly string Root = "/" + typeof(BuildLMController).GetCustomAttribute<RouteAttribute>().Template;
-        private readonly string Container = "test" + Guid.NewGuid().ToString("N");
-        private readonly HttpClient Client;
-        private string CustomDir => LMPath.CustomModelDir(Container);
-        private string InstallDir => LMPath.InstallModelDir(Container);
+    [CollectionDefinition("service")]
+    public class ServiceCollection : ICollectionFixture<ServiceFixture> { }
 
-        public BuildLMControllerTests(ServiceFixture fixture) => Client = fixture.Factory.CreateClient();
+    public abstract class ServiceTests : IDisposable
+    {
+        public static readonly string Root = "/" + typeof(BuildLMController).GetCustomAttribute<RouteAttribute>().Template;
+        protected readonly string Container = "test" + Guid.NewGuid().ToString("N");
+        protected readonly HttpClient Client;
+        protected string CustomDir => LMPath.CustomModelDir(Container);
+        protected string InstallDir => LMPath.InstallModelDir(Container);
+
+        protected ServiceTests(ServiceFixture fixture) => Client = fixture.Factory.CreateClient();
 
         public void Dispose()
         {
@@ -61,8 +64,14 @@ namespace BuildLMService.Tests
             File.WriteAllText(Path.Join(dir, name + ".json"), "{\"name\":\"" + name + "\"}");
         }
 
-        private async Task<ModelStatus> Status(string model) =>
+        protected async Task<ModelStatus> Status(string model) =>
             await Client.GetFromJsonAsync<ModelStatus>($"{Root}/{Container}/{model}/Status");
+    }
+
+    [Collection("service")]
+    public class BuildLMControllerTests : ServiceTests
+    {
+        public BuildLMControllerTests(ServiceFixture fixture) : base(fixture) => Environment.SetEnvironmentVariable("LMBUILDTOOL_DIR", fixture.ToolDir);
 
         [Fact]
         public async Task GetListsBaseAndCustomModels()
@@ -140,6 +149,35 @@ namespace BuildLMService.Tests
             PlaceModel(InstallDir, "inst1");
             Assert.Equal(HttpStatusCode.OK, (await Client.DeleteAsync($"{Root}/{Container}/inst1/Installed")).StatusCode);
             Assert.Empty(Directory.EnumerateFileSystemEntries(InstallDir));
+        }
+    }
+
+    // POST runs BuildLM.sh, BuildLM.dll of BuildLM's build output, on BuildLM's stand-in base model
+    // placed as a model of the container.
+    [Collection("service")]
+    public class PostTests : ServiceTests
+    {
+        public PostTests(ServiceFixture fixture) : base(fixture) => Environment.SetEnvironmentVariable("LMBUILDTOOL_DIR", null);
+
+        [Fact]
+        public async Task PostBuildsModelThatPutInstalls()
+        {
+            FileUtil.CopyDirectory(Directory.GetDirectories(Path.Join(ServiceFixture.RepoDir, "stubs", "basemodel")).Single(), Path.Join(CustomDir, "base0"));
+            File.WriteAllText(Path.Join(CustomDir, "base0.json"), "{}");
+            using var form = new MultipartFormDataContent
+            {
+                { new StringContent("base0"), "BaseLanguageModel" },
+                { new StringContent("new1"), "NewLanguageModel" },
+                { new ByteArrayContent("東京 トーキョー\n大阪 オーサカ\n"u8.ToArray()), "Dictionary", "dictionary.txt" }
+            };
+            Assert.Equal(HttpStatusCode.OK, (await Client.PostAsync($"{Root}/{Container}", form)).StatusCode);
+
+            var status = await Status("new1");
+            for (var i = 0; i < 120 && status.Status is "building" or "not available"; i++, status = await Status("new1"))
+                await Task.Delay(500);
+            Assert.Equal("available", status.Status);
+            Assert.True(File.Exists(Path.Join(CustomDir, "new1", "wfst", "HCLG.fst")));
+            Assert.Equal(HttpStatusCode.OK, (await Client.PutAsync($"{Root}/{Container}/new1", null)).StatusCode);
         }
     }
 }
