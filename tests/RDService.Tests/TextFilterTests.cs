@@ -21,11 +21,24 @@ namespace RDService.Tests
 
         internal static KaldiDraviriaResponse Parse(string json) => JsonIO.JsonToObject<KaldiDraviriaResponse>(json);
 
-        private static void WritePluginFile(string name, string text)
+        // Puts a test file in the plug-in folder for the test's span and gives back what stood there.
+        private sealed class PluginFile : IDisposable
         {
-            var path = Path.Join(IResultPlugin.PluginDir, name);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, text);
+            private readonly string path;
+            private readonly string saved;
+
+            public PluginFile(string name, string text)
+            {
+                path = Path.Join(IResultPlugin.PluginDir, name);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                saved = File.Exists(path) ? File.ReadAllText(path) : null;
+                File.WriteAllText(path, text);
+            }
+
+            public void Dispose()
+            {
+                if (saved == null) File.Delete(path); else File.WriteAllText(path, saved);
+            }
         }
 
         [Fact]
@@ -67,7 +80,7 @@ namespace RDService.Tests
         [Fact]
         public void ReplaceString_ReplacesTextAndMergesTheCoveredWords()
         {
-            WritePluginFile("ReplaceStringConfig.json",
+            using var config = new PluginFile("ReplaceStringConfig.json",
                 "[{\"Name\":\"r\",\"Source\":\"東京駅\",\"Destination\":\"トウキョウエキ\",\"ReplacedPartOfSpeech\":\"original\",\"ReplacedConfidence\":\"original\",\"DeletedText\":\"\",\"DeletedPartOfSpeech\":\"original\",\"DeletedConfidence\":\"original\"}]");
 
             var result = Parse(new ReplaceString().Apply(Result("final", ("東京", "トウキョウ", "名詞"), ("駅", "エキ", "名詞"), ("前", "マエ", "名詞"))));
@@ -83,10 +96,9 @@ namespace RDService.Tests
         [Fact]
         public void WordSpot_AddsTheSpottedKeywordsToTheContext()
         {
-            WritePluginFile("WordSpotConfig.json",
-                "{\"keyword_file_name\":\"keywords.txt\",\"matching_method\":\"LongestMatch\",\"confidence_threshold\":0.5,\"same_tag_limit\":1}");
-            WritePluginFile("keywords.txt", "# pattern output tag\n^晴れ$ 晴天 weather\n");
+            using var keywords = new PluginFile("rdservice_tests_keywords.txt", "# pattern output tag\n^晴れ$ 晴天 weather\n");
             var plugin = new WordSpot();
+            Assert.True(plugin.SetParam("keyword_file_name=rdservice_tests_keywords"));
 
             var result = Parse(plugin.Apply(Result("final", ("今日", "キョウ", "名詞"), ("は", "ハ", "助詞"), ("晴れ", "ハレ", "名詞"))));
 
@@ -100,7 +112,7 @@ namespace RDService.Tests
         public void AddPunctuation_TakesTheWordsTheModelReturns()
         {
             // Test model: prints each "text+pron+pos" token's text, with 。 after the last one.
-            WritePluginFile(Path.Join("ext", "punct", "punctuation.py"),
+            using var model = new PluginFile(Path.Join("ext", "punct", "punctuation.py"),
                 "import sys\nt = [w.split('+')[0] for w in sys.stdin.readline().split()]\nt[-1] += '。'\nprint(' '.join(t))\n");
 
             var result = Parse(new AddPunctuation().Apply(Result("final", ("今日", "キョウ", "名詞"), ("晴れ", "ハレ", "名詞"))));
