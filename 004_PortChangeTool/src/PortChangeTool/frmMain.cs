@@ -18,6 +18,7 @@ using System.Diagnostics;
 using Newtonsoft.Json;
 
 using VRRS100.Logic.Sys;
+using JsonRS100config = VRRS100.Json.JsonConfig;
 
 namespace PortChangeTool
 {
