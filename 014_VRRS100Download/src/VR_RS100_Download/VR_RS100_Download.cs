@@ -118,6 +118,9 @@ namespace VR_RS100_Download
 
             // ログ初期化処理
             VRRS100.Logic.Sys.Log.InitLogger();
+
+            // 電源モード変更の監視
+            SystemEvents.PowerModeChanged += SystemEvents_PowerModeChanged;
         }
 
         /// <summary>
@@ -141,9 +144,9 @@ namespace VR_RS100_Download
                 // becomes C:\App\x64 and then C:\App. If there is no backslash, LastIndexOf gives
                 // -1, Remove throws, and the catch below handles it.
                 string sHexInstDir = System.AppDomain.CurrentDomain.BaseDirectory;
-                int i = sHexInstDir.LastIndexOf(@"\");
+                int i = sHexInstDir.LastIndexOf(Path.DirectorySeparatorChar);
                 _pathApp_x64 = sHexInstDir.Remove(i);
-                i = _pathApp_x64.LastIndexOf(@"\");
+                i = _pathApp_x64.LastIndexOf(Path.DirectorySeparatorChar);
                 pathApp = _pathApp_x64.Remove(i);
             }
             catch
@@ -332,6 +335,8 @@ namespace VR_RS100_Download
                 _memoryMap.Dispose();
                 _memoryMap = null;
             }
+
+            SystemEvents.PowerModeChanged -= SystemEvents_PowerModeChanged;
         }
 
         /// <summary>

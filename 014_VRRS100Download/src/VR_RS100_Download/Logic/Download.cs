@@ -1153,11 +1153,11 @@ namespace VR_RS100_Download.Logic
                     this._ftpClient = new AsyncFtpClient(ipAddress, userName, password, port);
 
                     // FTP設定
-                    this._ftpClient.Config.TimeZone = TIME_ZONE_JST;                                // 機器時間の時間帯を基準とした時刻とする
+                    this._ftpClient.Config.ServerTimeZone = TimeZoneInfo.CreateCustomTimeZone("JST", TimeSpan.FromHours(TIME_ZONE_JST), "JST", "JST"); // 機器時間の時間帯を基準とした時刻とする
                     this._ftpClient.Config.TimeConversion = FtpDate.LocalTime;                      // 日時をローカル時刻に変換する
                     this._ftpClient.Config.CheckCapabilities = false;                               // 機器の返す機能が自分のDataConnectionTypeと合致することを確認しない
                     this._ftpClient.Config.DataConnectionType = FtpDataConnectionType.PASVEX;       // データ接続の方法はPASVEX
-                    this._ftpClient.Config.SocketPollInterval = TIME_DATA_SOCKET_POLLING;           // データソケットのポーリングタイムアウト時間
+                    // (FluentFTP 51+ has no SocketPollInterval: the socket poll it timed was removed) this._ftpClient.Config.SocketPollInterval = TIME_DATA_SOCKET_POLLING;
                     this._ftpClient.Config.EncryptionMode = FtpEncryptionMode.Explicit;             // セキュアな接続を使う
                     this._ftpClient.Config.ValidateAnyCertificate = true;                           // サーバーの証明書をすべて受け入れる
                     this._ftpClient.Config.LogToConsole = true;                                     // FTPログ:コンソール出力
