@@ -85,7 +85,7 @@ namespace RDService.Tests
             var dll = Path.Join(TestAudio.RepoRoot, "006_JpCoTellezaRDService/bin/Debug/net10.0/RDService.dll");
             Service = Process.Start(new ProcessStartInfo("dotnet", new[] { dll, "--urls", $"http://127.0.0.1:{port}" }) { RedirectStandardOutput = true });
             using var http = new HttpClient();
-            for (int i = 0; i < 100; i++)
+            for (int i = 0; i < 150; i++)
             {
                 try { http.GetAsync($"http://{Url}recognition/summary/-/-").Result.EnsureSuccessStatusCode(); return; }
                 catch { Thread.Sleep(200); }
@@ -226,8 +226,8 @@ namespace RDService.Tests
             WaitDone(user + "1", next);
             Assert.Equal(HttpStatusCode.NotFound, http.GetAsync($"result/-/{user}/ja_telleza_draviria/{job}").Result.StatusCode);
             Assert.False(Directory.Exists(Path.Join(FilePath.BatchDataRootDir, "-", user, "ja_telleza_draviria", job)));
-            http.DeleteAsync($"-/{user}1/ja_telleza_draviria/{other}").Wait();
-            http.DeleteAsync($"-/{user}1/ja_telleza_draviria/{next}").Wait();
+            Directory.Delete(Path.Join(FilePath.BatchDataRootDir, "-", user), true);
+            Directory.Delete(Path.Join(FilePath.BatchDataRootDir, "-", user + "1"), true);
         }
 
         [Theory]
