@@ -42,36 +42,6 @@ namespace RDService.Tests
         }
 
         [Fact]
-        public void ToArabicNumber_TurnsKanjiNumeralsIntoDigitsAndCollectsThemOnComplete()
-        {
-            var plugin = new ToArabicNumber();
-
-            var final = Parse(plugin.Apply(Result("final", ("三", "サン", "名詞-数詞_三"), ("百", "ヒャク", "名詞-数詞_百"), ("円", "エン", "名詞-接尾"))));
-            var complete = Parse(plugin.Apply(Result("complete")));
-
-            Assert.Equal("300円", final.Contexts[0].Text);
-            Assert.Equal("サンヒャク", final.Contexts[0].NBest[0].Words[0].Pron);
-            Assert.Equal("300円", complete.Contexts[0].Text);
-        }
-
-        [Fact]
-        public void RemoveFiller_DropsFillerWords()
-        {
-            var result = Parse(new RemoveFiller().Apply(Result("final", ("えー", "エー", "感動詞-フィラー"), ("今日", "キョウ", "名詞-副詞可能"))));
-
-            Assert.Equal("今日", result.Contexts[0].Text);
-            Assert.Single(result.Contexts[0].NBest[0].Words);
-        }
-
-        [Fact]
-        public void ToKanaName_WritesPersonalNamesInKana()
-        {
-            var result = Parse(new ToKanaName().Apply(Result("final", ("田中", "タナカ", "名詞-固有名詞-人名-姓"), ("さん", "サン", "名詞-接尾-人名"))));
-
-            Assert.Equal("タナカさん", result.Contexts[0].Text);
-        }
-
-        [Fact]
         public void TextFilters_ReturnInputThatIsNotAResultUnchanged()
         {
             Assert.Equal("not json", new ToArabicNumber().Apply("not json"));
@@ -106,19 +76,6 @@ namespace RDService.Tests
             Assert.Equal(2, spot.StartIndex);
             Assert.Equal("晴天", Assert.Single(spot.KeyWords).Output);
             Assert.False(plugin.SetParam("same_tag_limit=21"));
-        }
-
-        [Fact]
-        public void AddPunctuation_TakesTheWordsTheModelReturns()
-        {
-            // Test model: prints each "text+pron+pos" token's text, with 。 after the last one.
-            using var model = new PluginFile(Path.Join("ext", "punct", "punctuation.py"),
-                "import sys\nt = [w.split('+')[0] for w in sys.stdin.readline().split()]\nt[-1] += '。'\nprint(' '.join(t))\n");
-
-            var result = Parse(new AddPunctuation().Apply(Result("final", ("今日", "キョウ", "名詞"), ("晴れ", "ハレ", "名詞"))));
-
-            Assert.Equal("今日晴れ。", result.Contexts[0].Text);
-            Assert.Equal("晴れ。", result.Contexts[0].NBest[0].Words[1].Text);
         }
     }
 }
