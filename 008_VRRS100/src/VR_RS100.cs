@@ -1223,7 +1223,7 @@ namespace VRRS100
                 case TypeMainStatus.Initialize:
                     {
                         // 初期
-                        string password = _func.GetSHA256Password(@"PLACEHOLDER_DB_PASSWORD_SEED");
+                        string password = _func.GetSHA256Password(Function.DbPasswordSeed);
                         // ConfigData is null only on the first pass; after a data wipe this state
                         // restarts the components without running InitProcess again.
                         if (ConfigData == null)
@@ -1418,7 +1418,7 @@ namespace VRRS100
                             // DataInit runs inside this tick, and the timer is re-armed only after
                             // it returns, so no other tick runs during the deletion.
                             DataInit();
-                            string password = _func.GetSHA256Password(@"PLACEHOLDER_DB_PASSWORD_SEED");
+                            string password = _func.GetSHA256Password(Function.DbPasswordSeed);
                             _task = new TaskManagement(password);
                             _apiServer = new RESTfulAPIServer(password);
                             _service = new ServiceManagement();

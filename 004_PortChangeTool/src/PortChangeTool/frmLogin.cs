@@ -208,7 +208,7 @@ namespace PortChangeTool
             string strFullPath = this.datalocation + @"\Setting\setting_caltevex.db";
             // Derives the database password by passing a fixed seed through GetSHA256Password, the
             // same routine that hashes the typed login password.
-            string strPassword = func.GetSHA256Password("DB_PASSWORD_SEED_PLACEHOLDER");
+            string strPassword = func.GetSHA256Password(Function.DbPasswordSeed);
             // Any non-zero return counts as failure; there is no open connection to close on this
             // path.
             if (sqlite.ConnectionOpen(strFullPath, strPassword) != 0)

@@ -29,6 +29,9 @@ namespace VRRS100.Logic.Sys
     /// </summary>
     public class Function
     {
+        /// <summary>Seed of the database password (GetSHA256Password); the service and PortChangeTool open the same databases with it.</summary>
+        public const string DbPasswordSeed = @"PLACEHOLDER_DB_PASSWORD_SEED";
+
         /// <summary>
         /// 指標値をインクリメントする
         /// </summary>
