@@ -21,6 +21,8 @@ namespace VRRS100.Logic.Server
         /// </summary>
         private string DL_MUTEX_OBJECT = "Fentebex_RS100_Download_Mutex";
         private string DL_MAPPING_OBJECT = @"Global\Fentebex_RS100_Download.map";
+        /// <summary>File under /dev/shm that backs the map off Windows (the name without "Global\\").</summary>
+        private string ShmPath => "/dev/shm/" + DL_MAPPING_OBJECT.Substring(DL_MAPPING_OBJECT.LastIndexOf('\\') + 1);
 
         /// <summary>
         /// ミューテックスハンドル
@@ -86,6 +88,13 @@ namespace VRRS100.Logic.Server
                     return false;
                 }
 
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                {
+                    // Mono keeps a named map inside its own process and has no access control for
+                    // it: the map is a file under /dev/shm, which OpenMemoryMapFile opens by name.
+                    _mappedFile = MemoryMappedFile.CreateFromFile(ShmPath, FileMode.OpenOrCreate, null, Marshal.SizeOf(typeof(NativeMethods.SharedMemoryDownload)), MemoryMappedFileAccess.ReadWrite);
+                    return true;
+                }
                 _mappedFile = MemoryMappedFile.CreateOrOpen(this.DL_MAPPING_OBJECT, Marshal.SizeOf(typeof(NativeMethods.SharedMemoryDownload)), MemoryMappedFileAccess.ReadWrite);
                 MemoryMappedFileSecurity mmfSecurity = _mappedFile.GetAccessControl();
                 mmfSecurity.AddAccessRule(
@@ -119,7 +128,9 @@ namespace VRRS100.Logic.Server
                     return false;
                 }
 
-                _mappedFile = MemoryMappedFile.OpenExisting(this.DL_MAPPING_OBJECT, MemoryMappedFileRights.ReadWrite);
+                _mappedFile = Environment.OSVersion.Platform != PlatformID.Win32NT
+                    ? MemoryMappedFile.CreateFromFile(ShmPath, FileMode.Open, null, 0, MemoryMappedFileAccess.ReadWrite)
+                    : MemoryMappedFile.OpenExisting(this.DL_MAPPING_OBJECT, MemoryMappedFileRights.ReadWrite);
             }
             catch (Exception ex)
             {
