@@ -120,7 +120,7 @@ namespace VRRS100.Logic.Transcribe
         /// <summary>
         /// 言語モデル格納先フォルダ
         /// </summary>
-        private const string MODEL_PATH_USER = "\\DraviriaSolutionsTechnology\\BuildLMService\\Draviria\\asrmodel";
+        private const string MODEL_PATH_USER = "\\GalmeRel\\BuildLMService\\Draviria\\asrmodel";
 
         /// <summary>
         /// Base language model rows; user rows refer to them through BaseModel, which holds a base
