@@ -3,12 +3,15 @@
  * the VR-RS100 service and the VR_RS100_Download program make through NativeMethods.cs:
  * - kernel32: CreateMutexW (named mutex of the memory-map link), WaitForSingleObject, ReleaseMutex,
  *   CloseHandle;
- * - advapi32: SetServiceStatus (there is no Windows service controller to report to: it succeeds).
+ * - advapi32: SetServiceStatus (there is no Windows service controller to report to: it succeeds);
+ * - kernel32 and user32 for the download program's keep-awake while it downloads: SetThreadExecutionState
+ *   (kept per thread, the previous state returned; there is no power manager here to tell) and SendInput
+ *   (there is no Windows input stream: no event is inserted, 0 is returned).
  * A named mutex is a process-shared, robust, recursive pthread mutex in a POSIX shared-memory object
  * (/dev/shm/w32mutex.<name>, '\' and '/' of the name as '_'), so it is one mutex for all processes that
  * open the name, owned by a thread; a holder that dies leaves it abandoned (WAIT_ABANDONED).
  * Errors go to errno with their Win32 codes, which is what Mono reads for SetLastError.
- * The programs' App.config maps kernel32.dll/advapi32.dll to this library (<dllmap>).
+ * The programs' App.config maps kernel32.dll/advapi32.dll (and user32.dll) to this library (<dllmap>).
  */
 #define _GNU_SOURCE
 #include <errno.h>
@@ -233,4 +236,26 @@ BOOL SetServiceStatus(HANDLE serviceHandle, const void *serviceStatus)
     (void)serviceHandle;
     (void)serviceStatus;
     return 1;
+}
+
+/* kernel32: the calling thread's execution state; without ES_CONTINUOUS a request only resets the idle
+   timers and leaves the state as it was. */
+#define ES_CONTINUOUS 0x80000000u
+static __thread DWORD execution_state = ES_CONTINUOUS;
+
+DWORD SetThreadExecutionState(DWORD flags)
+{
+    DWORD previous = execution_state;
+    if (flags & ES_CONTINUOUS)
+        execution_state = flags;
+    return previous;
+}
+
+/* user32: synthesized keyboard and mouse input; nothing here takes it, so no event is inserted. */
+unsigned int SendInput(unsigned int count, const void *inputs, int size)
+{
+    (void)count;
+    (void)inputs;
+    (void)size;
+    return 0;
 }
