@@ -456,7 +456,7 @@ namespace VRRS100.Logic.Database
                                             Logic.Sys.Log.WriteLog("音声認識失敗。選択テキストリトライ失敗。", Logic.Sys.Log.TypeNLog.Warn);
                                         }
                                     }
-                                    else if (info.TranscribeResult == InfoIndex.TypeTranscribeResult.Transcribed)
+                                    else if (info.TranscribeResult == InfoIndex.TypeTranscribeResult.NoTranscribe)
                                     {
                                         // インデックス情報挿入
                                         res = sqlite.InsertIndex(info);

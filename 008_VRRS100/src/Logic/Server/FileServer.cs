@@ -337,7 +337,7 @@ namespace VRRS100.Logic.Server
             try
             {
                 // パスワード
-                strDBPassword = func.GetSHA256Password("<INDEX_DB_PASSWORD>");
+                strDBPassword = func.GetSHA256Password(Function.DbPasswordSeed);
 
                 // Creating the folder first lets GetFiles return an empty list instead of throwing
                 // on the first run.
