@@ -74,21 +74,19 @@ namespace VRRS100.Logic.Sys
                     return false;
                 }
 
-                // MemoryMapFile作成
-                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
-                {
-                    _mappedFile = MemoryMappedFile.CreateOrOpen(VC_MAPPING_OBJECT, Marshal.SizeOf(typeof(NativeMethods.SharedMemoryVoiceConverter)), MemoryMappedFileAccess.ReadWrite);
-                    // アクセス権設定
-                    MemoryMappedFileSecurity mappedFileSecurity = _mappedFile.GetAccessControl();
-                    mappedFileSecurity.AddAccessRule(new System.Security.AccessControl.AccessRule<MemoryMappedFileRights>("Everyone", MemoryMappedFileRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
-                    _mappedFile.SetAccessControl(mappedFileSecurity);
-                }
-                else
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT)
                 {
                     // Mono keeps a named map inside its own process and has no access control for
                     // it: the map is a file under /dev/shm, which other processes open by its name.
                     _mappedFile = MemoryMappedFile.CreateFromFile("/dev/shm/" + VC_MAPPING_OBJECT.Substring(VC_MAPPING_OBJECT.LastIndexOf('\\') + 1), FileMode.OpenOrCreate, null, Marshal.SizeOf(typeof(NativeMethods.SharedMemoryVoiceConverter)), MemoryMappedFileAccess.ReadWrite);
+                    return WriteAllData();
                 }
+                // MemoryMapFile作成
+                _mappedFile = MemoryMappedFile.CreateOrOpen(VC_MAPPING_OBJECT, Marshal.SizeOf(typeof(NativeMethods.SharedMemoryVoiceConverter)), MemoryMappedFileAccess.ReadWrite);
+                // アクセス権設定
+                MemoryMappedFileSecurity mappedFileSecurity = _mappedFile.GetAccessControl();
+                mappedFileSecurity.AddAccessRule(new System.Security.AccessControl.AccessRule<MemoryMappedFileRights>("Everyone", MemoryMappedFileRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
+                _mappedFile.SetAccessControl(mappedFileSecurity);
             }
             catch (Exception e)
             {
