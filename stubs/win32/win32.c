@@ -18,7 +18,6 @@
 #include <fcntl.h>
 #include <pthread.h>
 #include <stdint.h>
-#include <stdlib.h>
 #include <sys/mman.h>
 #include <sys/stat.h>
 #include <time.h>
@@ -48,17 +47,15 @@ typedef struct {
 #define HANDLE_BASE 0x4000
 
 static shared_mutex *handles[MAX_HANDLES];
-static int named[MAX_HANDLES];
 static pthread_mutex_t table_lock = PTHREAD_MUTEX_INITIALIZER;
 
-static void init_mutex(shared_mutex *m, int shared)
+static void init_mutex(shared_mutex *m)
 {
     pthread_mutexattr_t attr;
     pthread_mutexattr_init(&attr);
     pthread_mutexattr_settype(&attr, PTHREAD_MUTEX_RECURSIVE);
     pthread_mutexattr_setrobust(&attr, PTHREAD_MUTEX_ROBUST);
-    if (shared)
-        pthread_mutexattr_setpshared(&attr, PTHREAD_PROCESS_SHARED);
+    pthread_mutexattr_setpshared(&attr, PTHREAD_PROCESS_SHARED);
     pthread_mutex_init(&m->mutex, &attr);
     pthread_mutexattr_destroy(&attr);
     __atomic_store_n(&m->ready, 1, __ATOMIC_RELEASE);
@@ -110,7 +107,7 @@ static shared_mutex *open_named(const WCHAR *name, int *existed)
     if (m == MAP_FAILED)
         return NULL;
     if (!*existed)
-        init_mutex(m, 1);
+        init_mutex(m);
     else
         while (!__atomic_load_n(&m->ready, __ATOMIC_ACQUIRE))
             usleep(1000);
@@ -128,18 +125,12 @@ static shared_mutex *lookup(HANDLE h)
     return m;
 }
 
+/* Every caller names its mutex (the memory-map link's); an unnamed one is not made. */
 HANDLE CreateMutexW(void *attributes, BOOL initialOwner, const WCHAR *name)
 {
     (void)attributes;
     int existed = 0;
-    shared_mutex *m;
-    if (name) {
-        m = open_named(name, &existed);
-    } else {
-        m = calloc(1, sizeof(shared_mutex));
-        if (m)
-            init_mutex(m, 0);
-    }
+    shared_mutex *m = name ? open_named(name, &existed) : NULL;
     if (!m)
         return NULL;
 
@@ -147,10 +138,8 @@ HANDLE CreateMutexW(void *attributes, BOOL initialOwner, const WCHAR *name)
     int i;
     for (i = 0; i < MAX_HANDLES && handles[i]; i++)
         ;
-    if (i < MAX_HANDLES) {
+    if (i < MAX_HANDLES)
         handles[i] = m;
-        named[i] = name != NULL;
-    }
     pthread_mutex_unlock(&table_lock);
     if (i == MAX_HANDLES) {
         errno = ENFILE;
@@ -221,12 +210,7 @@ BOOL CloseHandle(HANDLE h)
     pthread_mutex_lock(&table_lock);
     handles[i] = NULL;
     pthread_mutex_unlock(&table_lock);
-    if (named[i]) {
-        munmap(m, sizeof(shared_mutex));
-    } else {
-        pthread_mutex_destroy(&m->mutex);
-        free(m);
-    }
+    munmap(m, sizeof(shared_mutex));
     return 1;
 }
 
