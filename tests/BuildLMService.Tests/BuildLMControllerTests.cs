@@ -179,5 +179,12 @@ namespace BuildLMService.Tests
             Assert.True(File.Exists(Path.Join(CustomDir, "new1", "wfst", "HCLG.fst")));
             Assert.Equal(HttpStatusCode.OK, (await Client.PutAsync($"{Root}/{Container}/new1", null)).StatusCode);
         }
+
+        [Fact]
+        public async Task PutInstallsToolBaseModel()
+        {
+            Assert.Equal(HttpStatusCode.OK, (await Client.PutAsync($"{Root}/{Container}/ja_telleza_draviria", null)).StatusCode);
+            Assert.True(File.Exists(Path.Join(InstallDir, "ja_telleza_draviria", "wfst", "HCLG.fst")));
+        }
     }
 }
