@@ -1254,6 +1254,7 @@ namespace VRRS100
                             MainStatus = TypeMainStatus.Stop;
                             Environment.Exit(-1);
                         }
+                        _apiServer.StartServerCti();
 
                         // Service Proc
                         _service = new ServiceManagement();
