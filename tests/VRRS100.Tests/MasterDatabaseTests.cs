@@ -11,7 +11,7 @@ using Xunit;
 
 namespace VRRS100.Tests
 {
-    /// <summary>The master databases the build writes beside VR-RS100.exe (from 008_VRRS100/Database/*.sql), as InitProcess checks and reads them.</summary>
+    /// <summary>The master databases the build writes beside VR-RS100-Server.exe (from 008_VRRS100/Database/*.sql), as InitProcess checks and reads them.</summary>
     public class MasterDatabaseTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "vrrs100-db-" + Guid.NewGuid().ToString("N"));
