@@ -25,7 +25,8 @@ namespace VRRS100.Tests
             Directory.Delete(_dir, true);
         }
 
-        private static int FreePort()
+        /// <summary>A loopback port nothing listens on now (the job tests' services and stand-ins take one each).</summary>
+        internal static int FreePort()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -88,8 +89,7 @@ namespace VRRS100.Tests
             // A recording in temp/download, which the file server takes into the index.
             Directory.CreateDirectory(Path.Combine(voice, "temp", "download"));
             string name = "0312345678_09012345678_1001_0_20261215213000_20261215213010_zx2sme_01_000001_0001.wav";
-            using (Process sox = Process.Start(new ProcessStartInfo("sox", string.Format("-n -r 8000 -c 2 -e mu-law \"{0}\" synth 1 sine 500 sine 1100", Path.Combine(voice, "temp", name))) { UseShellExecute = false }))
-                sox.WaitForExit();
+            TranscriptionJobTests.Run("sox", string.Format("-n -r 8000 -c 2 -e mu-law \"{0}\" synth 1 sine 500 sine 1100", Path.Combine(voice, "temp", name)));
             File.Move(Path.Combine(voice, "temp", name), Path.Combine(voice, "temp", "download", name));
 
             JArray rows = new JArray();

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text;
@@ -52,10 +51,7 @@ namespace VRRS100.Tests
         [Fact]
         public void BuiltModelIsInstalledSelectedAndSupersedesTheOldOne()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = CtiJobTests.FreePort();
             _listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
             _listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
@@ -34,7 +33,7 @@ namespace VRRS100.Tests
             Directory.Delete(_dir, true);
         }
 
-        private static void Run(string file, string args)
+        internal static void Run(string file, string args)
         {
             using (Process ps = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false }))
             {
@@ -51,10 +50,7 @@ namespace VRRS100.Tests
 
             // RDService from its build output on a free port, with the stand-in model of the container the service names.
             Run("bash", string.Format("\"{0}\" Draviria", Path.Combine(root, "stubs", "decoder", "install-model.sh")));
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = CtiJobTests.FreePort();
             string dll = Path.Combine(root, "006_JpCoTellezaRDService", "bin", "Debug", "net10.0", "RDService.dll");
             _rdService = Process.Start(new ProcessStartInfo("dotnet", string.Format("\"{0}\" --urls http://127.0.0.1:{1}", dll, port)) { UseShellExecute = false, RedirectStandardOutput = true });
             _rdService.BeginOutputReadLine();
