@@ -212,8 +212,15 @@ namespace Jp.Co.Telleza.RDService.RDEngine.Buffer
 
                 if (CompletePattern.IsMatch(result))
                 {
-                    // Each "complete" result counts down one channel.
-                    RecognizeCompleteEvent.Signal();
+                    // Each "complete" result counts down one channel. Once the count is already
+                    // zero, further "complete" results are only kept in AsrResults.
+                    try
+                    {
+                        RecognizeCompleteEvent.Signal();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                    }
                 }
             }
         }
