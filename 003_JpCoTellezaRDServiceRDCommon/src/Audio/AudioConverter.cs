@@ -24,7 +24,7 @@ namespace Jp.Co.Telleza.RDService.RDCommon.Audio
                 .Concat(BitConverter.GetBytes((System.Int16)chNum))
                 .Concat(BitConverter.GetBytes((System.Int32)samplingRate))
                 .Concat(BitConverter.GetBytes((System.Int32)(samplingRate * chNum * bytePerSample)))
-                .Concat(BitConverter.GetBytes((System.Int16)bytePerSample))
+                .Concat(BitConverter.GetBytes((System.Int16)(chNum * bytePerSample)))
                 .Concat(BitConverter.GetBytes((System.Int16)(bytePerSample * 8)))
                 .Concat(Encoding.UTF8.GetBytes("data"))
                 .Concat(BitConverter.GetBytes(pcm.Length))
