@@ -5,6 +5,7 @@ using System.Data.SQLite;
 using System.IO;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using static VRRS100.VR_RS100;
 using VRRS100.Info;
 using VRRS100.Json;
@@ -605,7 +606,7 @@ namespace VRRS100.Logic.Database
                                                 data.Append("\"");
                                                 if (!reader.IsDBNull(i))
                                                 {
-                                                    data.Append(reader.GetValue(i).ToString().Replace("\\", "\\\\").Replace("\n", "\\n").Replace("'", "'").Replace("\"", "\\\"").Replace("\t", "　"));
+                                                    data.Append(Regex.Replace(reader.GetValue(i).ToString().Replace("\\", "\\\\").Replace("\n", "\\n").Replace("'", "'").Replace("\"", "\\\"").Replace("\t", "　"), "[\\u0000-\\u001f]", m => "\\u" + ((int)m.Value[0]).ToString("x4")));
                                                 }
                                                 data.Append("\"");
                                                 break;

@@ -570,7 +570,7 @@ namespace VRRS100.Logic.Database
                                                 if (!reader.IsDBNull(j))
                                                 {
                                                     // JSON作成時のリプレース。
-                                                    data.Append(reader.GetValue(j).ToString().Replace("\\", "\\\\").Replace("\n", "\\n").Replace("'", "\'").Replace("\"", "\\\"").Replace("\t", "　"));
+                                                    data.Append(Regex.Replace(reader.GetValue(j).ToString().Replace("\\", "\\\\").Replace("\n", "\\n").Replace("'", "\'").Replace("\"", "\\\"").Replace("\t", "　"), "[\\u0000-\\u001f]", m => "\\u" + ((int)m.Value[0]).ToString("x4")));
                                                 }
                                                 data.Append("\"");
                                                 break;
