@@ -307,6 +307,10 @@ namespace Jp.Co.Telleza.RDService.WebApi
                         job.ProcessEnd();
                     }
                     catch (OperationCanceledException) { continue; }
+                    catch (Exception e)
+                    {
+                        RDLogger.Error("An error occurred while Job processing: {0}", e.Message);
+                    }
                 }
             }
         }
