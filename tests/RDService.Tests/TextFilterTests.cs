@@ -64,6 +64,19 @@ namespace RDService.Tests
         }
 
         [Fact]
+        public void ReplaceString_ReplacesEachMatchOnceAndOnItsOwnWord()
+        {
+            using var config = new PluginFile("ReplaceStringConfig.json",
+                "[{\"Name\":\"r\",\"Source\":\"あ\",\"Destination\":\"ああ\",\"ReplacedPartOfSpeech\":\"original\",\"ReplacedConfidence\":\"original\",\"DeletedText\":\"\",\"DeletedPartOfSpeech\":\"original\",\"DeletedConfidence\":\"original\"}]");
+
+            var result = Parse(new ReplaceString().Apply(Result("final", ("あ", "ア", "感動詞"), ("い", "イ", "名詞"), ("あ", "ア", "感動詞"))));
+
+            Assert.Equal("ああいああ", result.Contexts[0].Text);
+            Assert.Equal("ああいああ", result.Contexts[0].NBest[0].Text);
+            Assert.Equal(new[] { "ああ", "い", "ああ" }, result.Contexts[0].NBest[0].Words.Select(w => w.Text));
+        }
+
+        [Fact]
         public void WordSpot_AddsTheSpottedKeywordsToTheContext()
         {
             using var keywords = new PluginFile("rdservice_tests_keywords.txt", "# pattern output tag\n^晴れ$ 晴天 weather\n");

@@ -63,15 +63,12 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin
                                 RDLogger.Debug("Matches match[" + j + "].Value:" + matches[j].Value + " Index:" + matches[j].Index + " Length:" + matches[j].Length);
                             }
                             Regex r1 = new Regex(conf.Source);
-                            // Each pass replaces only the leftmost remaining match, so one pass
-                            // per match found replaces them in turn: with Source "foo" and
-                            // Destination "bar", "foo foo" becomes "bar foo" and then "bar bar".
-                            for (var j = 0; j < matches.Count; j++)
-                            {
-                                RDLogger.Debug("Original response.Contexts[" + i + "].Text:" + response.Contexts[i].Text);
-                                response.Contexts[i].Text = r1.Replace(response.Contexts[i].Text, conf.Destination, 1);
-                                RDLogger.Debug("Replaced response.Contexts[" + i + "].Text:" + response.Contexts[i].Text);
-                            }
+                            // One left-to-right pass replaces every match found, so inserted text
+                            // is not searched again: with Source "foo" and Destination "bar",
+                            // "foo foo" becomes "bar bar".
+                            RDLogger.Debug("Original response.Contexts[" + i + "].Text:" + response.Contexts[i].Text);
+                            response.Contexts[i].Text = r1.Replace(response.Contexts[i].Text, conf.Destination, matches.Count);
+                            RDLogger.Debug("Replaced response.Contexts[" + i + "].Text:" + response.Contexts[i].Text);
                             // Alternatives are rewritten only when the rule matched the top text;
                             // an alternative that matches while the top text does not is left as
                             // is.
@@ -126,12 +123,15 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin
         /// <summary>
         /// Maps each match, located by character offset in text, onto the words whose Text values,
         /// counted in order, cover it. It returns the updated words and the rewritten text. Offsets
-        /// are built by summing the Text lengths of the counted words, so positions line up only
+        /// are built by summing the Text lengths of the preceding words, so positions line up only
         /// when text is those word texts placed side by side.
         /// </summary>
         private (List<AsrNBestWord> words, string text) ReplaceAsrNBestWords(List<AsrNBestWord> words, string text, MatchCollection matches, ReplaceConfig conf)
         {
             Regex r1 = new Regex(conf.Source);
+            // Net change in total word-text length made by earlier matches, so woffset stays in
+            // the coordinates of text.
+            int shift = 0;
             for (var i = 0; i < matches.Count; i++)
             {
                 // False until the first overlapping word of this match has taken the replacement;
@@ -140,8 +140,9 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin
                 // nBestlistにはtextとtokenを組み合わせてある単語リストwordsがあるので、置換を反映する処理が必要
                 // textでの置換をwords側に反映する
                 // ここではまだ該当するwordsを配列番号で特定していなくて、text上位置で参照している
-                int woffset = 0;
-                // wlen holds the previous counted word's length so woffset advances before the
+                int woffset = -shift;
+                int before = words.Sum(w => w.Text.Length);
+                // wlen holds the previous word's length so woffset advances before the
                 // overlap test. wpos is the word that received the replacement, and wmax bounds
                 // which later words merge into it.
                 int wlen = 0;
@@ -152,11 +153,13 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin
                     RDLogger.Debug("words[" + j + "] Text:" + words[j].Text + " Confidence:" + words[j].Confidence + " Pron:" + words[j].Pron);
                     // The exact string "0.0" turns the threshold off. Otherwise only words whose
                     // Confidence is at or below the parsed value are considered, and the rest are
-                    // skipped without advancing woffset.
+                    // skipped, though their length still advances woffset.
                     if (!conf.SourceConfidence.Equals("0.0"))
                     {
                         if (!(words[j].Confidence <= float.Parse(conf.SourceConfidence)))
                         {
+                            woffset += wlen;
+                            wlen = words[j].Text.Length;
                             continue;
                         }
                     }
@@ -222,7 +225,7 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin
                             // Unless DeletedText is "original", the word becomes DeletedText with
                             // any characters outside the match kept on either side, and its
                             // pronunciation is set to DeletedText too.
-                            words[j].Text = conf.DeletedText.Equals("original") ? String.Concat(preText, words[j].Text, postText) : String.Concat(preText, conf.DeletedText, postText);
+                            words[j].Text = conf.DeletedText.Equals("original") ? words[j].Text : String.Concat(preText, conf.DeletedText, postText);
                             words[j].Pron = conf.DeletedText.Equals("original") ? words[j].Pron : conf.DeletedText;
                             words[j].Pos = conf.DeletedPartOfSpeech.Equals("original") ? words[j].Pos : conf.DeletedPartOfSpeech;
                             words[j].Confidence = conf.DeletedConfidence.Equals("original") ? words[j].Confidence : double.Parse(conf.DeletedConfidence);
@@ -230,20 +233,18 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin
                         }
                     }
                 }
+                shift += words.Sum(w => w.Text.Length) - before;
             }
             // Runs after the word loop because the offsets in matches refer to the text before
             // replacement; rewriting text first would make the slice taken for the first
             // overlapping word read the wrong characters.
-            for (var i = 0; i < matches.Count; i++)
-            {
-                // 後段の日本語整形機能がNBest側のTextで文脈（前とか後ろとか）を見るので、
-                // words側に反映した置換をNBestのTextにも反映する
-                RDLogger.Debug("Original response.Contexts[i].NBest[k].Text:" + text);
-                // The same one-at-a-time scheme as for the context text: the leftmost match is
-                // replaced once per match found.
-                text = r1.Replace(text, conf.Destination, 1);
-                RDLogger.Debug("Replaced response.Contexts[i].NBest[k].Text:" + text);
-            }
+            // 後段の日本語整形機能がNBest側のTextで文脈（前とか後ろとか）を見るので、
+            // words側に反映した置換をNBestのTextにも反映する
+            RDLogger.Debug("Original response.Contexts[i].NBest[k].Text:" + text);
+            // The same single-pass scheme as for the context text: every match found is
+            // replaced in one left-to-right pass.
+            text = r1.Replace(text, conf.Destination, matches.Count);
+            RDLogger.Debug("Replaced response.Contexts[i].NBest[k].Text:" + text);
             return (words, text);
         }
     }
