@@ -116,6 +116,33 @@ namespace VRRS100.Tests
             Assert.Equal(csv, loaded.GetCsvDataWordReplace());
         }
 
+        [Fact]
+        public void UserCsvRoundTripKeepsEveryUser()
+        {
+            SettingSecurityUser User(string id) => new SettingSecurityUser
+            {
+                UserId = id, UserName = id, Password = new SettingPassword { Value = "secret" }, Protection = 1,
+                UserValidityPeriod = new SettingUserValidityPeriod(), PasswordExpirationDate = new SettingPasswordExpirationDate(),
+                RecPlayOperationAuthority = new SettingRecPlayOperationAuthority(), OtherOperationAuthority = new SettingOtherOperationAuthority(),
+                AllowUserPasswordChange = 1
+            };
+            InfoSetting loaded = LoadSettings(new SettingVRRS100
+            {
+                SecuritySettings = new SettingSecuritySettings { User = new[] { User("admin"), User("u1") } }
+            });
+            string csv = loaded.GetCsvDataUser();
+            // The same row again with password type 1 (plain text).
+            string plainRow = csv.Split(new[] { "\r\n" }, StringSplitOptions.None)[1].Replace("u1,u1,0,", "u2,u2,1,");
+            string error = null;
+
+            SettingSecuritySettings imported = loaded.CsvToDataUser(csv + plainRow + "\r\n", ref error);
+
+            Assert.Null(error);
+            Assert.Equal(new[] { "admin", "u1", "u2" }, Array.ConvertAll(imported.User, u => u.UserId));
+            Assert.Equal(1, imported.User[2].Protection);
+            Assert.Equal(1, imported.User[2].AllowUserPasswordChange);
+        }
+
         [Theory]
         [InlineData("0,太郎\r\n")]
         [InlineData("5,太郎,タロウ\r\n")]

@@ -615,8 +615,8 @@ namespace VRRS100.Info
             VRRS100.Json.SettingSecuritySettings resultData = null;
             List<VRRS100.Json.SettingSecurityUser> user = new List<VRRS100.Json.SettingSecurityUser>();
 
-            // errorMsg is set to null here and not assigned again in this method, so every stop
-            // returns the rows read so far rather than null.
+            // errorMsg is set to null here and is assigned only when a line stops the loop, in
+            // which case null is returned.
             errorMsg = null;
 
             // システム管理者 セット
@@ -636,11 +636,15 @@ namespace VRRS100.Info
                 // 空白行スキップ
                 if (lines[i].Length == 0) continue;
 
+                // ヘッダー行スキップ
+                if (lines[i] == CreateHeader(HEADRE_SECURITY_USER)) continue;
+
                 // Every row must have exactly as many columns as the export header. The first row
                 // that does not ends the loop, and rows after it are ignored.
                 items = lines[i].Split(','); columnNum = 0;
                 if (items.Length != HEADRE_SECURITY_USER.Length)
                 {
+                    errorMsg = string.Format(InfoSetting.CHECK_SETTING_CSV_ERROR, i + 1);
                     break;
                 }
 
@@ -652,10 +656,10 @@ namespace VRRS100.Info
 
                 temp.UserId = items[columnNum++];       // ユーザーID
                 temp.UserName = items[columnNum++];     // ユーザー名
-                // The third column must be 0 or 1. Any other value, such as the header text when
-                // the header line is present, ends the loop at that line.
+                // The third column must be 0 or 1. Any other value ends the loop at that line.
                 if ((!long.TryParse(items[columnNum++], out enumValue)) || (!Enum.IsDefined(typeof(TypePassword), enumValue)))
                 {
+                    errorMsg = string.Format(InfoSetting.CHECK_SETTING_CSV_DATA_ERROR, i + 1);
                     break;
                 }
                 temp.Password = new VRRS100.Json.SettingPassword();
@@ -664,6 +668,10 @@ namespace VRRS100.Info
                 if (enumValue == (long)TypePassword.Encryption)
                 {
                     temp.Password.Value = items[columnNum++];    // パスワード
+                }
+                else
+                {
+                    columnNum++;
                 }
 
                 // Whatever type the row gave, the stored password type is always Encryption.
@@ -711,8 +719,8 @@ namespace VRRS100.Info
                 user.Add(temp);
             }
 
-            // This is always true here (see the note on errorMsg above), so the result holds the
-            // admin entry plus every row read before any stop.
+            // This is true only when no line stopped the loop, so the result holds the admin
+            // entry plus every row read.
             if (errorMsg == null)
             {
                 resultData = new VRRS100.Json.SettingSecuritySettings();
