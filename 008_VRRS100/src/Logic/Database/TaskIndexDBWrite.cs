@@ -598,6 +598,8 @@ namespace VRRS100.Logic.Database
             // and return at once.
             if (_rqUpdateIndex.Status == InfoIndex.TypeUpdateIndexStatus.Request)
             {
+                bool transaction = false;
+
                 // A request without a payload completes immediately with Success and never opens
                 // the database.
                 if(_rqUpdateIndex.UpdateIndex == null)
@@ -617,6 +619,7 @@ namespace VRRS100.Logic.Database
                     {
                         // トランザクション開始
                         res = sqlite.BeginTransaction();
+                        transaction = res == SQLiteDB.TypeSqliteErrorCode.Success;
 
                         if (res == SQLiteDB.TypeSqliteErrorCode.Success)
                         {
@@ -657,11 +660,18 @@ namespace VRRS100.Logic.Database
                     }
 
                     // 接続終了
+                    transaction = false;
                     sqlite.ConnectionClose();
                 }
                 catch(Exception e)
                 {
                     Log.WriteLog(string.Format("データベースエラー。クライアント要求失敗。{0}",e.Message), Log.TypeNLog.Error);
+
+                    if (transaction)
+                    {
+                        sqlite.RollbackTransaction();
+                    }
+                    sqlite.ConnectionClose();
 
                     // Exceptions reach the client as ErrorException in Result rather than failing
                     // the worker pass.
