@@ -420,6 +420,15 @@ namespace VRRS100.Logic.Network
             catch (HttpListenerException ex)
             {
                 Log.WriteLog(string.Format("APIサーバー。受信停止または受信失敗。{0}", ex.Message), Log.TypeNLog.Info);
+                if (listener.IsListening)
+                {
+                    try
+                    {
+                        listener.BeginGetContext(RequestCallback, listener);
+                    }
+                    catch
+                    { }
+                }
                 return;
             }
             catch (ObjectDisposedException ex)
