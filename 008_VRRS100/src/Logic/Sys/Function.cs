@@ -1150,7 +1150,7 @@ namespace VRRS100.Logic.Sys
                 // The zip file is held exclusively for the whole run. The archive is written out
                 // when the ZipArchive is disposed at the end of its using block, which also closes
                 // ms.
-                using (FileStream ms = new FileStream(zipPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None))
+                using (FileStream ms = new FileStream(zipPath, FileMode.Create, FileAccess.ReadWrite, FileShare.None))
                 {
                     using (ZipArchive archive = new ZipArchive(ms, ZipArchiveMode.Create, false))
                     {
