@@ -143,6 +143,9 @@ namespace VRRS100.Logic.Sys
                         case TypeNotificationCode.TranscribeSuccessLocalDrive:
                         case TypeNotificationCode.TranscribeLocalDriveCapacityClear:
                         case TypeNotificationCode.WebSocketConnect:
+                        case TypeNotificationCode.MainStartDL:
+                        case TypeNotificationCode.DLModulePBXConnect:
+                        case TypeNotificationCode.DLModuleCloudStorageConnect:
                             // 원인 코드 생성
                             TypeNotificationCode trigger = (TypeNotificationCode)((uint)code - 1);
                             // 표시 리스트 삭제
