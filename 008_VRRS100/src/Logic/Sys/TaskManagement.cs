@@ -297,6 +297,7 @@ namespace VRRS100.Logic.Sys
 
                 Log.WriteLog(string.Format("タスク応答なし。{0}", TASK_NAME_TRM_MAIN), Log.TypeNLog.Error);
                 TaskDispose(ref _taskTranscribeMain, ref _cancelTranscribeMain);
+                _taskTimeout[TASK_INDEX_TRM_MAIN] = 0;
                 try
                 {
                     // 音声認識(メイン)タスク再起動
@@ -317,6 +318,7 @@ namespace VRRS100.Logic.Sys
 
                 Log.WriteLog(string.Format("タスク応答なし。{0}", TASK_NAME_TRM_SUB), Log.TypeNLog.Error);
                 TaskDispose(ref _taskTranscribeSub, ref _cancelTranscribeSub);
+                _taskTimeout[TASK_INDEX_TRM_SUB] = 0;
                 try
                 {
                     // 音声認識(サブ)タスク再起動
@@ -337,6 +339,7 @@ namespace VRRS100.Logic.Sys
 
                 Log.WriteLog(string.Format("タスク応答なし。{0}", TASK_NAME_DB), Log.TypeNLog.Error);
                 TaskDispose(ref _taskDatabase, ref _cancelDatabase);
+                _taskTimeout[TASK_INDEX_DB] = 0;
                 try
                 {
                     // データベースタスク再起動
@@ -357,6 +360,7 @@ namespace VRRS100.Logic.Sys
 
                 Log.WriteLog(string.Format("タスク応答なし。{0}", TASK_NAME_WEB_SOCKET), Log.TypeNLog.Error);
                 TaskDispose(ref _taskWebSocket, ref _cancelWebSocket);
+                _taskTimeout[TASK_INDEX_WEB_SOCKET] = 0;
                 try
                 {
                     // Webソケットタスク再起動
