@@ -189,7 +189,7 @@ namespace VRRS100.Logic.Transcribe
                     return words;
                 }
             }
-            return curWords.ToString();
+            return _tagger == null ? (words ?? string.Empty) : curWords.ToString();
         }
 
     }
