@@ -1647,7 +1647,7 @@ namespace VRRS100.Logic.Transcribe
                         if (sb.Length > 0)
                         {
                             word = _convert.CutPunctuation(sb.ToString());
-                            for (int j = 0; j < removeFiller.Length; j++)
+                            for (int j = 0; removeFiller != null && j < removeFiller.Length; j++)
                             {
                                 if (word == removeFiller[j])
                                 {
