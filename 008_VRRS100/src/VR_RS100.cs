@@ -1423,6 +1423,11 @@ namespace VRRS100
                             _task = new TaskManagement(password);
                             _apiServer = new RESTfulAPIServer(password);
                             _service = new ServiceManagement();
+                            _fileServer = new FileServer();
+                            if (_fileServer.CreateFileWatcher() == false)
+                            {
+                                _notificationData.WriteNotification(Notification.TypeNotificationCode.MainFileServerEventFailed);
+                            }
                             // Version data and Version.txt are refreshed before the state returns
                             // to Initialize.
                             GetVersionInfo(password, true);
@@ -1467,11 +1472,20 @@ namespace VRRS100
         /// </summary>
         private void OnTimedEventSub(object source, System.Timers.ElapsedEventArgs e)
         {
-            this.CheckLocalDrive();     //自動テキスト保存 ローカルドライブ
-            this.CheckShareDrive();     //自動テキスト保存 ネットワークドライブ
-            this.TextSavingDir();       //自動テキスト保存 一時ファイルコピー
-
-            _timerSub!.Enabled = true;
+            try
+            {
+                this.CheckLocalDrive();     //自動テキスト保存 ローカルドライブ
+                this.CheckShareDrive();     //自動テキスト保存 ネットワークドライブ
+                this.TextSavingDir();       //自動テキスト保存 一時ファイルコピー
+            }
+            catch (Exception ex)
+            {
+                Log.WriteLog(string.Format(@"自動テキスト保存。一時ファイル操作失敗。{0}", ex.Message), Log.TypeNLog.Warn);
+            }
+            finally
+            {
+                _timerSub!.Enabled = true;
+            }
         }
 
         /// <summary>
