@@ -141,8 +141,15 @@ class ExtRunner
                 if (CurrentPs != null)
                 {
                     // コールバックのハンドリングを停止
-                    CurrentPs.CancelErrorRead();
-                    CurrentPs.CancelOutputRead();
+                    try
+                    {
+                        CurrentPs.CancelErrorRead();
+                        CurrentPs.CancelOutputRead();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // The asynchronous reads were never started, so there is nothing to cancel.
+                    }
                 }
             }
         }
