@@ -138,7 +138,9 @@ namespace BuildLMService.Tests
         {
             PlaceModel(CustomDir, "custom1");
             File.WriteAllText(Path.Join(CustomDir, "custom1.status"), "100");
+            File.WriteAllText(Path.Join(CustomDir, "failed1.status"), "-1");
             Assert.Equal(HttpStatusCode.OK, (await Client.DeleteAsync($"{Root}/{Container}/custom1")).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await Client.DeleteAsync($"{Root}/{Container}/failed1")).StatusCode);
             Assert.Empty(Directory.EnumerateFileSystemEntries(CustomDir));
             Assert.Equal(HttpStatusCode.Forbidden, (await Client.DeleteAsync($"{Root}/{Container}/base1")).StatusCode);
         }

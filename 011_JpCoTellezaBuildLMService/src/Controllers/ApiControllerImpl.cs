@@ -143,7 +143,10 @@ namespace Jp.Co.Telleza.BuildLMService.Controllers
             // モデルディレクトリ
             LMServiceLogger.Debug($"Delete(Delete {targetDir})");
             LMServiceLogger.Debug($"Delete(run delete {targetDir})");
-            Directory.Delete(targetDir, true);
+            if (Directory.Exists(targetDir))
+            {
+                Directory.Delete(targetDir, true);
+            }
             LMServiceLogger.Debug($"Delete(done delete {targetDir})");
 
             // jsonファイル
