@@ -22,6 +22,12 @@ namespace Jp.Co.Telleza.BuildLMService.Controllers
             {
                 LMServiceLogger.Info(String.Format("Get(available, containerName = {0}) Enter.", containerName));
 
+                if (!IsPlainName(containerName))
+                {
+                    LMServiceLogger.Error(String.Format("Invalid container name. [containerName = {0}]", containerName));
+                    return StatusCode(400);
+                }
+
                 return Impl.GetAvailableModelList(containerName);
             }
             catch (Exception ex)
@@ -42,6 +48,12 @@ namespace Jp.Co.Telleza.BuildLMService.Controllers
         public ActionResult<IEnumerable<AvailableModel>> GetInstalledModel(string containerName)
         {
             LMServiceLogger.Info(String.Format("Get(installed, containerName = {0}) Enter.", containerName));
+            if (!IsPlainName(containerName))
+            {
+                LMServiceLogger.Error(String.Format("Invalid container name. [containerName = {0}]", containerName));
+                LMServiceLogger.Info(String.Format("Get(installed, containerName = {0}) Exit.", containerName));
+                return StatusCode(400);
+            }
             var models = Impl.GetModelList(LMPath.InstallModelDir(containerName));
             LMServiceLogger.Info(String.Format("Get(installed, containerName = {0}) Exit.", containerName));
             return models;
@@ -52,6 +64,12 @@ namespace Jp.Co.Telleza.BuildLMService.Controllers
         public ActionResult<ModelStatus> GetModelStatus(string containerName, string modelName)
         {
             LMServiceLogger.Info(String.Format("Get(modelName = {0}) Enter.", modelName));
+            if (!IsPlainName(containerName) || !IsPlainName(modelName))
+            {
+                LMServiceLogger.Error(String.Format("Invalid name. [container = {0}, model = {1}]", containerName, modelName));
+                LMServiceLogger.Info(String.Format("Get(modelName = {0}) Exit.", modelName));
+                return StatusCode(400);
+            }
             var status = Impl.GetModelStatus(LMPath.BaseLMDir, modelName);
             if (!status.Available)
             {
