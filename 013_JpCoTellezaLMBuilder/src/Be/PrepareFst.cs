@@ -659,8 +659,8 @@ public class PrepareFst : StepBuilder
             // binary result.
             Runner.Run(Path.Join("fstcompile.exe"), new[]
             {
-                "--isymbols=" + InPhonesPath,
-                "--osymbols=" + InWordsPath,
+                "--isymbols=" + FileUtil.EnclosePathStr(InPhonesPath),
+                "--osymbols=" + FileUtil.EnclosePathStr(InWordsPath),
                 "--keep_isymbols=false",
                 "--keep_osymbols=false",
                 "-",
@@ -723,7 +723,7 @@ public class PrepareFst : StepBuilder
             Runner.Run(Path.Join("arpa2fst.exe"), new[]
             {
                 "--disambig-symbol=#0",
-                "--read-symbol-table=" + InWordsPath,
+                "--read-symbol-table=" + FileUtil.EnclosePathStr(InWordsPath),
                 FileUtil.EnclosePathStr(InLmNgramPath),
                 FileUtil.EnclosePathStr(OutputPath),
             }).Wait();
