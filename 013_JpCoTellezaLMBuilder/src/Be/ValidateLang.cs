@@ -1240,10 +1240,14 @@ public class ValidateLang : IStepFunc {
 
   /// <summary>
   /// Composes G.fst and L_disambig.fst with fsttablecompose, determinizes the result and reads
-  /// fstinfo's combined stdout and stderr. Unlike CheckGFst, it makes no existence test first, so a
-  /// missing G.fst ends in the error path. The temporary files are removed either way.
+  /// fstinfo's combined stdout and stderr. Like CheckGFst, it is skipped when G.fst does not
+  /// exist. The temporary files are removed either way.
   /// </summary>
   private void CheckDeterminizability() {
+    if (!File.Exists(Path.Join(LangDir, "G.fst"))) {
+      return;
+    }
+
     BuildLMLogger.Info("--> Testing determinizability of L_disambig . G");
     var extRunner = new ExtRunner();
 
