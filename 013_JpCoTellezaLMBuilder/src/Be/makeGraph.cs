@@ -192,8 +192,8 @@ public class MakeGraph : StepBuilder
                 new string[] {
                     "--context-size=" + contextLength.ToString(),
                     "--central-position=" + centralPosition.ToString(),
-                    "--read-disambig-syms=" + InDisambigPath,
-                    "--write-disambig-syms=" + OutLabelPath + "_tmp",
+                    "--read-disambig-syms=" + FileUtil.EnclosePathStr(InDisambigPath),
+                    "--write-disambig-syms=" + FileUtil.EnclosePathStr(OutLabelPath + "_tmp"),
                     FileUtil.EnclosePathStr(OutLabelPath),
                     FileUtil.EnclosePathStr(InFstPath),
                     FileUtil.EnclosePathStr(composedFstPath)
@@ -280,7 +280,7 @@ public class MakeGraph : StepBuilder
             Runner.Run(
                 Path.Join("make-h-transducer.exe"),
                 new string[] {
-                    "--disambig-syms-out=" + OutTidPath,
+                    "--disambig-syms-out=" + FileUtil.EnclosePathStr(OutTidPath),
                     $"--transition-scale={TSCALE}",
                     FileUtil.EnclosePathStr(InILabelPath),
                     FileUtil.EnclosePathStr(InTreePath),
