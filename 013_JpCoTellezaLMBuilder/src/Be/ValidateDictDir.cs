@@ -9,6 +9,7 @@
 using Jp.Co.Telleza.LMBuilder.Util;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -387,7 +388,7 @@ namespace Jp.Co.Telleza.LMBuilder.Be
                     {
                         // Each probability must parse and lie in (0, 1]. For example, 0.5 and 1
                         // pass, while 0 and 1.2 fail.
-                        if (!double.TryParse(token, out double tokenDouble) || !(0 < tokenDouble) || !(tokenDouble <= 1.0))
+                        if (!double.TryParse(token, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double tokenDouble) || !(0 < tokenDouble) || !(tokenDouble <= 1.0))
                         {
                             SetError($"--> ERROR: bad pron-prob in lexicon-line'{line}', in {path}");
                             wordIsOk = false;
@@ -459,7 +460,7 @@ namespace Jp.Co.Telleza.LMBuilder.Be
                             {
                                 // Sentence-start and overall entries are probabilities and must
                                 // lie in (0, 1].
-                                if (!double.TryParse(pA[1], out double pADouble) || !(0 < pADouble) || !(pADouble <= 1.0))
+                                if (!double.TryParse(pA[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double pADouble) || !(0 < pADouble) || !(pADouble <= 1.0))
                                 {
                                     SetError($"--> ERROR: bad probability in {path} \"{line}\"");
                                 }
@@ -470,7 +471,7 @@ namespace Jp.Co.Telleza.LMBuilder.Be
                             {
                                 // Sentence-end correction terms only need to be positive. For
                                 // example, 2.5 is accepted, while 0 and -1 are rejected.
-                                if (!double.TryParse(pA[1], out double pADouble) || pADouble <= 0)
+                                if (!double.TryParse(pA[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double pADouble) || pADouble <= 0)
                                 {
                                     SetError($"--> ERROR: bad correction term in {path} \"{line}\"");
                                 }

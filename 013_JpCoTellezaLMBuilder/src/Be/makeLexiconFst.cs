@@ -7,6 +7,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Jp.Co.Telleza.LMBuilder.Util;
@@ -54,14 +55,14 @@ public class MakeLexiconFst
     {
         List<string> linesFst = new List<string>();
 
-        linesFst.Add($"{(int)State.START}\t{(int)State.LOOP}\t<eps>\t<eps>\t{noSilCost}");
+        linesFst.Add(FormattableString.Invariant($"{(int)State.START}\t{(int)State.LOOP}\t<eps>\t<eps>\t{noSilCost}"));
 
         int _nextState;
         // Without silDisambig, silence leads straight back to the loop and state 3 is left free
         // for words.
         if (string.IsNullOrEmpty(silDisambig))
         {
-            linesFst.Add($"{(int)State.START}\t{(int)State.LOOP}\t{silPhone}\t<eps>\t{silCost}");
+            linesFst.Add(FormattableString.Invariant($"{(int)State.START}\t{(int)State.LOOP}\t{silPhone}\t<eps>\t{silCost}"));
             linesFst.Add($"{(int)State.SIL}\t{(int)State.LOOP}\t{silPhone}\t<eps>");
             _nextState = (int)State.DISAMBIG;
         }
@@ -69,7 +70,7 @@ public class MakeLexiconFst
         {
             // With silDisambig, silence passes through state 3, which emits the disambiguation
             // symbol before returning to the loop.
-            linesFst.Add($"{(int)State.START}\t{(int)State.DISAMBIG}\t{silPhone}\t<eps>\t{silCost}");
+            linesFst.Add(FormattableString.Invariant($"{(int)State.START}\t{(int)State.DISAMBIG}\t{silPhone}\t<eps>\t{silCost}"));
             linesFst.Add($"{(int)State.SIL}\t{(int)State.DISAMBIG}\t{silPhone}\t<eps>");
             linesFst.Add($"{(int)State.DISAMBIG}\t{(int)State.LOOP}\t{silDisambig}\t<eps>");
             _nextState = (int)State.DISAMBIG + 1;
@@ -88,11 +89,11 @@ public class MakeLexiconFst
         string[] phones = line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
         string head = phones[0];
         // A probability of 1 gives cost 0, so no weight column is written on the first arc.
-        double headCost = -Math.Log(double.Parse(phones[1]));
+        double headCost = -Math.Log(double.Parse(phones[1], CultureInfo.InvariantCulture));
         string appendix = string.Empty;
         if (headCost != 0)
         {
-            appendix = $"\t{headCost}";
+            appendix = FormattableString.Invariant($"\t{headCost}");
         }
         int fromState = (int)State.LOOP;
         phones = phones.Skip(2).ToArray();
@@ -118,8 +119,8 @@ public class MakeLexiconFst
                 // then 5→1 and 5→2 on t, each costing 0.693, and returns 6.
                 var cost = noSilCost + headCost;
                 var costSil = silCost + headCost;
-                linesFst.Add($"{fromState}\t{(int)State.LOOP}\t{phone}\t{head}\t{cost}");
-                linesFst.Add($"{fromState}\t{(int)State.SIL}\t{phone}\t{head}\t{costSil}");
+                linesFst.Add(FormattableString.Invariant($"{fromState}\t{(int)State.LOOP}\t{phone}\t{head}\t{cost}"));
+                linesFst.Add(FormattableString.Invariant($"{fromState}\t{(int)State.SIL}\t{phone}\t{head}\t{costSil}"));
             }
             else
             {

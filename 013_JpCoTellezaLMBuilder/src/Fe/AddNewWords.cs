@@ -11,6 +11,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -534,10 +535,10 @@ public class AddNewWords
             // final "_" suffix is swapped for the surface, giving "S+R+c_S"; a third part without
             // an underscore is left unchanged.
             newWords = Regex.Replace(newWords, "_[^_]+$", $"_{token[2]}");
-            // Parsed with the current culture and not range-checked here; a non-numeric weight
+            // Parsed with the invariant culture and not range-checked here; a non-numeric weight
             // throws FormatException and ends the run, while non-positive weights are rejected
             // only when ReplaceNgramEntry uses them.
-            var p = double.Parse(token[1]);
+            var p = double.Parse(token[1], CultureInfo.InvariantCulture);
             if (!setAddT.Contains(token[0]))
             {
                 // Both lists are created together so that their indexes stay aligned for the key.
@@ -658,12 +659,21 @@ public class AddNewWords
     // ===== Admin Update END =====
     private List<string> ReplaceNgramEntry(string ngramEntry, int nGram)
     {
+        return ReplaceNgramEntry(ngramEntry, nGram, 0);
+    }
+
+    /// <summary>
+    /// Replace ngram entry, trying only the target keys from startIndex on
+    /// </summary>
+    private List<string> ReplaceNgramEntry(string ngramEntry, int nGram, int startIndex)
+    {
         // Collects every variant of one ARPA line: for each target key found in it, one line per
         // domain word with the key replaced, each followed by the variants that recursion produces
         // for the keys it still holds.
         List<string> newEntries = [];
-        foreach (var newKana in targetList)
+        for (var k = startIndex; k < targetList.Count; k++)
         {
+            var newKana = targetList[k];
             // A plain substring test, so a key also matches inside a longer word.
             if (!ngramEntry.Contains(newKana))
             {
@@ -694,7 +704,7 @@ public class AddNewWords
                     continue;
                 }
 
-                var log10PValue = double.Parse(log10P.Groups[1].Value);
+                var log10PValue = double.Parse(log10P.Groups[1].Value, CultureInfo.InvariantCulture);
                 // Only unigrams, and higher-order entries that end in the key, get the weight;
                 // other higher-order variants keep the original probability.
                 if (1 == nGram || isWordEnding)
@@ -717,7 +727,7 @@ public class AddNewWords
                 }
 
                 // ===== Admin Update START =====
-                newEntry = $"{Math.Round(log10PValue, 6)}\t{newEntry.Replace(log10P.Groups[0].Value, "")}";
+                newEntry = $"{Math.Round(log10PValue, 6).ToString(CultureInfo.InvariantCulture)}\t{newEntry.Replace(log10P.Groups[0].Value, "")}";
                 // ===== Admin Update END =====
 
                 if (!newEntry.Contains(newKana))
@@ -728,10 +738,10 @@ public class AddNewWords
                     // Only variants free of the key are kept, which also stops the recursion,
                     // since a variant that still held the key would be expanded again without end.
                     newEntries.Add(newEntry);
-                    // Recursion expands any other keys left in the new line at the same order, so
+                    // Recursion expands any later keys left in the new line at the same order, so
                     // an entry holding two keys yields their combinations; for unigrams the weight
                     // is added again at each level.
-                    newEntries.AddRange(ReplaceNgramEntry(newEntry, nGram));
+                    newEntries.AddRange(ReplaceNgramEntry(newEntry, nGram, k + 1));
                 }
                 else
                 {
@@ -793,7 +803,7 @@ public class AddNewWords
     {
         // Rules run in list order, each as a regex over the whole string, so earlier rules decide
         // what later ones see.
-        var result = kana;
+        var result = kana.ToUpperInvariant();
         foreach (var rule in KanaToIpaRules)
         {
             // Example: "かー" becomes " k aー" under the "か" rule and " k a:" under the later "ー"
