@@ -69,9 +69,10 @@ public class RuleTests
     {
         var output = Path.GetTempFileName();
 
-        Vocab2Ipa.Execute(Write("東京+トーキョー+名詞-固有名詞-地域-一般_東京\n"), Write("東京 ひがしきょう\n"), output);
+        Vocab2Ipa.Execute(Write("東京+トーキョー+名詞-固有名詞-地域-一般_東京\n"), Write("東京 ひがしきょう\n東京 pc\n"), output);
 
-        Assert.Equal(new[] { "東京+トーキョー+名詞-固有名詞-地域-一般_東京  t o: ky o:", "東京+トーキョー+名詞-固有名詞-地域-一般_東京  h i g a sh i ky o u" },
+        Assert.Equal(new[] { "東京+トーキョー+名詞-固有名詞-地域-一般_東京  t o: ky o:", "東京+トーキョー+名詞-固有名詞-地域-一般_東京  h i g a sh i ky o u",
+                "東京+トーキョー+名詞-固有名詞-地域-一般_東京  p i: sh i:" },
             File.ReadAllLines(output));
     }
 
