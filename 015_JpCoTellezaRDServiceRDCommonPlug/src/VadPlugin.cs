@@ -233,6 +233,7 @@ namespace Jp.Co.Telleza.RDService.RDCommon.Plugin.Vad
                 Array.Copy(PendingBytes, paddingFrame, PendingBytes.Length);
                 VadFrame frame = Vad.Execute(paddingFrame);
                 AddVoiceSection(tag, frame, notifyVoice);
+                PendingBytes = Enumerable.Empty<byte>().ToArray();
             }
             VadFrame frame2;
             // Releases every frame still held in the delay line, oldest first, with the voice

@@ -38,6 +38,18 @@ namespace RDService.Tests
         }
 
         [Fact]
+        public void Detect_StartsTheNextStreamWithoutTheLastStreamsPartialFrame()
+        {
+            // 1 s of 440 Hz tone and 100 samples more, so each stream ends inside a frame.
+            var samples = Enumerable.Range(0, 16100).Select(i => (short)(5000 * Math.Sin(2 * Math.PI * 440 * i / 16000))).ToArray();
+            var vad = new VadPlugin();
+
+            var first = Detect(vad, samples).SelectMany(x => x).ToArray();
+
+            Assert.Equal(first, Detect(vad, samples).SelectMany(x => x).ToArray());
+        }
+
+        [Fact]
         public void Detect_SendsOneEmptySampleWhenThereIsNoVoice()
         {
             var sections = Detect(new VadPlugin(), new short[48000]);
