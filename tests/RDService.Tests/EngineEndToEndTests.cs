@@ -82,7 +82,7 @@ namespace RDService.Tests
             listener.Stop();
             Url = $"127.0.0.1:{port}/RubyDictationService/";
 
-            var dll = Path.Join(TestAudio.RepoRoot, "006_JpCoTellezaRDService/bin/Debug/net10.0/RDService.dll");
+            var dll = Path.Join(TestAudio.RepoRoot, "Jp.Co.Telleza.RDService/bin/Debug/net10.0/RDService.dll");
             Service = Process.Start(new ProcessStartInfo("dotnet", new[] { dll, "--urls", $"http://127.0.0.1:{port}" }) { RedirectStandardOutput = true });
             using var http = new HttpClient();
             for (int i = 0; i < 150; i++)

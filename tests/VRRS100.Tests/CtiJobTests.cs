@@ -60,7 +60,7 @@ namespace VRRS100.Tests
             while (!File.Exists(Path.Combine(root, "SpeechFamily.sln"))) root = Path.GetDirectoryName(root);
             string app = Path.Combine(_dir, "app");
             Directory.CreateDirectory(app);
-            foreach (string file in Directory.GetFiles(Path.Combine(root, "008_VRRS100", "bin", "Debug", "net48")))
+            foreach (string file in Directory.GetFiles(Path.Combine(root, "VRRS100", "bin", "Debug", "net48")))
                 File.Copy(file, Path.Combine(app, Path.GetFileName(file)));
             string voice = Path.Combine(_dir, "voice");
             string api = string.Format("http://127.0.0.1:{0}/", FreePort()), cti = string.Format("http://127.0.0.1:{0}/", FreePort());

@@ -56,7 +56,7 @@ namespace VRRS100.Tests
             _listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
 
-            string build = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "008_VRRS100", "bin", "Debug", "net48");
+            string build = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "VRRS100", "bin", "Debug", "net48");
             Directory.CreateDirectory(Path.Combine(_dir, "Setting"));
             File.Copy(Path.Combine(build, SQLiteDB.DATABASE_FILE_SETTING), Path.Combine(_dir, "Setting", SQLiteDB.DATABASE_FILE_SETTING));
             InfoConfig config = (InfoConfig)FormatterServices.GetUninitializedObject(typeof(InfoConfig));

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace VRRS100.Tests
 {
-    /// <summary>The master databases the build writes beside VR-RS100-Server.exe (from 008_VRRS100/Database/*.sql), as InitProcess checks and reads them.</summary>
+    /// <summary>The master databases the build writes beside VR-RS100-Server.exe (from VRRS100/Database/*.sql), as InitProcess checks and reads them.</summary>
     public class MasterDatabaseTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "vrrs100-db-" + Guid.NewGuid().ToString("N"));
@@ -25,7 +25,7 @@ namespace VRRS100.Tests
         public void ShippedDatabasesPassVersionCheckAndSettingsRead()
         {
             // The service's voice folder, holding copies of the build's master databases as MasterDatabaseCopy places them.
-            string build = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "008_VRRS100", "bin", "Debug", "net48");
+            string build = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "VRRS100", "bin", "Debug", "net48");
             Directory.CreateDirectory(Path.Combine(_dir, "Setting"));
             Directory.CreateDirectory(Path.Combine(_dir, "VoiceToc"));
             File.Copy(Path.Combine(build, SQLiteDB.DATABASE_FILE_SETTING), Path.Combine(_dir, "Setting", SQLiteDB.DATABASE_FILE_SETTING));

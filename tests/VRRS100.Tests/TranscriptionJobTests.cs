@@ -51,7 +51,7 @@ namespace VRRS100.Tests
             // RDService from its build output on a free port, with the stand-in model of the container the service names.
             Run("bash", string.Format("\"{0}\" Draviria", Path.Combine(root, "stubs", "decoder", "install-model.sh")));
             int port = CtiJobTests.FreePort();
-            string dll = Path.Combine(root, "006_JpCoTellezaRDService", "bin", "Debug", "net10.0", "RDService.dll");
+            string dll = Path.Combine(root, "Jp.Co.Telleza.RDService", "bin", "Debug", "net10.0", "RDService.dll");
             _rdService = Process.Start(new ProcessStartInfo("dotnet", string.Format("\"{0}\" --urls http://127.0.0.1:{1}", dll, port)) { UseShellExecute = false, RedirectStandardOutput = true });
             _rdService.BeginOutputReadLine();
             for (int i = 0; ; i++)
@@ -62,7 +62,7 @@ namespace VRRS100.Tests
 
             // The voice folder as InitProcess leaves it, and a stereo mu-law recording named as the devices name it:
             // 500 Hz on channel 0 and 1100 Hz on channel 1 are the stand-in model's 天気 and 田中.
-            string build = Path.Combine(root, "008_VRRS100", "bin", "Debug", "net48");
+            string build = Path.Combine(root, "VRRS100", "bin", "Debug", "net48");
             Directory.CreateDirectory(Path.Combine(_dir, "Setting"));
             Directory.CreateDirectory(Path.Combine(_dir, "VoiceToc"));
             Directory.CreateDirectory(Path.Combine(_dir, "temp", "download"));
