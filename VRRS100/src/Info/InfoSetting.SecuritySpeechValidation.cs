@@ -41,7 +41,7 @@ namespace VRRS100.Info
             if (settings.User != null)
             {
                 int userNo;
-                List<int> cno = new List<int>();
+                List<int> userIds = new List<int>();
                 // Holds the IDs of users already processed, so that each later user can be checked
                 // against them for duplicates.
                 List<string> userId = new List<string>();
@@ -51,7 +51,7 @@ namespace VRRS100.Info
                     // The user ID goes through three checks that share strMessage: CheckSettingStr
                     // with limit 20, CheckSettingStr with the user-ID pattern, then
                     // CheckSettingHankaku.
-                    CheckSettingStr(SETTING_DATA_SECURITY_USER_ID_NAME, 20, false, null, settings.User[i].UserId, ref strMessage);
+                    CheckSettingStr(SETTING_DATA_SECURITY_USER_ID_NAME, SETTING_DATA_SECURITY_USER_ID_MAX_LEN, false, null, settings.User[i].UserId, ref strMessage);
                     CheckSettingStr(SETTING_DATA_SECURITY_USER_ID_NAME, CHECK_PATTERN_USER_ID, CHECK_PATTERN_TEXT_USER_ID, settings.User[i].UserId, ref strMessage);
                     CheckSettingHankaku(SETTING_DATA_SECURITY_USER_ID_NAME, settings.User[i].UserId, null, 0, ref strMessage);
 
@@ -68,7 +68,7 @@ namespace VRRS100.Info
                             break;
                         }
                     }
-                    CheckSettingStr(SETTING_DATA_SECURITY_USER_NAME_NAME, 20, true, RESTRICTION_STR_NORMAL, settings.User[i].UserName, ref strMessage);
+                    CheckSettingStr(SETTING_DATA_SECURITY_USER_NAME_NAME, SETTING_DATA_SECURITY_USER_NAME_MAX_LEN, true, RESTRICTION_STR_NORMAL, settings.User[i].UserName, ref strMessage);
                     // A user without a Password object skips the plain-text flag check instead of
                     // failing.
                     if (strMessage == null && settings.User[i].Password != null)
@@ -158,8 +158,7 @@ namespace VRRS100.Info
                     CheckSettingEnabled(SETTING_DATA_SECURITY_PASSWORD_CHANGE_NEXT_LOGIN_NAME, settings.User[i].PasswordChangeNextLogin, ref strMessage);
                     CheckSettingEnabled(SETTING_DATA_SECURITY_ALLOW_USER_PASSWORD_CHANGE_NAME, settings.User[i].AllowUserPasswordChange, ref strMessage);
 
-                    _ = settings.User[i].Id;
-                    cno.Add((int)settings.User[i].Id);
+                    userIds.Add((int)settings.User[i].Id);
                     // The ID is recorded even when this user failed. In that case the loop breaks
                     // right after, so the list is consulted for a later user only when every
                     // earlier user passed.
@@ -193,7 +192,7 @@ namespace VRRS100.Info
                             // SessionTimeOut must lie between 1 and
                             // SETTING_DATA_SECURITY_LOGIN_SESSION_TIME_OUT_MAX. The range message
                             // gets a second line stating the allowed span as 1 minute to 99 days.
-                            if (settings.LoginSetting.SessionTimeOut < 1 || settings.LoginSetting.SessionTimeOut > SETTING_DATA_SECURITY_LOGIN_SESSION_TIME_OUT_MAX)
+                            if (settings.LoginSetting.SessionTimeOut < SETTING_DATA_SECURITY_LOGIN_SESSION_TIME_OUT_MIN || settings.LoginSetting.SessionTimeOut > SETTING_DATA_SECURITY_LOGIN_SESSION_TIME_OUT_MAX)
                             {
                                 strMessage = string.Format("{0}\r\n1分以上 かつ 99日以内で設定してください。",
                                     string.Format(CHECK_SETTING_NUM_RANGE_ERROR, SETTING_DATA_SECURITY_LOGIN_SESSION_TIME_OUT_NAME));
@@ -275,13 +274,13 @@ namespace VRRS100.Info
             {
                 strMessage = CHECK_SETTING_SPEECH_RECOGNITION_DATA_ERROR;
             }
-            if (strMessage == null && specific.NgWord.Length > 100)
+            if (strMessage == null && specific.NgWord.Length > MAX_SPECIFIC_WORD)
             {
-                strMessage = string.Format(CHECK_SETTING_MAX_ERROR, SETTING_DATA_SPECIFIC_WORD_NG_NAME, ITEM_WORD_COUNT, 100);
+                strMessage = string.Format(CHECK_SETTING_MAX_ERROR, SETTING_DATA_SPECIFIC_WORD_NG_NAME, ITEM_WORD_COUNT, MAX_SPECIFIC_WORD);
             }
-            if (strMessage == null && specific.RequiredWord.Length > 100)
+            if (strMessage == null && specific.RequiredWord.Length > MAX_SPECIFIC_WORD)
             {
-                strMessage = string.Format(CHECK_SETTING_MAX_ERROR, SETTING_DATA_SPECIFIC_WORD_REQUIRED_NAME, ITEM_WORD_COUNT, 100);
+                strMessage = string.Format(CHECK_SETTING_MAX_ERROR, SETTING_DATA_SPECIFIC_WORD_REQUIRED_NAME, ITEM_WORD_COUNT, MAX_SPECIFIC_WORD);
             }
 
             if (strMessage == null)
@@ -325,7 +324,7 @@ namespace VRRS100.Info
 
             for (int i = 0; i < wordItem.Length; i++)
             {
-                CheckSettingStr(name, 20, false, RESTRICTION_STR_WORD, wordItem[i], ref strMessage);
+                CheckSettingStr(name, SETTING_DATA_SPECIFIC_WORD_MAX_LEN, false, RESTRICTION_STR_WORD, wordItem[i], ref strMessage);
                 if (strMessage == null)
                 {
                     // The duplicate search runs only when the word passed its own check. The
@@ -366,9 +365,9 @@ namespace VRRS100.Info
                 strMessage = CHECK_SETTING_SPEECH_RECOGNITION_DATA_ERROR;
             }
             if (strMessage == null && dictionary.FirstName.Length + dictionary.LastName.Length
-                + dictionary.PlaceName.Length + dictionary.ProductName.Length + dictionary.CorporateName.Length > 1000)
+                + dictionary.PlaceName.Length + dictionary.ProductName.Length + dictionary.CorporateName.Length > MAX_DICTIONARY)
             {
-                strMessage = string.Format(CHECK_SETTING_MAX_ERROR, SETTING_DATA_DICTIONARY_NAME, ITEM_WORD_COUNT, 1000);
+                strMessage = string.Format(CHECK_SETTING_MAX_ERROR, SETTING_DATA_DICTIONARY_NAME, ITEM_WORD_COUNT, MAX_DICTIONARY);
             }
             if (strMessage == null)
             {
@@ -419,7 +418,7 @@ namespace VRRS100.Info
                     num = i + 1;
                 }
 
-                CheckSettingStr(name, 20, false, RESTRICTION_STR_WORD, dictionaryItem[i].Word, ref strMessage);
+                CheckSettingStr(name, SETTING_DATA_DICTIONARY_WORD_MAX_LEN, false, RESTRICTION_STR_WORD, dictionaryItem[i].Word, ref strMessage);
                 CheckSettingZenkaku(name, dictionaryItem[i].Word, ITEM_WORD, num, ref strMessage);
                 CheckSettingZenkakuSign(name, dictionaryItem[i].Word, ITEM_WORD, num, RESTRICTION_STR_ZENKAKU_SIGN, ref strMessage);
                 if (strMessage == null)
@@ -446,7 +445,7 @@ namespace VRRS100.Info
                 words.Add(type + "," + dictionaryItem[i].Word + "," + dictionaryItem[i].Reading);
                 csvIndex.Add(num);
 
-                CheckSettingStr(name, 20, false, RESTRICTION_STR_WORD, dictionaryItem[i].Reading, ref strMessage);
+                CheckSettingStr(name, SETTING_DATA_DICTIONARY_READING_MAX_LEN, false, RESTRICTION_STR_WORD, dictionaryItem[i].Reading, ref strMessage);
                 // Every Reading character must fall between 12449 and 12543 (U+30A1 to U+30FF, in
                 // the Unicode katakana block). The first character outside this range sets the
                 // kana error. An empty Reading passes this loop.
@@ -547,20 +546,20 @@ namespace VRRS100.Info
                 strMessage = CHECK_SETTING_SPEECH_RECOGNITION_DATA_ERROR;
             }
             // A null array gets the generic data error. The array may hold at most 1000 entries.
-            if (strMessage == null && wordReplace.Length > 1000)
+            if (strMessage == null && wordReplace.Length > MAX_WORD_REPLACE_DATA)
             {
-                strMessage = string.Format(CHECK_SETTING_MAX_ERROR, SETTING_DATA_WORD_REPLACE_NAME, ITEM_WORD_COUNT, 1000);
+                strMessage = string.Format(CHECK_SETTING_MAX_ERROR, SETTING_DATA_WORD_REPLACE_NAME, ITEM_WORD_COUNT, MAX_WORD_REPLACE_DATA);
             }
             if (strMessage == null)
             {
                 for (int i = 0; i < wordReplace.Length; i++)
                 {
-                    CheckSettingStr(SETTING_DATA_WORD_REPLACE_NAME, 20, false, RESTRICTION_STR_WORD, wordReplace[i].ReplaceWord, ref strMessage);
+                    CheckSettingStr(SETTING_DATA_WORD_REPLACE_NAME, SETTING_DATA_WORD_REPLACE_MAX_LEN, false, RESTRICTION_STR_WORD, wordReplace[i].ReplaceWord, ref strMessage);
                     // Each entry may have at most 10 search words. More than that gives the count
                     // error, which still gets the row suffix below.
-                    if (wordReplace[i].SearchWord.Length > 10)
+                    if (wordReplace[i].SearchWord.Length > MAX_WORD_REPLACE_SEARCH_DATA)
                     {
-                        strMessage = string.Format(CHECK_SETTING_MAX_ERROR, SETTING_DATA_WORD_REPLACE_SEARCH_NAME, ITEM_WORD_COUNT, 10);
+                        strMessage = string.Format(CHECK_SETTING_MAX_ERROR, SETTING_DATA_WORD_REPLACE_SEARCH_NAME, ITEM_WORD_COUNT, MAX_WORD_REPLACE_SEARCH_DATA);
                     }
                     else
                     {
@@ -574,7 +573,7 @@ namespace VRRS100.Info
                             if (wordReplace[i].SearchWord[ii].Length > 0)
                             {
                                 flag = true;
-                                CheckSettingStr(SETTING_DATA_WORD_REPLACE_SEARCH_NAME, 20, true, RESTRICTION_STR_WORD, wordReplace[i].SearchWord[ii], ref strMessage);
+                                CheckSettingStr(SETTING_DATA_WORD_REPLACE_SEARCH_NAME, SETTING_DATA_WORD_REPLACE_SEARCH_MAX_LEN, true, RESTRICTION_STR_WORD, wordReplace[i].SearchWord[ii], ref strMessage);
                                 int no = all.IndexOf(wordReplace[i].SearchWord[ii]);
                                 if (no >= 0)
                                 {
@@ -628,16 +627,16 @@ namespace VRRS100.Info
             {
                 strMessage = CHECK_SETTING_SPEECH_RECOGNITION_DATA_ERROR;
             }
-            if (strMessage == null && removeFiller.Length > 100)
+            if (strMessage == null && removeFiller.Length > MAX_REMOVE_FILLER)
             {
-                strMessage = string.Format(CHECK_SETTING_MAX_ERROR, SETTING_DATA_REMOVE_FILLER_WORD_NAME, ITEM_WORD_COUNT, 100);
+                strMessage = string.Format(CHECK_SETTING_MAX_ERROR, SETTING_DATA_REMOVE_FILLER_WORD_NAME, ITEM_WORD_COUNT, MAX_REMOVE_FILLER);
             }
             if (strMessage == null)
             {
                 int wordNo;
                 for (int i = 0; i < removeFiller.Length; i++)
                 {
-                    CheckSettingStr(SETTING_DATA_REMOVE_FILLER_WORD_NAME, 10, false, RESTRICTION_STR_WORD, removeFiller[i], ref strMessage);
+                    CheckSettingStr(SETTING_DATA_REMOVE_FILLER_WORD_NAME, SETTING_DATA_REMOVE_FILLER_WORD_MAX_LEN, false, RESTRICTION_STR_WORD, removeFiller[i], ref strMessage);
                     if (strMessage == null)
                     {
                         wordNo = words.IndexOf(removeFiller[i]);
@@ -670,7 +669,7 @@ namespace VRRS100.Info
 
             if (value != null)
             {
-                CheckSettingStr(SETTING_DATA_PLAY_INFO_CUSTOMER_ID_NAME, 20, true, RESTRICTION_STR_NORMAL, value.ToString(), ref ret);
+                CheckSettingStr(SETTING_DATA_PLAY_INFO_CUSTOMER_ID_NAME, SETTING_DATA_PLAY_INFO_CUSTOMER_ID_MAX_LEN, true, RESTRICTION_STR_NORMAL, value.ToString(), ref ret);
             }
             return ret;
         }
@@ -680,7 +679,7 @@ namespace VRRS100.Info
 
             if (value != null)
             {
-                CheckSettingStr(SETTING_DATA_PLAY_INFO_CUSTOMER_NAME_NAME, 20, true, RESTRICTION_STR_NORMAL, value.ToString(), ref ret);
+                CheckSettingStr(SETTING_DATA_PLAY_INFO_CUSTOMER_NAME_NAME, SETTING_DATA_PLAY_INFO_CUSTOMER_NAME_MAX_LEN, true, RESTRICTION_STR_NORMAL, value.ToString(), ref ret);
             }
             return ret;
         }
@@ -690,7 +689,7 @@ namespace VRRS100.Info
 
             if (value != null)
             {
-                CheckSettingStr(SETTING_DATA_CALL_REASON_NAME, 10, false, RESTRICTION_STR_NORMAL, value.ToString(), ref ret);
+                CheckSettingStr(SETTING_DATA_CALL_REASON_NAME, SETTING_DATA_CALL_REASON_MAX_LEN, false, RESTRICTION_STR_NORMAL, value.ToString(), ref ret);
             }
             return ret;
         }
@@ -810,7 +809,7 @@ namespace VRRS100.Info
             Function logicFunction = new Function();
             string str = logicFunction.JsonConvertSerialize(_rs100Settings, false);
 
-            if ((long)type == 0)
+            if (type == TypeRgistrationType.All)
             {
                 return JObject.Parse(str);
             }

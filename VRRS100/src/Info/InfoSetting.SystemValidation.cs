@@ -416,15 +416,15 @@ namespace VRRS100.Info
             }
 
             // 録音方式
-            CheckSettingNum(SETTING_DATA_RECORDING_METHOD_NAME, 0, 4, string.Empty, record.RecordingMethod, ref msg);
+            CheckSettingNum(SETTING_DATA_RECORDING_METHOD_NAME, SETTING_DATA_RECORDING_METHOD_MIN, SETTING_DATA_RECORDING_METHOD_MAX, string.Empty, record.RecordingMethod, ref msg);
             // ファイル形式
             CheckSettingNum(SETTING_DATA_FILE_FORMAT_NAME, SETTING_DATA_FILE_FORMAT_MIN, SETTING_DATA_FILE_FORMAT_MAX, string.Empty, record.FileFormat, ref msg);
             // 保存容量
-            CheckSettingNum("保存容量", 1, 999, ITEM_GB, record.StorageCapacity, ref msg);
+            CheckSettingNum(SETTING_DATA_STORAGE_CAPACITY_NAME, SETTING_DATA_STORAGE_CAPACITY_MIN, SETTING_DATA_STORAGE_CAPACITY_MAX, ITEM_GB, record.StorageCapacity, ref msg);
             // 録音時間（最小）
-            CheckSettingNum(SETTING_DATA_REC_TIME_MIN_NAME, 1, SETTING_DATA_REC_TIME_MIN_MAX, "秒", record.RecTime.Min, ref msg);
+            CheckSettingNum(SETTING_DATA_REC_TIME_MIN_NAME, SETTING_DATA_REC_TIME_MIN_MIN, SETTING_DATA_REC_TIME_MIN_MAX, "秒", record.RecTime.Min, ref msg);
             // 録音時間（最大）
-            CheckSettingNum(SETTING_DATA_REC_TIME_MAX_NAME, SETTING_DATA_REC_TIME_MAX_MIN, 7200, "秒", record.RecTime.Max, ref msg);
+            CheckSettingNum(SETTING_DATA_REC_TIME_MAX_NAME, SETTING_DATA_REC_TIME_MAX_MIN, SETTING_DATA_REC_TIME_MAX_MAX, "秒", record.RecTime.Max, ref msg);
             // 録音時間（下限、上限）
             if (record.RecTime.Min >= record.RecTime.Max)
             {
@@ -433,15 +433,15 @@ namespace VRRS100.Info
                 msg = string.Format(CHECK_SETTING_NUM_UPPER_ERROR, SETTING_DATA_REC_TIME_MAX_NAME, SETTING_DATA_REC_TIME_MIN_NAME, ITEM_HOUR);
             }
             // 時刻ずれ補正
-            CheckSettingNum(SETTING_DATA_TIME_SHIFT_NAME, 0, 5, "秒", record.TimeShift, ref msg);
+            CheckSettingNum(SETTING_DATA_TIME_SHIFT_NAME, SETTING_DATA_TIME_SHIFT_MIN, SETTING_DATA_TIME_SHIFT_MAX, "秒", record.TimeShift, ref msg);
             // 切電検知時間
-            CheckSettingNum(SETTING_DATA_REC_END_DETECT_TIME_NAME, 1, SETTING_DATA_REC_END_DETECT_TIME_MAX, "秒", record.RecEndDetectTime, ref msg);
+            CheckSettingNum(SETTING_DATA_REC_END_DETECT_TIME_NAME, SETTING_DATA_REC_END_DETECT_TIME_MIN, SETTING_DATA_REC_END_DETECT_TIME_MAX, "秒", record.RecEndDetectTime, ref msg);
             // 切れ目検出
             CheckSettingEnabled(SETTING_DATA_TAIL_CUT_NAME, record.TailCut, ref msg);
             // 再生終了後に録音
             CheckSettingEnabled(SETTING_DATA_RECORD_IN_PLAYING_NAME, record.RecordInPlaying, ref msg);
             // テキスト送信時の音声送信遅延
-            CheckSettingNum(SETTING_DATA_TEXT_SEND_DELAY, 0, 9, "秒", record.TextSendDelay, ref msg);
+            CheckSettingNum(SETTING_DATA_TEXT_SEND_DELAY, SETTING_DATA_TEXT_SEND_DELAY_MIN, SETTING_DATA_TEXT_SEND_DELAY_MAX, "秒", record.TextSendDelay, ref msg);
             // テキスト送信時に長い音声を分割
             CheckSettingEnabled(SETTING_DATA_TEXT_SPLIT, record.TextSplit, ref msg);
 
@@ -462,22 +462,22 @@ namespace VRRS100.Info
             }
 
             // 端末情報（着信者番号）
-            CheckSettingStr(SETTING_DATA_TERMINAL_NUMBER_NAME, 20, true, RESTRICTION_STR_NORMAL, system.Terminal.Number, ref msg);
+            CheckSettingStr(SETTING_DATA_TERMINAL_NUMBER_NAME, SETTING_DATA_TERMINAL_NUMBER_MAX_LEN, true, RESTRICTION_STR_NORMAL, system.Terminal.Number, ref msg);
             // 端末情報（着信者名）
-            CheckSettingStr(SETTING_DATA_TERMINAL_NAME_NAME, 20, true, RESTRICTION_STR_NORMAL, system.Terminal.Name, ref msg);
+            CheckSettingStr(SETTING_DATA_TERMINAL_NAME_NAME, SETTING_DATA_TERMINAL_NAME_MAX_LEN, true, RESTRICTION_STR_NORMAL, system.Terminal.Name, ref msg);
             // 番号案内連携の録音保存容量
-            CheckSettingNum("保存容量", 1, 999, ITEM_GB, system.CaltevexStorageCapacity, ref msg);
+            CheckSettingNum(SETTING_DATA_CALTEVEX_STORAGE_CAPACITY_NAME, SETTING_DATA_CALTEVEX_STORAGE_CAPACITY_MIN, SETTING_DATA_CALTEVEX_STORAGE_CAPACITY_MAX, ITEM_GB, system.CaltevexStorageCapacity, ref msg);
             // ファイル保存期間
             CheckSettingEnabled(SETTING_DATA_FILE_SAVE_PERIOD_USAGE_NAME, system.FileSavePeriod.Usage, ref msg);
 
             // ファイル保存期間（期間）
-            CheckSettingNum(SETTING_DATA_FILE_SAVE_PERIOD_PERIOD_NAME, 1, 999, "日", system.FileSavePeriod.Period, ref msg);
+            CheckSettingNum(SETTING_DATA_FILE_SAVE_PERIOD_PERIOD_NAME, SETTING_DATA_FILE_SAVE_PERIOD_PERIOD_MIN, SETTING_DATA_FILE_SAVE_PERIOD_PERIOD_MAX, "日", system.FileSavePeriod.Period, ref msg);
             // 通信ログ記録
             CheckSettingEnabled(SETTING_DATA_COMMUNICATION_LOG_NAME, system.CommunicationLog, ref msg);
             // 前回録音終了からの保持時間
-            CheckSettingNum(SETTING_DATA_REC_KEEP_TIME_NAME, 0, 999, "分", system.RecWatch.RecKeepTime, ref msg);
+            CheckSettingNum(SETTING_DATA_REC_KEEP_TIME_NAME, SETTING_DATA_REC_KEEP_TIME_MIN, SETTING_DATA_REC_KEEP_TIME_MAX, "分", system.RecWatch.RecKeepTime, ref msg);
             // 録音待ち受け停止時間
-            CheckSettingNum(SETTING_DATA_REC_STOP_TIME_NAME, 0, 999, ITEM_HOUR, system.RecWatch.RecStopTime, ref msg);
+            CheckSettingNum(SETTING_DATA_REC_STOP_TIME_NAME, SETTING_DATA_REC_STOP_TIME_MIN, SETTING_DATA_REC_STOP_TIME_MAX, ITEM_HOUR, system.RecWatch.RecStopTime, ref msg);
 
             // 着信事由
             if (msg == null)
@@ -508,7 +508,7 @@ namespace VRRS100.Info
                         }
                         // Each name must be present and non-empty, at most 10 characters,
                         // encodable, and free of the normal restricted symbols.
-                        CheckSettingStr(SETTING_DATA_CALL_REASON_NAME, 10, false, RESTRICTION_STR_NORMAL, system.CallReason[i].Name, ref msg);
+                        CheckSettingStr(SETTING_DATA_CALL_REASON_NAME, SETTING_DATA_CALL_REASON_MAX_LEN, false, RESTRICTION_STR_NORMAL, system.CallReason[i].Name, ref msg);
                         if (msg == null)
                         {
                             // 着信事由重複チェック
@@ -535,7 +535,7 @@ namespace VRRS100.Info
                     // After the loop, IDs must lie in 0 to 4 and number exactly five, which
                     // together with the duplicate check means each of 0 to 4 exactly once. Nothing
                     // happens here when a row has already failed.
-                    CheckSettingKey(SETTING_DATA_CALL_REASON_NAME, ITEM_ID, id, 0, 5, true, ref msg);
+                    CheckSettingKey(SETTING_DATA_CALL_REASON_NAME, ITEM_ID, id, 0, MAX_SYSTEM_CALL_REASON, true, ref msg);
                 }
                 else
                 {
@@ -565,14 +565,14 @@ namespace VRRS100.Info
             {
                 // NTT科様連携または録音システム連携を行う場合
                 // 内線情報（内線番号）
-                CheckSettingStr(SETTING_DATA_EXTENSION_NUMBER, 20, false, RESTRICTION_STR_NORMAL, network.ExtensionNumber, ref msg);
+                CheckSettingStr(SETTING_DATA_EXTENSION_NUMBER, SETTING_DATA_EXTENSION_NUMBER_MAX_LEN, false, RESTRICTION_STR_NORMAL, network.ExtensionNumber, ref msg);
                 // The extension number is required, while the extension name may be blank; both
                 // are limited to 20 characters.
-                CheckSettingStr(SETTING_DATA_EXTENSION_NAME, 20, true, RESTRICTION_STR_NORMAL, network.ExtensionName, ref msg);
+                CheckSettingStr(SETTING_DATA_EXTENSION_NAME, SETTING_DATA_EXTENSION_NAME_MAX_LEN, true, RESTRICTION_STR_NORMAL, network.ExtensionName, ref msg);
                 // NTT科様連携
                 CheckSettingType(SETTING_DATA_CALTEVEX_COOPERATION, typeof(TypeCALTEVEXCooperation), network.NTTcooperation.Usage, ref msg);
                 // 科様BOXの場合
-                if (network.NTTcooperation.Usage == 1)
+                if (network.NTTcooperation.Usage == (long)TypeCALTEVEXCooperation.BizPhone)
                 {
                     // IPアドレス
                     CheckSettingStr(SETTING_DATA_CALTEVEX_COOPERATION_IP_ADDRESS, SETTING_DATA_CALTEVEX_COOPERATION_IP_ADDRESS_MAX_LEN, false, null, network.NTTcooperation.BusinessPhoneCooperation.IpAddress, ref msg);
@@ -580,34 +580,34 @@ namespace VRRS100.Info
                     // four-part address.
                     CheckSettingIPAddress(SETTING_DATA_CALTEVEX_COOPERATION_IP_ADDRESS, network.NTTcooperation.BusinessPhoneCooperation.IpAddress, ref msg);
                     // ポート
-                    CheckSettingStr(SETTING_DATA_CALTEVEX_COOPERATION_PORT, 5, false, null, network.NTTcooperation.BusinessPhoneCooperation.Port.ToString(), ref msg);
+                    CheckSettingStr(SETTING_DATA_CALTEVEX_COOPERATION_PORT, SETTING_DATA_CALTEVEX_COOPERATION_PORT_MAX_LEN, false, null, network.NTTcooperation.BusinessPhoneCooperation.Port.ToString(), ref msg);
                     // The port is first limited to five digits through its string form, and only
                     // then range-checked from 1; the guard keeps the numeric check from running
                     // after the length check failed.
                     if (msg == null)
                     {
-                        CheckSettingNum(SETTING_DATA_CALTEVEX_COOPERATION_PORT, 1, SETTING_DATA_CALTEVEX_COOPERATION_PORT_MAX, string.Empty, network.NTTcooperation.BusinessPhoneCooperation.Port, ref msg);
+                        CheckSettingNum(SETTING_DATA_CALTEVEX_COOPERATION_PORT, SETTING_DATA_CALTEVEX_COOPERATION_PORT_MIN, SETTING_DATA_CALTEVEX_COOPERATION_PORT_MAX, string.Empty, network.NTTcooperation.BusinessPhoneCooperation.Port, ref msg);
                     }
                     // ユーザ名
-                    CheckSettingStr(SETTING_DATA_CALTEVEX_COOPERATION_USERNAME, 32, false, null, network.NTTcooperation.BusinessPhoneCooperation.UserName, ref msg);
+                    CheckSettingStr(SETTING_DATA_CALTEVEX_COOPERATION_USERNAME, SETTING_DATA_CALTEVEX_COOPERATION_USERNAME_MAX_LEN, false, null, network.NTTcooperation.BusinessPhoneCooperation.UserName, ref msg);
                     // The user name must be all single-byte characters after its length check.
                     CheckSettingHankaku(SETTING_DATA_CALTEVEX_COOPERATION_USERNAME, network.NTTcooperation.BusinessPhoneCooperation.UserName, null, 0, ref msg);
                     // パスワード
-                    CheckSettingStr(SETTING_DATA_CALTEVEX_COOPERATION_PASSWORD, 32, false, null, network.NTTcooperation.BusinessPhoneCooperation.Password, ref msg);
+                    CheckSettingStr(SETTING_DATA_CALTEVEX_COOPERATION_PASSWORD, SETTING_DATA_CALTEVEX_COOPERATION_PASSWORD_MAX_LEN, false, null, network.NTTcooperation.BusinessPhoneCooperation.Password, ref msg);
                     // The password gets the same length and half-width rules as the user name.
                     CheckSettingHankaku(SETTING_DATA_CALTEVEX_COOPERATION_PASSWORD, network.NTTcooperation.BusinessPhoneCooperation.Password, null, 0, ref msg);
                 }
                 // 番号案内BOXの場合
-                else if (network.NTTcooperation.Usage == 2)
+                else if (network.NTTcooperation.Usage == (long)TypeCALTEVEXCooperation.Cloud_0)
                 {
                     // フォルダ
-                    CheckSettingStr(SETTING_DATA_CALTEVEX_COOPERATION_FOLDER, 200, false, RESTRICTION_STR_PATH_CLOUD, network.NTTcooperation.CloudCooperation.EndPoint[0].Path, ref msg);
+                    CheckSettingStr(SETTING_DATA_CALTEVEX_COOPERATION_FOLDER, SETTING_DATA_CALTEVEX_COOPERATION_FOLDER_MAX_LEN, false, RESTRICTION_STR_PATH_CLOUD, network.NTTcooperation.CloudCooperation.EndPoint[0].Path, ref msg);
                 }
                 // 録音システム連携の場合
-                else if (network.NTTcooperation.Usage == 3)
+                else if (network.NTTcooperation.Usage == (long)TypeCALTEVEXCooperation.Cloud_1)
                 {
                     // フォルダ
-                    CheckSettingStr(SETTING_DATA_CALTEVEX_COOPERATION_FOLDER, 200, false, RESTRICTION_STR_PATH_CLOUD, network.NTTcooperation.CloudCooperation.EndPoint[1].Path, ref msg);
+                    CheckSettingStr(SETTING_DATA_CALTEVEX_COOPERATION_FOLDER, SETTING_DATA_CALTEVEX_COOPERATION_FOLDER_MAX_LEN, false, RESTRICTION_STR_PATH_CLOUD, network.NTTcooperation.CloudCooperation.EndPoint[1].Path, ref msg);
                 }
             }
 
@@ -651,7 +651,7 @@ namespace VRRS100.Info
             CheckSettingEnabled(SETTING_DATA_AUTOMATIC_TEXT_SAVING_USAGE_NAME, speechRecognition.TextSaving.AutomaticTextSaving.Usage, ref msg);
             // The output destination is validated only when automatic output is on (Usage 1);
             // other values skip it.
-            if ((msg == null) && (speechRecognition.TextSaving.AutomaticTextSaving.Usage == 1))
+            if ((msg == null) && (speechRecognition.TextSaving.AutomaticTextSaving.Usage == (long)TypeEnabled.Enabled))
             {
                 // 利用する場合
                 CheckSettingEnabled(SETTING_DATA_AUTOMATIC_TEXT_SAVING_SELECT_NAME, speechRecognition.TextSaving.AutomaticTextSaving.Select, ref msg);
@@ -660,15 +660,15 @@ namespace VRRS100.Info
                 if ((msg == null) && (speechRecognition.TextSaving.AutomaticTextSaving.Select == 0))
                 {
                     // ローカルの場合
-                    CheckSettingStr(SETTING_DATA_AUTOMATIC_TEXT_SAVING_LOACL_PATH_NAME, 200, false, RESTRICTION_STR_PATH, speechRecognition.TextSaving.AutomaticTextSaving.Local.Path, ref msg);
+                    CheckSettingStr(SETTING_DATA_AUTOMATIC_TEXT_SAVING_LOACL_PATH_NAME, SETTING_DATA_AUTOMATIC_TEXT_SAVING_LOACL_PATH_MAX_LEN, false, RESTRICTION_STR_PATH, speechRecognition.TextSaving.AutomaticTextSaving.Local.Path, ref msg);
                 }
                 else
                 {
                     // ネットワークの場合
-                    CheckSettingStr(SETTING_DATA_AUTOMATIC_TEXT_SAVING_NETWORK_PATH_NAME, 200, false, RESTRICTION_STR_PATH, speechRecognition.TextSaving.AutomaticTextSaving.Network.Path, ref msg);
+                    CheckSettingStr(SETTING_DATA_AUTOMATIC_TEXT_SAVING_NETWORK_PATH_NAME, SETTING_DATA_AUTOMATIC_TEXT_SAVING_NETWORK_PATH_MAX_LEN, false, RESTRICTION_STR_PATH, speechRecognition.TextSaving.AutomaticTextSaving.Network.Path, ref msg);
                     // The network user name is required, at most 20 characters, and must avoid the
                     // Windows user-name restricted symbols.
-                    CheckSettingStr(SETTING_DATA_AUTOMATIC_TEXT_SAVING_USER_NAME_NAME, 20, false, RESTRICTION_STR_WIN_USER, speechRecognition.TextSaving.AutomaticTextSaving.Network.UserName, ref msg);
+                    CheckSettingStr(SETTING_DATA_AUTOMATIC_TEXT_SAVING_USER_NAME_NAME, SETTING_DATA_AUTOMATIC_TEXT_SAVING_USER_NAME_MAX_LEN, false, RESTRICTION_STR_WIN_USER, speechRecognition.TextSaving.AutomaticTextSaving.Network.UserName, ref msg);
                     // A user name made only of dots and spaces, such as ". .", is rejected,
                     // because removing both leaves an empty string.
                     if ((msg == null) && (speechRecognition.TextSaving.AutomaticTextSaving.Network.UserName != null) && (speechRecognition.TextSaving.AutomaticTextSaving.Network.UserName.Length > 0) && (speechRecognition.TextSaving.AutomaticTextSaving.Network.UserName.Replace(".", "").Replace(" ", "").Length == 0))
@@ -701,7 +701,7 @@ namespace VRRS100.Info
             CheckSettingStr(SETTING_DATA_SUMMARY_URL_NAME, SETTING_DATA_SUMMARY_URL_MAX_LEN, true, RESTRICTION_STR_URL, summary.QuickSummaryUrl, ref msg);
             // The URL may be blank in general, but when summaries are on (SummaryUsage 1) a null
             // or empty URL is an error.
-            if ((msg == null) && (summary.SummaryUsage == 1))
+            if ((msg == null) && (summary.SummaryUsage == (long)TypeEnabled.Enabled))
             {
                 // 利用する場合
                 if ((summary.QuickSummaryUrl == null) || (summary.QuickSummaryUrl == string.Empty))
@@ -787,7 +787,7 @@ namespace VRRS100.Info
             // array passes.
             for (int i = 0; i < displayItem.Length; i++)
             {
-                CheckSettingStr(SETTING_DATA_DISPLAY_ITEM_NAME_NAME, 20, false, null, displayItem[i].Name, ref msg);
+                CheckSettingStr(SETTING_DATA_DISPLAY_ITEM_NAME_NAME, SETTING_DATA_DISPLAY_ITEM_NAME_MAX_LEN, false, null, displayItem[i].Name, ref msg);
                 // 重複チェック
                 if (msg == null)
                 {
@@ -802,7 +802,7 @@ namespace VRRS100.Info
 
                 CheckSettingEnabled(SETTING_DATA_DISPLAY_ITEM_DISPLAY_NAME, displayItem[i].Display, ref msg);
                 // The column width must be at least 3.
-                CheckSettingNum(SETTING_DATA_DISPLAY_ITEM_WIDTH_NAME, 3, SETTING_DATA_DISPLAY_ITEM_WIDTH_MAX, string.Empty, displayItem[i].Width, ref msg);
+                CheckSettingNum(SETTING_DATA_DISPLAY_ITEM_WIDTH_NAME, SETTING_DATA_DISPLAY_ITEM_WIDTH_MIN, SETTING_DATA_DISPLAY_ITEM_WIDTH_MAX, string.Empty, displayItem[i].Width, ref msg);
                 // Position must be a value of TypeFixedColumn.
                 CheckSettingType(SETTING_DATA_DISPLAY_ITEM_POSITION_NAME, typeof(TypeFixedColumn), displayItem[i].Position, ref msg);
                 // The name is recorded even when this item failed; the break below then ends the
