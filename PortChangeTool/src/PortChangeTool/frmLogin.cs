@@ -527,12 +527,8 @@ namespace PortChangeTool
         [JsonProperty("Logging")]
         public ConfLogLevel Logging { get; set; }
 
-        /// <summary>
-        /// The JSON key is Kestrel, as set by this attribute, even though the property is spelled
-        /// Kestrell.
-        /// </summary>
         [JsonProperty("Kestrel")]
-        public ConfCertificates Kestrell { get; set; }
+        public ConfCertificates Kestrel { get; set; }
 
     }
 

@@ -1998,16 +1998,16 @@ namespace VRRS100.Logic.Network
                             data = settingLanguageModelWord;
                             break;
                         case SETTING_TYPE_WORD_REPLACE:
-                            SettingWordReplace[] settitebgWordReplace = VR_RS100.SettingData.CsvToDataWordReplace(csvStr, ref checkResult);
+                            SettingWordReplace[] settingWordReplace = VR_RS100.SettingData.CsvToDataWordReplace(csvStr, ref checkResult);
                             if (checkResult != null)
                             {
                                 break;
                             }
-                            if ((checkResult = VR_RS100.SettingData.CheckWordReplace(settitebgWordReplace)) != null)
+                            if ((checkResult = VR_RS100.SettingData.CheckWordReplace(settingWordReplace)) != null)
                             {
                                 break;
                             }
-                            data = settitebgWordReplace;
+                            data = settingWordReplace;
                             break;
                         case SETTING_TYPE_REMOVE_FILLER:
                             string[] removeFiller = VR_RS100.SettingData.CsvToDataRemoveFiller(csvStr, ref checkResult);

@@ -555,7 +555,7 @@ namespace VRRS100.Logic.Server
             // when true, index holds the parsed fields, length, device name, codec, archive file
             // name and size.
             bool ret = true;
-            String[] broken;
+            String[] fileNameFields;
             String file;
             DateTime recStartTime = new DateTime();
             DateTime recEndTime = new DateTime();
@@ -573,17 +573,17 @@ namespace VRRS100.Logic.Server
                 file = Path.GetFileName(index.FileServerPath).Replace("#", "s").Replace("+", "a");
                 // Fields are split from the file name as received, while file keeps the copy with
                 // '#' turned into 's' and '+' into 'a' for the archive name.
-                broken = Path.GetFileName(index.FileServerPath).Split('_');
+                fileNameFields = Path.GetFileName(index.FileServerPath).Split('_');
                 // Anything other than exactly 10 '_'-separated fields is rejected; only the first
                 // six fields are parsed.
-                if (broken != null && broken.Length == SERVER_PARAM_COUNT)
+                if (fileNameFields != null && fileNameFields.Length == SERVER_PARAM_COUNT)
                 {
-                    index.Address = ChangeIndexAddress(broken[SERVER_PARAM_INDEX_ADDRESS]);
-                    index.PartyAddress = ChangeIndexPartyAddress(broken[SERVER_PARAM_INDEX_PARTY_ADDRESS]);
-                    index.DeviceId = ChangeIndexExtensionNumber(broken[SERVER_PARAM_INDEX_EXTENSION_NUMBER]);
-                    index.CallingCalled = ChangeIndexCallingCalled(broken[SERVER_PARAM_INDEX_CALLING_CALLED]);
-                    index.RecStartDateTime = ChangeIndexRecStartTime(func, broken[SERVER_PARAM_INDEX_REC_START_TIME], ref recStartTime);
-                    index.RecEndDateTime = ChangeIndexRecEndTime(func, broken[SERVER_PARAM_INDEX_REC_END_TIME], ref recEndTime);
+                    index.Address = ChangeIndexAddress(fileNameFields[SERVER_PARAM_INDEX_ADDRESS]);
+                    index.PartyAddress = ChangeIndexPartyAddress(fileNameFields[SERVER_PARAM_INDEX_PARTY_ADDRESS]);
+                    index.DeviceId = ChangeIndexExtensionNumber(fileNameFields[SERVER_PARAM_INDEX_EXTENSION_NUMBER]);
+                    index.CallingCalled = ChangeIndexCallingCalled(fileNameFields[SERVER_PARAM_INDEX_CALLING_CALLED]);
+                    index.RecStartDateTime = ChangeIndexRecStartTime(func, fileNameFields[SERVER_PARAM_INDEX_REC_START_TIME], ref recStartTime);
+                    index.RecEndDateTime = ChangeIndexRecEndTime(func, fileNameFields[SERVER_PARAM_INDEX_REC_END_TIME], ref recEndTime);
 
                     // 日時異常発生
                     if (index.RecStartDateTime == 0 || index.RecEndDateTime == 0)

@@ -2892,7 +2892,7 @@ namespace VR_RS100_Download.Logic
                         listDeleteId.Add(id);
                     }
                     // クラウド連携以外の場合
-                    else if (usage == 0 || usage == DEFINE_Usage._NxCursor)
+                    else if (usage == VR_RS100_Download.CALTEVEX_COOPERATION_NONE || usage == DEFINE_Usage._NxCursor)
                     {
                         // リストから削除
                         listDeleteId.Add(id);
@@ -3237,23 +3237,23 @@ namespace VR_RS100_Download.Logic
         // (共通) 乱数
         private int GetRandomValue(int range, string macAddress)
         {
-            int porting = range;
+            int waitSeconds = range;
 
             try
             {
                 // 待機秒数分散処理
                 if (range > 0)
                 {
-                    porting = (new Random(int.Parse(macAddress.Substring(6, 6), NumberStyles.AllowHexSpecifier)).Next(30, range) + 1);
+                    waitSeconds = (new Random(int.Parse(macAddress.Substring(6, 6), NumberStyles.AllowHexSpecifier)).Next(30, range) + 1);
                 }
             }
             catch (Exception ex)
             {
                 Log.WriteLog($"GetRandomValue: {ex.Message}", Log.TypeNLog.Warn);
-                porting = range;
+                waitSeconds = range;
             }
 
-            return porting;
+            return waitSeconds;
         }
 
         // User-Agent生成
