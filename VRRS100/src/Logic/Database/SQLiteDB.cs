@@ -1768,8 +1768,7 @@ namespace VRRS100.Logic.Database
                     using (SQLiteCommand command = _connection.CreateCommand())
                     {
                         command.CommandText = string.Format(SQL_UPDATE_NOTIFICATION, notification.Id);
-                        long tmp = (long)notification.Show;
-                        command.Parameters.Add(new SQLiteParameter("@notifyShow", tmp));
+                        command.Parameters.Add(new SQLiteParameter("@notifyShow", (long)notification.Show));
 
                         eRet = ExecuteNonQuery(command);
                     }
@@ -2674,9 +2673,7 @@ namespace VRRS100.Logic.Database
                 {
                     using (SQLiteCommand command = _connection.CreateCommand())
                     {
-                        long tmp = (long)type;
-
-                        command.Parameters.Add(new SQLiteParameter("@wordDomain", tmp));
+                        command.Parameters.Add(new SQLiteParameter("@wordDomain", (long)type));
                         command.Parameters.Add(new SQLiteParameter("@wordName", name));
                         command.Parameters.Add(new SQLiteParameter("@wordReading", reading));
                         command.Parameters.Add(new SQLiteParameter("@wordId", id));
@@ -3407,8 +3404,7 @@ namespace VRRS100.Logic.Database
                     using (SQLiteCommand command = _connection.CreateCommand())
                     {
                         command.CommandText = SQL_UPDATE_USER_LM;
-                        long tmp = (long)select;
-                        command.Parameters.Add(new SQLiteParameter("@modelSelect", tmp));
+                        command.Parameters.Add(new SQLiteParameter("@modelSelect", (long)select));
                         command.Parameters.Add(new SQLiteParameter("@modelName", modelName));
 
                         eRet = ExecuteNonQuery(command);

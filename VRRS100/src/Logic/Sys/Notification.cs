@@ -103,14 +103,12 @@ namespace VRRS100.Logic.Sys
         /// <param name="dbPassword">DB비밀번호</param>
 		public void InitNotification(string dbPassword)
         {
-            // Opens the notification index database with the caller's password. A return of 0 is
-            // treated as success, and only then are stored notices reloaded into
-            // TaskIndexDBWrite.Notification.
+            // Opens the notification index database with the caller's password. Only when that
+            // succeeds are stored notices reloaded into TaskIndexDBWrite.Notification.
             SQLiteDB index = new SQLiteDB();
             try
             {
-                ulong retDB = (ulong)index.ConnectionOpen("index_caltevex.db", dbPassword);
-                if (retDB == 0)
+                if (index.ConnectionOpen("index_caltevex.db", dbPassword) == SQLiteDB.TypeSqliteErrorCode.Success)
 				{
                     TaskIndexDBWrite.ReloadNotification(index);
                 }

@@ -542,24 +542,24 @@ namespace VRRS100.Logic.Transcribe
                     case VoiceFileHeader.TypeFormat.mulaw_mono:
                         // The parameters read :encoding:bits:rate:last field; for PCM16_mono the
                         // full message is format:pcm:16:8000:1.
-                        sendText = string.Format(":{0}:{1}:{2}:{3}", FORMAT_MULAW, (int)8, (int)8000, (int)1);
+                        sendText = string.Format(":{0}:{1}:{2}:{3}", FORMAT_MULAW, 8, 8000, 1);
                         break;
                     case VoiceFileHeader.TypeFormat.PCM16_mono:
-                        sendText = string.Format(":{0}:{1}:{2}:{3}", FORMAT_PCM, (int)16, (int)8000, (int)1);
+                        sendText = string.Format(":{0}:{1}:{2}:{3}", FORMAT_PCM, 16, 8000, 1);
                         break;
                     case VoiceFileHeader.TypeFormat.LinearPCM16_mono:
-                        sendText = string.Format(":{0}:{1}:{2}:{3}", FORMAT_PCM, (int)16, (int)16000, (int)1);
+                        sendText = string.Format(":{0}:{1}:{2}:{3}", FORMAT_PCM, 16, 16000, 1);
                         break;
                     case VoiceFileHeader.TypeFormat.mulaw_8k_mono:
                         // The three _8k_ and _16k_ cases send 2 as the last field, where the first
                         // three cases send 1.
-                        sendText = string.Format(":{0}:{1}:{2}:{3}", FORMAT_MULAW, (int)8, (int)8000, (int)2);
+                        sendText = string.Format(":{0}:{1}:{2}:{3}", FORMAT_MULAW, 8, 8000, 2);
                         break;
                     case VoiceFileHeader.TypeFormat.PCM16_8k_mono:
-                        sendText = string.Format(":{0}:{1}:{2}:{3}", FORMAT_PCM, (int)16, (int)8000, (int)2);
+                        sendText = string.Format(":{0}:{1}:{2}:{3}", FORMAT_PCM, 16, 8000, 2);
                         break;
                     case VoiceFileHeader.TypeFormat.LinearPCM16_16k_mono:
-                        sendText = string.Format(":{0}:{1}:{2}:{3}", FORMAT_PCM, (int)16, (int)16000, (int)2);
+                        sendText = string.Format(":{0}:{1}:{2}:{3}", FORMAT_PCM, 16, 16000, 2);
                         break;
                     // Any other format returns ErrorFormatNotSupport before anything is sent.
                     default:
