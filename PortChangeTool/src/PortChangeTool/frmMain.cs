@@ -566,7 +566,7 @@ namespace PortChangeTool
             // 未入力時のTextBoxはポート番号の下限値を設定
             if (((TextBox)sender).Text == "")
             {
-                ((TextBox)sender).Text = "1024";
+                ((TextBox)sender).Text = Convert.ToString(PORTNUM_MIN_VALUE);
             }
 
             // 設定ファイルに異常な値が設定されている場合は、値を変更しない

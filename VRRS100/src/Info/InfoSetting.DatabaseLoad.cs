@@ -647,10 +647,9 @@ namespace VRRS100.Info
                     speachRecognitionSettings.SpeachRecognitionEngine.Engine[0] = engine;
                 }
 
-                // The active transcription model is changed only when MainStatus, cast to long, is
-                // at least this constant. Otherwise TaskTranscribe.UseModel keeps its current
-                // value.
-                if ((long)VR_RS100.MainStatus >= SETTING_DATA_REC_END_DETECT_TIME_MAX)
+                // The active transcription model is changed only when MainStatus is Start or a
+                // later state. Otherwise TaskTranscribe.UseModel keeps its current value.
+                if (VR_RS100.MainStatus >= VR_RS100.TypeMainStatus.Start)
                 {
                     // If the model named by GetSettingModel is not installed, UseModel is cleared
                     // to null rather than left pointing at it. This runs even when the model list

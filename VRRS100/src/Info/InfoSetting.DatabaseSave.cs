@@ -901,7 +901,7 @@ namespace VRRS100.Info
                         // last type-1 candidate, or the first candidate if none has type 1.
                         if (modelSelect >= 0)
                         {
-                            if (list[i].ModelType == 1)
+                            if (list[i].ModelType == (long)TypeLM_ModelType.UserLM)
                             {
                                 modelSelect = i;
                             }

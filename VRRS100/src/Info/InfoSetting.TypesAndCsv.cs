@@ -600,7 +600,7 @@ namespace VRRS100.Info
 
         #endregion
 
-        #region CVS変換処理
+        #region CSV変換処理
 
         /// <summary>
         /// ユーザー データ CSV→データ変換

@@ -282,7 +282,7 @@ namespace VR_RS100_Download
             }
 
             // 連携ONの場合のみ動作
-            if (_infoSetting.Data.SystemSettings.Network.NTTcooperation.Usage != 0)
+            if (_infoSetting.Data.SystemSettings.Network.NTTcooperation.Usage != CALTEVEX_COOPERATION_NONE)
             {
                 // ダウンロード処理開始
                 if (StartDownload(false) == false)
@@ -303,7 +303,7 @@ namespace VR_RS100_Download
                 _infoDownload.Data.DownloadCompleteDate = "";
                 // While cooperation is off, the file is always rewritten with Usage 0 and an empty
                 // completion date, even if it was just read successfully.
-                _infoDownload.Data.CooperationUsage = 0;
+                _infoDownload.Data.CooperationUsage = CALTEVEX_COOPERATION_NONE;
                 _infoDownload.Data.MainDeviceType = MAIN_DEVICE_TYPE_NONE;
                 if (_infoDownload.SetJsonDownload(_fileDownloadInfo, _infoDownload.Data) == false)
                 {
@@ -594,7 +594,7 @@ namespace VR_RS100_Download
 
                         // This tests the old Usage, before _infoSetting is replaced, so a running
                         // worker is stopped whenever cooperation was previously on.
-                        if (_infoSetting.Data.SystemSettings.Network.NTTcooperation.Usage != 0)
+                        if (_infoSetting.Data.SystemSettings.Network.NTTcooperation.Usage != CALTEVEX_COOPERATION_NONE)
                         {
                             // スリープを抑制停止
                             timerSuppressSleep.Stop();
@@ -628,7 +628,7 @@ namespace VR_RS100_Download
 
                         // This now tests the new Usage. chgDl decides whether the new worker
                         // starts with cleared download info.
-                        if (_infoSetting.Data.SystemSettings.Network.NTTcooperation.Usage != 0)
+                        if (_infoSetting.Data.SystemSettings.Network.NTTcooperation.Usage != CALTEVEX_COOPERATION_NONE)
                         {
                             // ダウンロード処理開始
                             if (StartDownload(chgDl) == false)
@@ -648,7 +648,7 @@ namespace VR_RS100_Download
                             _infoDownload.Data.DownloadCompleteDate = "";
                             // Turning cooperation off resets the download info file the same way
                             // as a startup with cooperation off.
-                            _infoDownload.Data.CooperationUsage = 0;
+                            _infoDownload.Data.CooperationUsage = CALTEVEX_COOPERATION_NONE;
                             _infoDownload.Data.MainDeviceType = MAIN_DEVICE_TYPE_NONE;
                             if (_infoDownload.SetJsonDownload(_fileDownloadInfo, _infoDownload.Data) == false)
                             {
@@ -680,7 +680,7 @@ namespace VR_RS100_Download
                 textBoxExtensionName.Text = _infoSetting.Data.SystemSettings.Network.ExtensionName;
 
                 // Usage 0 hides every cooperation field and shows a fixed "no cooperation" text.
-                if (_infoSetting.Data.SystemSettings.Network.NTTcooperation.Usage == 0)
+                if (_infoSetting.Data.SystemSettings.Network.NTTcooperation.Usage == CALTEVEX_COOPERATION_NONE)
                 {
                     textBoxCooperation.Text = "連携しない";
 
@@ -788,7 +788,7 @@ namespace VR_RS100_Download
         {
             // Keep-awake actions run only while cooperation is on and the worker reports an active
             // download.
-            if (_infoSetting.Data.SystemSettings.Network.NTTcooperation.Usage == 0) { return; }
+            if (_infoSetting.Data.SystemSettings.Network.NTTcooperation.Usage == CALTEVEX_COOPERATION_NONE) { return; }
 
             // 音声取得処理中場合のみ
             if (_Download.Downloading)

@@ -44,8 +44,8 @@ namespace VR_RS100_Download.Info
             // DownloadCompleteDate means no download has been recorded.
             _rs100Download = new JsonDownload();
             _rs100Download.DownloadCompleteDate = "";
-            _rs100Download.CooperationUsage = 0;
-            _rs100Download.MainDeviceType = 0;
+            _rs100Download.CooperationUsage = VR_RS100_Download.CALTEVEX_COOPERATION_NONE;
+            _rs100Download.MainDeviceType = VR_RS100_Download.MAIN_DEVICE_TYPE_NONE;
         }
         #endregion
 
@@ -89,8 +89,8 @@ namespace VR_RS100_Download.Info
                 // Restores the constructor's empty values, so a failed read looks to callers the
                 // same as a first run with no recorded download.
                 _rs100Download.DownloadCompleteDate = "";           //新規の場合は、""
-                _rs100Download.CooperationUsage = 0;                //携帯連携
-                _rs100Download.MainDeviceType = 0;                  //機器の種類
+                _rs100Download.CooperationUsage = VR_RS100_Download.CALTEVEX_COOPERATION_NONE;                //携帯連携
+                _rs100Download.MainDeviceType = VR_RS100_Download.MAIN_DEVICE_TYPE_NONE;                  //機器の種類
             }
             return result;
         }
