@@ -108,7 +108,7 @@ namespace VRRS100.Info
                             // ValidDays is range-checked from 0 to
                             // SETTING_DATA_SECURITY_PASSWORD_EXPIRATION_DATE_MAX, with "日" as the
                             // unit text in the message.
-                            CheckSettingNum(SETTING_DATA_SECURITY_PASSWORD_EXPIRATION_DATE_NAME, 0, SETTING_DATA_SECURITY_PASSWORD_EXPIRATION_DATE_MAX, "日", settings.User[i].PasswordExpirationDate.ValidDays, ref strMessage);
+                            CheckSettingNum(SETTING_DATA_SECURITY_PASSWORD_EXPIRATION_DATE_NAME, SETTING_DATA_SECURITY_PASSWORD_EXPIRATION_DATE_MIN, SETTING_DATA_SECURITY_PASSWORD_EXPIRATION_DATE_MAX, "日", settings.User[i].PasswordExpirationDate.ValidDays, ref strMessage);
                         }
                         else
                         {

@@ -561,7 +561,7 @@ namespace VRRS100.Info
             // With Usage 0 nothing else is checked and null is returned. Usage 1 checks the
             // connection fields, Usage 2 the folder of EndPoint[0] and Usage 3 that of
             // EndPoint[1]; any other non-zero value gets only the common checks.
-            if (network.NTTcooperation.Usage != 0)
+            if (network.NTTcooperation.Usage != (long)TypeCALTEVEXCooperation.Off)
             {
                 // NTT科様連携または録音システム連携を行う場合
                 // 内線情報（内線番号）
@@ -657,7 +657,7 @@ namespace VRRS100.Info
                 CheckSettingEnabled(SETTING_DATA_AUTOMATIC_TEXT_SAVING_SELECT_NAME, speechRecognition.TextSaving.AutomaticTextSaving.Select, ref msg);
                 // Select 0 means the local path. Any other value, or an earlier failure, leads to
                 // the network branch, where the helpers do nothing once msg is set.
-                if ((msg == null) && (speechRecognition.TextSaving.AutomaticTextSaving.Select == 0))
+                if ((msg == null) && (speechRecognition.TextSaving.AutomaticTextSaving.Select == (long)TypeAutomaticTextSavingSelect.Local))
                 {
                     // ローカルの場合
                     CheckSettingStr(SETTING_DATA_AUTOMATIC_TEXT_SAVING_LOACL_PATH_NAME, SETTING_DATA_AUTOMATIC_TEXT_SAVING_LOACL_PATH_MAX_LEN, false, RESTRICTION_STR_PATH, speechRecognition.TextSaving.AutomaticTextSaving.Local.Path, ref msg);
