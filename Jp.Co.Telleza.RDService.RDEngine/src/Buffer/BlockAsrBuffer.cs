@@ -253,7 +253,7 @@ namespace Jp.Co.Telleza.RDService.RDEngine.Buffer
 
                 if (result == WebSocketCommandStatus.STATUS_NG)
                 {
-                    AsrError = string.Format("ASR Engine initialize failed.");
+                    AsrError = "ASR Engine initialize failed.";
                     // The exception goes to the caller of WriteCommandResult, and AsrError keeps
                     // the message.
                     throw new InvalidOperationException(AsrError);

@@ -245,42 +245,42 @@ namespace Jp.Co.Telleza.RDService.RDEngine.Buffer
         /// <summary>
         /// Request parser
         /// </summary>
-        /// <param name="request"></param>
+        /// <param name="receiveResult"></param>
         /// <param name="data"></param>
         /// <returns></returns>
-        private AsrRequest ParseRequest(WebSocketReceiveResult request, byte[] data)
+        private AsrRequest ParseRequest(WebSocketReceiveResult receiveResult, byte[] data)
         {
-            if (request.MessageType == WebSocketMessageType.Binary)
+            if (receiveResult.MessageType == WebSocketMessageType.Binary)
             {
                 // Logs the bytes as received, in ReceiveFormat, before conversion.
                 BufferLogger.WriteAudio(data);
 
-                var asser = new AsrRequest(RequestType.RECOGNIZE, RecognizerFormat, AudioFormatFilter.Apply(data));
+                var asrRequest = new AsrRequest(RequestType.RECOGNIZE, RecognizerFormat, AudioFormatFilter.Apply(data));
                 // ReadBytes counts the bytes the filter returns, not the bytes received. For
                 // example, if the filter returns 320 bytes for a 160 byte frame, 320 is added.
-                ReadBytes += (ulong)asser.Data.Length;
+                ReadBytes += (ulong)asrRequest.Data.Length;
 
                 // Once audio has arrived, format changes are refused until a complete command.
                 IsConfigurable = false;
-                return asser;
+                return asrRequest;
             }
 
             // Close frames and any other message type fall past both branches and end as
             // TERMINATE.
-            if (request.MessageType == WebSocketMessageType.Text)
+            if (receiveResult.MessageType == WebSocketMessageType.Text)
             {
                 string message = Encoding.UTF8.GetString(data);
                 if (STREAM_COMPLETE_COMMAND.Equals(message))
                 {
                     // For final ASR result
-                    var asser = new AsrRequest(RequestType.COMPLETE, RecognizerFormat, AudioFormatFilter.Apply(null));
+                    var asrRequest = new AsrRequest(RequestType.COMPLETE, RecognizerFormat, AudioFormatFilter.Apply(null));
                     // Apply receives null here instead of audio, and whatever Data it returns is
                     // counted and carried by the COMPLETE request. The filter is then reset, and
                     // format changes are allowed again for the next stream.
-                    ReadBytes += (ulong)asser.Data.Length;
+                    ReadBytes += (ulong)asrRequest.Data.Length;
                     AudioFormatFilter.Reset();  // Filterのリセット
                     IsConfigurable = true;
-                    return asser;
+                    return asrRequest;
                 }
                 else if (STREAM_STOP_COMMAND.Equals(message))
                 {

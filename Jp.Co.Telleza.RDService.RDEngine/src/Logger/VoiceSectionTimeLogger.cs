@@ -43,7 +43,6 @@ namespace Jp.Co.Telleza.RDService.RDEngine.Logger
         /// <returns></returns>
         private double GetSecByKind(string result, string kind)
         {
-            double sec = 0.0;
             // The "sound_" key is tried before "voice_". The pattern allows no spaces around the
             // colon and accepts an optional sign and decimal part, so "sound_start_sec":1.25 gives
             // 1.25.
@@ -51,22 +50,19 @@ namespace Jp.Co.Telleza.RDService.RDEngine.Logger
             if(0 < oldMatch.Length)
             {
                 // "sound_xxx_sec"が音声パラメータにある場合
-                sec = double.Parse(oldMatch.Groups[1].Value);
-                return sec;
+                return double.Parse(oldMatch.Groups[1].Value);
             }
 
             var newMatch = Regex.Match(result, "\"voice_" + kind + "_sec\":" + "(-?\\d+\\.?\\d*)");
             if (0 < newMatch.Length)
             {
                 // "voice_xxx_sec"が音声パラメータにある場合
-                sec = double.Parse(newMatch.Groups[1].Value);
-                return sec;
+                return double.Parse(newMatch.Groups[1].Value);
             }
 
             // When neither key is present the time is 0.0, so a result without both keys logs 0 0
             // 0.
-            sec = 0.0;
-            return sec;
+            return 0.0;
         }
 
         /// <summary>
