@@ -32,8 +32,7 @@ namespace Jp.Co.Telleza.RDService.RDCommon
         public static T? ReadFromFile<T>(string filePath)
         {
             // A missing or unreadable file throws here, and nothing is caught.
-            var src = System.IO.File.ReadAllText(filePath, System.Text.Encoding.UTF8);
-            return JsonToObject<T>(src);
+            return JsonToObject<T>(System.IO.File.ReadAllText(filePath, System.Text.Encoding.UTF8));
         }
 
         public static T? JsonToObject<T>(string json)
