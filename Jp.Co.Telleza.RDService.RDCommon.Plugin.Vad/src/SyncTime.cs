@@ -73,16 +73,16 @@ namespace Jp.Co.Telleza.RDService.RDCommon.Plugin.Vad
         public TimeSpan? Sync(TimeSpan time)
         {
             // Truncates to a whole sample index: 0.25 s at 16000 Hz gives 4000.
-            var sec = (long)(time.TotalSeconds * Format.SampleRate);
+            var sampleIndex = (long)(time.TotalSeconds * Format.SampleRate);
             foreach (VadRange range in Ranges)
             {
 
                 // Silent runs have VadEnd equal to VadStart, so only voice runs can match. After
                 // 16000 silent and 8000 voice samples, output sample 4000 maps to input sample
                 // 20000, which is 1.25 s.
-                if (range.VadStart <= sec && sec < range.VadEnd)
+                if (range.VadStart <= sampleIndex && sampleIndex < range.VadEnd)
                 {
-                    return TimeSpan.FromSeconds((double)(sec - range.VadStart + range.AudioStart) / Format.SampleRate);
+                    return TimeSpan.FromSeconds((double)(sampleIndex - range.VadStart + range.AudioStart) / Format.SampleRate);
                 }
             }
             // A time past the last voice run, or any time before the first add, gives null.

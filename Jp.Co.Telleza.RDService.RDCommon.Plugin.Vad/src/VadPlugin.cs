@@ -235,12 +235,12 @@ namespace Jp.Co.Telleza.RDService.RDCommon.Plugin.Vad
                 AddVoiceSection(tag, frame, notifyVoice);
                 PendingBytes = Enumerable.Empty<byte>().ToArray();
             }
-            VadFrame frame2;
+            VadFrame heldFrame;
             // Releases every frame still held in the delay line, oldest first, with the voice
             // marks they already carry.
-            while ((frame2 = Vad.Drain()) != null)
+            while ((heldFrame = Vad.Drain()) != null)
             {
-                AddVoiceSection(tag, frame2, notifyVoice);
+                AddVoiceSection(tag, heldFrame, notifyVoice);
             }
 
             // If no frame reached the callback as speech since the last reset, one all-zero sample

@@ -279,9 +279,7 @@ namespace Jp.Co.Telleza.RDService.RDCommon.Plugin.Vad.Impl
 
             // The handler runs before the frame enters the line, so SetStartSection marks only
             // earlier frames and the handler marks this frame itself.
-            VadFrame shiftFrame = ShiftFrame(srcFrame);
-
-            return shiftFrame;
+            return ShiftFrame(srcFrame);
         }
 
         /// <summary>

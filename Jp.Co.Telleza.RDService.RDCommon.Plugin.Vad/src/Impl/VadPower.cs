@@ -94,9 +94,9 @@ namespace Jp.Co.Telleza.RDService.RDCommon.Plugin.Vad.Impl
                     double avNoise = NoiseLogPower / NumNoise;
                     // Averaging the two logs gives the geometric mean of the average voice and
                     // noise powers; average logs of 7 and 5 give 10^6.
-                    double vad = Math.Pow(10, ((avVoice + avNoise) / 2));
-                    VadTh = vad;
-                    VoicePowerTh = vad;
+                    double threshold = Math.Pow(10, ((avVoice + avNoise) / 2));
+                    VadTh = threshold;
+                    VoicePowerTh = threshold;
                     UseFlexTh = false;
                     VoiceLogPower = 0;
                     NoiseLogPower = 0;
