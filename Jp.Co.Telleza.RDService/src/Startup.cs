@@ -93,7 +93,7 @@ namespace Jp.Co.Telleza.RDService
             try
             {
                 // 初期値を設定
-                ThreadPool.SetMinThreads(1024, 128);
+                ThreadPool.SetMinThreads(ThreadSettings.MIN_WORKER_THREAD_NUM, ThreadSettings.MIN_ASYNC_IO_THREAD_NUM);
 
                 // appsettings.json に設定が存在すれば使用する
                 ThreadSettings threadSettings = Configuration.GetSection("ThreadSettings").Get<ThreadSettings>();
@@ -115,8 +115,8 @@ namespace Jp.Co.Telleza.RDService
             }
             finally
             {
-                ThreadPool.GetMinThreads(out int current, out int cp);
-                RDLogger.Debug("{0} ThreadPoolNum(WorkerThreads: {1}, CompletionPortThreads:{2}).", RDLogger.CallerInfo(), current, cp);
+                ThreadPool.GetMinThreads(out int minWorkerThreads, out int minCompletionPortThreads);
+                RDLogger.Debug("{0} ThreadPoolNum(WorkerThreads: {1}, CompletionPortThreads:{2}).", RDLogger.CallerInfo(), minWorkerThreads, minCompletionPortThreads);
             }
         }
     }

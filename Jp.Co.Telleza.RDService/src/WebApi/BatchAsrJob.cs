@@ -203,8 +203,8 @@ namespace Jp.Co.Telleza.RDService.WebApi
                 }
 
                 // Initialize recognition engine.
-                var container_name = (JobId.ContainerName != "-") ? JobId.ContainerName : null;
-                var user_id = (JobId.UserId != "-") ? JobId.UserId : null;
+                var container_name = (JobId.ContainerName != BatchAsrJobId.DefaultContainerName) ? JobId.ContainerName : null;
+                var user_id = (JobId.UserId != BatchAsrJobId.DefaultUserId) ? JobId.UserId : null;
                 var n_best = Setting.NBest;
                 dictation = new RubyDictation(container_name, user_id, n_best);
                 // A null engine for the model name fails only this file; the next call tries again

@@ -49,9 +49,9 @@ namespace Jp.Co.Telleza.RDService.WebApi
                 jobSetting.NBest = RequestParam.GetNBestNum(HttpContext);
 
                 var jobId = new BatchAsrJobId();
-                jobId.ContainerName = RequestParam.GetHeaderValue(HttpContext, RequestParam.HeaderContainerName) ?? "-";   // ヘッダに無い時は「-」
-                jobId.ModelName = RequestParam.GetHeaderValue(HttpContext, RequestParam.HeaderModelName) ?? "ja_telleza_draviria";   // ヘッダに無い時は「ja_telleza_draviria」
-                jobId.UserId = RequestParam.GetHeaderValue(HttpContext, RequestParam.HeaderUserID) ?? "-";    // ヘッダに無い時は「-」
+                jobId.ContainerName = RequestParam.GetHeaderValue(HttpContext, RequestParam.HeaderContainerName) ?? BatchAsrJobId.DefaultContainerName;   // ヘッダに無い時は「-」
+                jobId.ModelName = RequestParam.GetHeaderValue(HttpContext, RequestParam.HeaderModelName) ?? BatchAsrJobId.DefaultModelName;   // ヘッダに無い時は「ja_telleza_draviria」
+                jobId.UserId = RequestParam.GetHeaderValue(HttpContext, RequestParam.HeaderUserID) ?? BatchAsrJobId.DefaultUserId;    // ヘッダに無い時は「-」
                 jobId.SessionId = Guid.NewGuid().ToString();
                 jobDir = jobId.GetJobDir();
 
@@ -99,7 +99,7 @@ namespace Jp.Co.Telleza.RDService.WebApi
 
                 var jobId = new BatchAsrJobId()
                 {
-                    SessionId = uuid.ToString(),
+                    SessionId = uuid,
                     UserId = userName,
                     ModelName = modelName,
                     ContainerName = containerName

@@ -71,13 +71,13 @@ namespace Jp.Co.Telleza.RDService.WebApi
 
         private static string? GetHeaderValueFromQueryString(HttpContext context, string key)
         {
-            IQueryCollection headers = context.Request.Query;
+            IQueryCollection query = context.Request.Query;
 
-            foreach (var hkey in headers.Keys)
+            foreach (var queryKey in query.Keys)
             {
-                if (string.Compare(hkey, key, true) == 0)
+                if (string.Compare(queryKey, key, true) == 0)
                 {
-                    string value = headers[hkey];
+                    string value = query[queryKey];
                     RDLogger.Debug("{0} return {2}. [Key={1}]", RDLogger.CallerInfo(), key, value);
                     return value;
                 }
