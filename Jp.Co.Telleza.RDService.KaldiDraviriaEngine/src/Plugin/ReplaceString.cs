@@ -62,12 +62,12 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin
                             {
                                 RDLogger.Debug("Matches match[" + j + "].Value:" + matches[j].Value + " Index:" + matches[j].Index + " Length:" + matches[j].Length);
                             }
-                            Regex r1 = new Regex(conf.Source);
+                            Regex sourceRegex = new Regex(conf.Source);
                             // One left-to-right pass replaces every match found, so inserted text
                             // is not searched again: with Source "foo" and Destination "bar",
                             // "foo foo" becomes "bar bar".
                             RDLogger.Debug("Original response.Contexts[" + i + "].Text:" + response.Contexts[i].Text);
-                            response.Contexts[i].Text = r1.Replace(response.Contexts[i].Text, conf.Destination, matches.Count);
+                            response.Contexts[i].Text = sourceRegex.Replace(response.Contexts[i].Text, conf.Destination, matches.Count);
                             RDLogger.Debug("Replaced response.Contexts[" + i + "].Text:" + response.Contexts[i].Text);
                             // Alternatives are rewritten only when the rule matched the top text;
                             // an alternative that matches while the top text does not is left as
@@ -84,9 +84,7 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin
                                     {
                                         RDLogger.Debug("Matches match[" + k + "].Value:" + matches[k].Value + " Index:" + matches[k].Index + " Length:" + matches[k].Length);
                                     }
-                                    var words = response.Contexts[i].NBest[j].Words;
-                                    var text = response.Contexts[i].NBest[j].Text;
-                                    (words, text) = ReplaceAsrNBestWords(response.Contexts[i].NBest[j].Words, response.Contexts[i].NBest[j].Text, matches, conf);
+                                    var (words, text) = ReplaceAsrNBestWords(response.Contexts[i].NBest[j].Words, response.Contexts[i].NBest[j].Text, matches, conf);
                                     response.Contexts[i].NBest[j].Words = words;
                                     response.Contexts[i].NBest[j].Text = text;
                                 }
@@ -128,7 +126,7 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin
         /// </summary>
         private (List<AsrNBestWord> words, string text) ReplaceAsrNBestWords(List<AsrNBestWord> words, string text, MatchCollection matches, ReplaceConfig conf)
         {
-            Regex r1 = new Regex(conf.Source);
+            Regex sourceRegex = new Regex(conf.Source);
             // Net change in total word-text length made by earlier matches, so woffset stays in
             // the coordinates of text.
             int shift = 0;
@@ -195,11 +193,10 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin
                             // For word 0 in the example, preText is "a", the matched slice "bcd"
                             // becomes "X" and postText is empty, giving "aX". The whole
                             // replacement goes into this one word.
-                            words[wpos].Text = String.Concat(preText, r1.Replace(text.Substring(matches[i].Index, matches[i].Length), conf.Destination, 1), postText);
+                            words[wpos].Text = String.Concat(preText, sourceRegex.Replace(text.Substring(matches[i].Index, matches[i].Length), conf.Destination, 1), postText);
                             // Computed from the new word text, so in the example it is min(3, 2),
                             // which is 2.
                             wmax = matches[i].Value.Length < words[wpos].Text.Length ? matches[i].Value.Length : words[wpos].Text.Length;
-                            words[wpos].Pron = words[wpos].Pron;
                             // The literal "original" keeps the existing value; any other string is
                             // used as given, and for confidence it must parse as a number or Apply
                             // falls back to its input.
@@ -243,7 +240,7 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin
             RDLogger.Debug("Original response.Contexts[i].NBest[k].Text:" + text);
             // The same single-pass scheme as for the context text: every match found is
             // replaced in one left-to-right pass.
-            text = r1.Replace(text, conf.Destination, matches.Count);
+            text = sourceRegex.Replace(text, conf.Destination, matches.Count);
             RDLogger.Debug("Replaced response.Contexts[i].NBest[k].Text:" + text);
             return (words, text);
         }

@@ -261,9 +261,9 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin
             // and 千二十 gives 1000 + 20 = 1020.
             var result = 0.0;
             int? factor = null;
-            foreach (var word in num_part)
+            foreach (var numeral in num_part)
             {
-                var unit = JapaneseNumberUnit.GetNumberUnit(word.ToString())!;
+                var unit = JapaneseNumberUnit.GetNumberUnit(numeral.ToString())!;
                 if (unit.Digit == 1)
                     factor = (int)unit.Value;
                 else
@@ -289,11 +289,11 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin
         /// <returns></returns>
         public static List<string> ConvertToArabicNumber(string text)
         {
-            // subtotal gathers groups scaled by myriad units, and factor remembers the last unit.
+            // subtotal gathers groups scaled by myriad units, and lastUnit remembers the last unit.
             // An equal or larger unit, as in 二万三万, closes the current value (20000) and starts a
             // new one (30000).
             var subtotal = 0.0;
-            JapaneseNumberUnit? factor = null;
+            JapaneseNumberUnit? lastUnit = null;
             var result = new List<string>();
 
             string? last_part = text;
@@ -317,12 +317,12 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin
                         subtotal += double.Parse(num_part);
                         result.Add(subtotal.ToString());
                         subtotal = 0;
-                        factor = null;
+                        lastUnit = null;
                     }
                     else
                     {
                         last_part = last_part.Substring(1);
-                        if (factor != null && factor.Digit <= next.Digit)
+                        if (lastUnit != null && lastUnit.Digit <= next.Digit)
                         {
                             result.Add(subtotal.ToString());
                             subtotal = next.Value * double.Parse(num_part);
@@ -331,7 +331,7 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin
                         {
                             subtotal += next.Value * double.Parse(num_part);
                         }
-                        factor = next;
+                        lastUnit = next;
                     }
                 }
                 else

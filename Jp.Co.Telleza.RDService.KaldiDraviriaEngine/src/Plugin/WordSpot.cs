@@ -389,17 +389,17 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin
         {
             // These lists are seeded from the spots already in src, so the duplicate and tag
             // checks span every call made for one context.
-            var listenerKeyword = new List<WordRecogNBestWord>();
+            var existingKeywords = new List<WordRecogNBestWord>();
             var keywordList = new List<string>();
             var keywordDomainList = new List<string>();
             if(src != null)
             {
                 foreach (var keyword in src)
                 {
-                    listenerKeyword.AddRange(keyword.KeyWords);
+                    existingKeywords.AddRange(keyword.KeyWords);
                 }
-                keywordList.AddRange(listenerKeyword.Select(x => x.Word).ToList());
-                keywordDomainList.AddRange(listenerKeyword.Select(x => x.Domain).ToList());
+                keywordList.AddRange(existingKeywords.Select(x => x.Word).ToList());
+                keywordDomainList.AddRange(existingKeywords.Select(x => x.Domain).ToList());
             }
             else
             {

@@ -95,26 +95,26 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin.Matcher
                     // Anchors are stripped because the pre-check runs on the whole candidate text,
                     // where ^ and $ would mean its start and end. The anchored form is kept for
                     // word spans, where ^ means the span's first word and $ its last.
-                    var tmp = keyword.Word;
+                    var precheckPattern = keyword.Word;
                     // 文頭の場合、記号を除去したキーワードを登録する。
-                    if (tmp.StartsWith(HEADER_STR))
+                    if (precheckPattern.StartsWith(HEADER_STR))
                     {
-                        tmp = tmp.Substring(1);
+                        precheckPattern = precheckPattern.Substring(1);
                     }
 
                     //文末の場合、記号を除外したキーワードを登録する。
-                    if (tmp.EndsWith(FOOTER_STR) && !tmp.EndsWith( "\\"+FOOTER_STR))
+                    if (precheckPattern.EndsWith(FOOTER_STR) && !precheckPattern.EndsWith( "\\"+FOOTER_STR))
                     {
                         // A trailing $ escaped with a backslash is a literal dollar sign and
                         // stays, e.g. "^abc$" becomes "abc", while "abc\$" keeps its ending.
-                        tmp = tmp.Substring(0, tmp.Length - 1);
+                        precheckPattern = precheckPattern.Substring(0, precheckPattern.Length - 1);
                     }
 
                     // 同じキーワードは登録しない
                     if (!KeywordList.ContainsKey(keyword.Word))
                     {
                         // 辞書に正規表現を登録
-                        KeywordList.Add(keyword.Word, new Regex(tmp));
+                        KeywordList.Add(keyword.Word, new Regex(precheckPattern));
                         // A pattern that is not valid .NET regex syntax throws here.
                         KeywordRegexList.Add(keyword.Word, new Regex(keyword.Word));
                     }
@@ -148,14 +148,14 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin.Matcher
             HitKeywordList = new Dictionary<string, Regex>();
             // HitKeywordList is instance state rebuilt on every call, because FindWord reads it
             // during the word scan that follows.
-            foreach (string hitTmp in KeywordList.Keys)
+            foreach (string pattern in KeywordList.Keys)
             {
-                MatchCollection mc = KeywordList[hitTmp].Matches(targetText);
+                MatchCollection mc = KeywordList[pattern].Matches(targetText);
                 if (0 < mc.Count)
 				{
 					// Stores the anchored regex that FindWord applies to spans; patterns absent
 					// from the whole text are never tried per span.
-					HitKeywordList.Add(hitTmp, KeywordRegexList[hitTmp]);
+					HitKeywordList.Add(pattern, KeywordRegexList[pattern]);
 				}
             }
 
@@ -209,10 +209,10 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin.Matcher
                 return null;
             }
             //タブ？スペース？で分割
-            var match = line.Split(new char[] { ' ', '\t' });
+            var fields = line.Split(new char[] { ' ', '\t' });
             
             // 3つでない場合は処理をスキップする
-            if (match.Length != 3)
+            if (fields.Length != 3)
             {
                 // Each single space or tab separates a field, so two separators in a row create an
                 // empty field and the line is skipped, and patterns cannot contain spaces.
@@ -223,9 +223,9 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin.Matcher
 
             return new WordRecogNBestWord()
             {
-                Word = match[0].Trim(),
-                Output = match[1].Trim(),
-                Domain = match[2].Trim(),
+                Word = fields[0].Trim(),
+                Output = fields[1].Trim(),
+                Domain = fields[2].Trim(),
             };
         }
 
@@ -295,9 +295,9 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin.Matcher
             }
 
             // キーワードと原文と一致を検索してあったら・・・
-			foreach( string hitTmp in HitKeywordList.Keys)
+			foreach( string pattern in HitKeywordList.Keys)
 			{
-				Regex r = HitKeywordList[hitTmp];
+				Regex r = HitKeywordList[pattern];
                 mc = r.Matches(text);
                 if (0 < mc.Count)
                 {
@@ -312,7 +312,7 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin.Matcher
                     // Under LongestMatch, a later pattern that also matches this span replaces the
                     // keywords of an earlier one.
                     resultKeywords = new List<WordRecogNBestWord>();
-                    foreach (var word in KeywordDictionaries.SpottingWords[hitTmp])
+                    foreach (var word in KeywordDictionaries.SpottingWords[pattern])
                     {
                         //言語モデルからバラバラにしてキーワード候補にする
                         var spotword = new WordRecogNBestWord();
