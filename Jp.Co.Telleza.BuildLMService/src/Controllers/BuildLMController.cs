@@ -158,16 +158,16 @@ namespace Jp.Co.Telleza.BuildLMService.Controllers
                     return StatusCode(400);
                 }
 
-                string destDir = string.Empty;
+                string sourceDir = string.Empty;
                 if (Impl.GetModelStatus(LMPath.BaseLMDir, modelName).Available)
                 {
-                    destDir = LMPath.BaseLMDir;
+                    sourceDir = LMPath.BaseLMDir;
                 }
                 else
                 {
-                    destDir = LMPath.CustomModelDir(containerName);
+                    sourceDir = LMPath.CustomModelDir(containerName);
                 }
-                Impl.InstallModel(destDir, modelName, containerName);
+                Impl.InstallModel(sourceDir, modelName, containerName);
                 return StatusCode(200);
             }
             catch(Exception ex)

@@ -76,15 +76,15 @@ namespace Jp.Co.Telleza.BuildLMService.Util
             var files = dir.GetFiles();
             foreach (var file in files)
             {
-                var temppath = Path.Combine(dstDir, file.Name);
-                file.CopyTo(temppath, true);
+                var destPath = Path.Combine(dstDir, file.Name);
+                file.CopyTo(destPath, true);
             }
 
             // Copy the subdirectories recursively.
             foreach (var subdir in dirs)
             {
-                var temppath = Path.Combine(dstDir, subdir.Name);
-                CopyDirectory(subdir.FullName, temppath);
+                var destPath = Path.Combine(dstDir, subdir.Name);
+                CopyDirectory(subdir.FullName, destPath);
             }
         }
     }

@@ -120,8 +120,8 @@ namespace Jp.Co.Telleza.BuildLMService.Util
         public static string CallerInfo([CallerMemberName] string callerMemberName = "", [CallerFilePath] string callerFilePath = "")
         {
             var norm = FileUtil.Normalize(callerFilePath);
-            var className = norm.Substring((norm.LastIndexOf(Path.DirectorySeparatorChar) + 1));
-            return String.Format("{0}:{1}()", className, callerMemberName);
+            var fileName = norm.Substring((norm.LastIndexOf(Path.DirectorySeparatorChar) + 1));
+            return String.Format("{0}:{1}()", fileName, callerMemberName);
         }
     }
 }
