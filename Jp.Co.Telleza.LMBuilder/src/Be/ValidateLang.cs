@@ -62,7 +62,7 @@ public class ValidateLang : IStepFunc {
   internal string FsttopsortExecPath { get; set; } = "bin/fsttopsort";
   internal string FstprintExecPath { get; set; } = "bin/fstprint";
   internal string FstinfoExecPath { get; set; } = "bin/fstinfo";
-  internal string FsttablecompseExePath { get; set; } = "fsttablecompose";
+  internal string FsttablecomposeExecPath { get; set; } = "fsttablecompose";
   internal string FstdeterminizestarExecPath { get; set; } = "fstdeterminizestar";
 
   /// <summary>
@@ -200,9 +200,9 @@ public class ValidateLang : IStepFunc {
   /// </summary>
   private void CheckTxtIntCsl(string basePath, Dictionary<string, int> phoneSym2Int) {
     BuildLMLogger.Info($"Checking {basePath}.{{txt, int, csl}} ...");
-    if (!GetTxtEntryCount(out var idx1, out var entry) ||
-        !CheckTxtIntEntryCount(idx1, entry) ||
-        !CheckTxtIntCslEntryCount(idx1, entry)) {
+    if (!GetTxtEntryCount(out var txtLineCount, out var entry) ||
+        !CheckTxtIntEntryCount(txtLineCount, entry) ||
+        !CheckTxtIntCslEntryCount(txtLineCount, entry)) {
       return;
     }
 
@@ -210,26 +210,26 @@ public class ValidateLang : IStepFunc {
 
     // The entry dictionary is keyed by 1-based line number, so the later files can be compared
     // position by position.
-    bool GetTxtEntryCount(out int idx1, out Dictionary<int, string> entry) {
-      idx1 = 0;
+    bool GetTxtEntryCount(out int txtLineCount, out Dictionary<int, string> entry) {
+      txtLineCount = 0;
       entry = new();
       var path = $"{basePath}.txt";
       try {
         foreach (var line in File.ReadLines(path)) {
-          idx1++;
+          txtLineCount++;
           var split = line.Split(' ');
           if (split.Length != 1) {
-            SetError($"--> ERROR: expect 1 column in {path} (break at line {idx1})");
+            SetError($"--> ERROR: expect 1 column in {path} (break at line {txtLineCount})");
             return false;
           }
 
-          entry.Add(idx1, split[0]);
+          entry.Add(txtLineCount, split[0]);
         }
 
-        if (idx1 == 0) {
+        if (txtLineCount == 0) {
           SetWarning($"--> WARNING: {path} is empty");
         } else {
-          BuildLMLogger.Info($"--> {idx1} entry/entries in {path} is empty");
+          BuildLMLogger.Info($"--> {txtLineCount} entry/entries in {path} is empty");
         }
 
         return true;
@@ -239,7 +239,7 @@ public class ValidateLang : IStepFunc {
       }
     }
 
-    bool CheckTxtIntEntryCount(int idx1, Dictionary<int, string> entry) {
+    bool CheckTxtIntEntryCount(int txtLineCount, Dictionary<int, string> entry) {
       var path = $"{basePath}.int";
       var _lineNo = 0;
       try {
@@ -267,7 +267,7 @@ public class ValidateLang : IStepFunc {
 
         // Line counts must agree too; a .int file that is shorter or longer than the .txt file
         // fails here.
-        if (_lineNo != idx1) {
+        if (_lineNo != txtLineCount) {
           SetError($"--> ERROR: {basePath}.int doesn't correspond to {basePath}.txt (break at line {_lineNo})");
           return false;
         }
@@ -280,7 +280,7 @@ public class ValidateLang : IStepFunc {
       }
     }
 
-    bool CheckTxtIntCslEntryCount(int idx1, Dictionary<int, string> entry) {
+    bool CheckTxtIntCslEntryCount(int txtLineCount, Dictionary<int, string> entry) {
       var path = $"{basePath}.csl";
       var lineNo = 0;
       try {
@@ -289,12 +289,12 @@ public class ValidateLang : IStepFunc {
           var block = line.Split(':');
           // Each .csl line must have exactly one block per .txt entry. For example, three entries
           // need the form "x:y:z".
-          if (block.Length != idx1) {
-            SetError($"--> ERROR: expect {idx1} block/blocks in {path} (break at line {lineNo})");
+          if (block.Length != txtLineCount) {
+            SetError($"--> ERROR: expect {txtLineCount} block/blocks in {path} (break at line {lineNo})");
             return false;
           }
 
-          for (var i = 1; i <= idx1; i++) {
+          for (var i = 1; i <= txtLineCount; i++) {
             string sym;
             int id;
             if (!entry.TryGetValue(i, out sym) || !int.TryParse(block[i - 1], out id) || phoneSym2Int[sym] != id) {
@@ -309,7 +309,7 @@ public class ValidateLang : IStepFunc {
         }
 
         // A non-empty .txt requires exactly one .csl line; an empty .txt accepts zero or one line.
-        if (idx1 != 0) {
+        if (txtLineCount != 0) {
           if (lineNo != 1) {
             SetError($"--> ERROR: expect 1 line in {path}");
             return false;
@@ -351,33 +351,33 @@ public class ValidateLang : IStepFunc {
     // Filled by GetTxtEntryCount and read by CheckTxtIntEntryCount, which shares it through the
     // enclosing scope.
     var entry = new Dictionary<int, string>();
-    if (!GetTxtEntryCount(out var idx1) ||
-        !CheckTxtIntEntryCount(idx1)) {
+    if (!GetTxtEntryCount(out var txtLineCount) ||
+        !CheckTxtIntEntryCount(txtLineCount)) {
       return;
     }
 
     BuildLMLogger.Info($"--> {basePath}.{{txt,int}} are OK");
 
-    bool GetTxtEntryCount(out int idx1) {
+    bool GetTxtEntryCount(out int txtLineCount) {
       var path = $"{basePath}.txt";
-      idx1 = 0;
+      txtLineCount = 0;
       try {
         foreach (var line in File.ReadLines(path)) {
-          idx1++;
+          txtLineCount++;
           var phoneSeq = line;
           foreach (var pattern in PATTERNS) {
             phoneSeq = Regex.Replace(phoneSeq, pattern, "");
           }
 
-          entry.Add(idx1, phoneSeq);
+          entry.Add(txtLineCount, phoneSeq);
         }
 
-        if (idx1 == 0) {
+        if (txtLineCount == 0) {
           SetError($"--> ERROR: {path} is empty");
           return false;
         }
 
-        BuildLMLogger.Info($"--> {idx1} entry/entries in {path} is empty");
+        BuildLMLogger.Info($"--> {txtLineCount} entry/entries in {path} is empty");
         return true;
       } catch (Exception) {
         SetError($"--> ERROR: fail to open {path}");
@@ -385,7 +385,7 @@ public class ValidateLang : IStepFunc {
       }
     }
 
-    bool CheckTxtIntEntryCount(int idx1) {
+    bool CheckTxtIntEntryCount(int txtLineCount) {
       var phoneSymSet = new HashSet<string>();
       var path = $"{basePath}.int";
       var lineNo = 0;
@@ -397,21 +397,21 @@ public class ValidateLang : IStepFunc {
             phoneSeq = Regex.Replace(phoneSeq, pattern, "");
           }
 
-          var _line = phoneSeq.Split(' ');
-          string[] intCand;
+          var intFields = phoneSeq.Split(' ');
+          string[] symbols;
           string sym;
           // Token counts must match per line. Example: .txt "a b" against .int "3" fails before
           // any ID is compared.
-          if (!entry.TryGetValue(lineNo, out sym) || (intCand = sym.Split(' ')).Length != _line.Length) {
+          if (!entry.TryGetValue(lineNo, out sym) || (symbols = sym.Split(' ')).Length != intFields.Length) {
             SetError($"--> ERROR: {basePath}.int doesn't correspond to {basePath}.txt (break at line {lineNo})");
             return false;
           }
 
-          for (int i = 0; i < intCand.Length; i++) {
+          for (int i = 0; i < symbols.Length; i++) {
             int id;
             // The map is the phone map for files under phones and the word map for oov, depending
             // on the caller.
-            if (!int.TryParse(_line[i], out id) || psym2int[intCand[i]] != id) {
+            if (!int.TryParse(intFields[i], out id) || psym2int[symbols[i]] != id) {
               SetError(
                   $"--> ERROR: {basePath}.int doesn't correspond to {basePath}.txt (break at line {lineNo}, block {i + 1})");
               return false;
@@ -419,13 +419,13 @@ public class ValidateLang : IStepFunc {
 
             // The set persists across lines, so a phone repeated on another line of roots or sets
             // is caught, not only one repeated within a line.
-            if (doSymCheck && phoneSymSet.Contains(intCand[i])) {
+            if (doSymCheck && phoneSymSet.Contains(symbols[i])) {
               SetError(
                   $"--> ERROR: {basePath}.int and {basePath}.txt contain duplicate symbols (break at line {lineNo}, block {i + 1})");
               return false;
             }
 
-            phoneSymSet.Add(intCand[i]);
+            phoneSymSet.Add(symbols[i]);
           }
         }
 
@@ -434,7 +434,7 @@ public class ValidateLang : IStepFunc {
           return false;
         }
 
-        if (idx1 != lineNo) {
+        if (txtLineCount != lineNo) {
           SetError($"--> ERROR: {basePath}.int doesn't correspond to {basePath}.txt (break at line {lineNo + 1})");
           return false;
         }
@@ -487,15 +487,15 @@ public class ValidateLang : IStepFunc {
     }
 
     var flag = true;
-    if (!IsIntersect(SilencePhoneSymSet, NonSilencePhoneSymSet, "silence.txt", "nonsilence.txt")) {
+    if (!AreDisjoint(SilencePhoneSymSet, NonSilencePhoneSymSet, "silence.txt", "nonsilence.txt")) {
       flag = false;
     }
 
-    if (!IsIntersect(SilencePhoneSymSet, DisambigPhoneSymSet, "silence.txt", "disambig.txt")) {
+    if (!AreDisjoint(SilencePhoneSymSet, DisambigPhoneSymSet, "silence.txt", "disambig.txt")) {
       flag = false;
     }
 
-    if (!IsIntersect(DisambigPhoneSymSet, NonSilencePhoneSymSet, "disambig.txt", "nonsilence.txt")) {
+    if (!AreDisjoint(DisambigPhoneSymSet, NonSilencePhoneSymSet, "disambig.txt", "nonsilence.txt")) {
       flag = false;
     }
 
@@ -525,7 +525,7 @@ public class ValidateLang : IStepFunc {
 
     // Returns true when the two sets are disjoint. Any overlapping phones are listed in the error
     // message.
-    bool IsIntersect(HashSet<string> set1, HashSet<string> set2, string file1, string file2) {
+    bool AreDisjoint(HashSet<string> set1, HashSet<string> set2, string file1, string file2) {
       var set = new HashSet<string>(set1);
       set.IntersectWith(set2);
       if (set.Count != 0) {
@@ -597,15 +597,15 @@ public class ValidateLang : IStepFunc {
     CheckDisjoint(phonesDir);
     CheckSummation(phonesDir);
 
-    var arFiles = new List<string> { "context_indep", "nonsilence", "silence", "optional_silence" };
-    var arIntFiles = new List<string> { "roots", "sets" };
+    var txtIntCslBases = new List<string> { "context_indep", "nonsilence", "silence", "optional_silence" };
+    var txtIntBases = new List<string> { "roots", "sets" };
 
-    arFiles.Add("disambig");
-    foreach (var arFile in arFiles) {
+    txtIntCslBases.Add("disambig");
+    foreach (var arFile in txtIntCslBases) {
       CheckTxtIntCsl(Path.Join(phonesDir, arFile), PhoneSym2IntMap);
     }
 
-    foreach (var arIntFile in arIntFiles) {
+    foreach (var arIntFile in txtIntBases) {
       CheckTxtInt(Path.Join(phonesDir, arIntFile), PhoneSym2IntMap, true);
     }
 
@@ -701,9 +701,8 @@ public class ValidateLang : IStepFunc {
       var lineNo = 0;
       foreach (var line in File.ReadLines(path)) {
         lineNo++;
-        var trimmed = line;
-        if (!Regex.IsMatch(trimmed, "^<.*>[ ]*$")) {
-          foreach (var phoneIdStr in trimmed.Split(' ')) {
+        if (!Regex.IsMatch(line, "^<.*>[ ]*$")) {
+          foreach (var phoneIdStr in line.Split(' ')) {
             int phoneId;
             if (!int.TryParse(phoneIdStr, out phoneId) || phoneIntSet.Contains(phoneId)) {
               flag = false;
@@ -805,32 +804,32 @@ public class ValidateLang : IStepFunc {
           BuildLMLogger.Info($"--> {path} doesn't include disambiguation symbols");
         }
 
-        var flag2 = true;
-        var set2 = new HashSet<string>(SilencePhoneSymSet);
-        set2.UnionWith(NonSilencePhoneSymSet);
+        var isUnionOk = true;
+        var realPhones = new HashSet<string>(SilencePhoneSymSet);
+        realPhones.UnionWith(NonSilencePhoneSymSet);
 
         set1 = new HashSet<string>(phoneSymSet);
-        set1.IntersectWith(set2);
-        // Both directions are tested: set1 smaller than set2 means real phones are missing, and
+        set1.IntersectWith(realPhones);
+        // Both directions are tested: set1 smaller than realPhones means real phones are missing, and
         // smaller than phoneSymSet means unknown phones are present.
-        if (set1.Count < set2.Count) {
-          flag2 = false;
+        if (set1.Count < realPhones.Count) {
+          isUnionOk = false;
           SetError($"--> ERROR: phones in nonsilence.txt and silence.txt but not in word_boundary.txt -- " +
-                   string.Join(" ", set2.ToList()));
+                   string.Join(" ", realPhones.ToList()));
         }
 
         if (set1.Count < phoneSymSet.Count) {
-          flag2 = false;
+          isUnionOk = false;
           SetError(
               $"--> ERROR: phones in word_boundary.txt but not in nonsilence.txt or silence.txt -- " +
               string.Join(" ", phoneSymSet.ToList()));
         }
 
-        if (flag2) {
+        if (isUnionOk) {
           BuildLMLogger.Info($"--> {path} is the union of nonsilence.txt and silence.txt");
         }
 
-        if (flag && flag2) {
+        if (flag && isUnionOk) {
           BuildLMLogger.Info($"--> {path} is OK");
         }
       } catch (Exception) {
@@ -868,39 +867,39 @@ public class ValidateLang : IStepFunc {
     }
 
     BuildLMLogger.Info($"--> {disambigFile} exists (newer prepare_lang.sh)");
-    List<string> lines1;
+    List<string> disambigSymbols;
     // Short-circuiting stops at the first unreadable file, so later lists may stay unassigned; the
     // early return keeps them from being used.
-    if (!ReadLines(disambigFile, out lines1) ||
-        !ReadLines(wdWordsIntFile, out var lines2) ||
-        !ReadLines(wdPhonesIntFile, out var lines3)) {
+    if (!ReadLines(disambigFile, out disambigSymbols) ||
+        !ReadLines(wdWordsIntFile, out var wordIds) ||
+        !ReadLines(wdPhonesIntFile, out var phoneIds)) {
       return false;
     }
 
-    if (lines1.Count != lines2.Count) {
+    if (disambigSymbols.Count != wordIds.Count) {
       SetError($"--> ERROR: files {disambigFile} and {wdWordsIntFile} have different lengths");
       return false;
     }
 
-    if (lines1.Count != lines3.Count) {
+    if (disambigSymbols.Count != phoneIds.Count) {
       SetError($"--> ERROR: files {disambigFile} and {wdPhonesIntFile} have different lengths");
       return false;
     }
 
-    for (var i = 0; i < lines1.Count; i++) {
+    for (var i = 0; i < disambigSymbols.Count; i++) {
       int id;
-      if (!WordSym2IntMap.TryGetValue(lines1[i], out id) ||
-          !int.TryParse(lines2[i], out var id2) ||
+      if (!WordSym2IntMap.TryGetValue(disambigSymbols[i], out id) ||
+          !int.TryParse(wordIds[i], out var id2) ||
           id != id2) {
         SetError($"--> ERROR: line {i + 1} of files {disambigFile} and {wdWordsIntFile} mismatch");
         return false;
       }
     }
 
-    for (var i = 0; i < lines1.Count; i++) {
+    for (var i = 0; i < disambigSymbols.Count; i++) {
       int id;
-      if (!PhoneSym2IntMap.TryGetValue(lines1[i], out id) ||
-          !int.TryParse(lines3[i], out var id2) ||
+      if (!PhoneSym2IntMap.TryGetValue(disambigSymbols[i], out id) ||
+          !int.TryParse(phoneIds[i], out var id2) ||
           id != id2) {
         SetError($"--> ERROR: line {i + 1} of files {disambigFile} and {wdPhonesIntFile} mismatch");
         return false;
@@ -909,7 +908,7 @@ public class ValidateLang : IStepFunc {
 
     // Every line here already passed TryParse in the word comparison loop, so Parse cannot fail on
     // format.
-    foreach (var line in lines2) {
+    foreach (var line in wordIds) {
       var id = int.Parse(line, CultureInfo.InvariantCulture);
       DisambigWordIdSet.Add(id);
     }
@@ -944,23 +943,23 @@ public class ValidateLang : IStepFunc {
         var stdOut = new List<string>();
 
         // Create temporary file names
-        var Int_afileName = Path.GetRandomFileName();
-        var Int_bfileName = Path.GetRandomFileName();
-        var Int_cfileName = Path.GetRandomFileName();
-        var Int_dfileName = Path.GetRandomFileName();
-        var Int_efileName = Path.GetRandomFileName();
-        var Int_ffileName = Path.GetRandomFileName();
+        var wordFstPath = Path.GetRandomFileName();
+        var composedFstPath = Path.GetRandomFileName();
+        var projectedFstPath = Path.GetRandomFileName();
+        var randGenFstPath = Path.GetRandomFileName();
+        var noEpsFstPath = Path.GetRandomFileName();
+        var sortedFstPath = Path.GetRandomFileName();
 
         try {
           // fstcompile reads its input from standard input when given "-"; wordSeq is handed to
           // the run for that input.
-          extRunner.Run(FstcompileExecPath, new[] { "-", Int_afileName }, null, new[] { wordSeq }).Wait();
-          extRunner.Run(FstcomposeExecPath, new[] { fstPath, Int_afileName, Int_bfileName }).Wait();
-          extRunner.Run(FstprojectExecPath, new[] { Int_bfileName, Int_cfileName }).Wait();
-          extRunner.Run(FstrandgenExecPath, new[] { Int_cfileName, Int_dfileName }).Wait();
-          extRunner.Run(FstrmepsilonExecPath, new[] { Int_dfileName, Int_efileName }).Wait();
-          extRunner.Run(FsttopsortExecPath, new[] { Int_efileName, Int_ffileName }).Wait();
-          extRunner.Run(FstprintExecPath, new[] { Int_ffileName }, (_, e) => {
+          extRunner.Run(FstcompileExecPath, new[] { "-", wordFstPath }, null, new[] { wordSeq }).Wait();
+          extRunner.Run(FstcomposeExecPath, new[] { fstPath, wordFstPath, composedFstPath }).Wait();
+          extRunner.Run(FstprojectExecPath, new[] { composedFstPath, projectedFstPath }).Wait();
+          extRunner.Run(FstrandgenExecPath, new[] { projectedFstPath, randGenFstPath }).Wait();
+          extRunner.Run(FstrmepsilonExecPath, new[] { randGenFstPath, noEpsFstPath }).Wait();
+          extRunner.Run(FsttopsortExecPath, new[] { noEpsFstPath, sortedFstPath }).Wait();
+          extRunner.Run(FstprintExecPath, new[] { sortedFstPath }, (_, e) => {
             if (e.Data != null) {
               stdOut.Add(e.Data);
             }
@@ -968,12 +967,12 @@ public class ValidateLang : IStepFunc {
         } finally {
           // The temporary names come from GetRandomFileName without a directory, so they sit in
           // the working directory. They are removed even when a step throws.
-          File.Delete(Int_afileName);
-          File.Delete(Int_bfileName);
-          File.Delete(Int_cfileName);
-          File.Delete(Int_dfileName);
-          File.Delete(Int_efileName);
-          File.Delete(Int_ffileName);
+          File.Delete(wordFstPath);
+          File.Delete(composedFstPath);
+          File.Delete(projectedFstPath);
+          File.Delete(randGenFstPath);
+          File.Delete(noEpsFstPath);
+          File.Delete(sortedFstPath);
         }
 
         var sequence = new List<string>();
@@ -995,7 +994,7 @@ public class ValidateLang : IStepFunc {
     }
 
     // Maps a phone ID, as text, to its position word from word_boundary.int.
-    var word2Nonword = new Dictionary<string, string>();
+    var phoneToBoundaryKind = new Dictionary<string, string>();
     var disambigPhoneSet = new HashSet<string>();
     var wordBoundaryPath = Path.Join(LangDir, "phones", "word_boundary.int");
     if (!File.Exists(wordBoundaryPath)) {
@@ -1007,7 +1006,7 @@ public class ValidateLang : IStepFunc {
       foreach (var line in File.ReadLines(wordBoundaryPath)) {
         var split = line.Split(' ');
         if (split.Length == 2) {
-          word2Nonword[split[0]] = split[1];
+          phoneToBoundaryKind[split[0]] = split[1];
         } else
           SetError(
               $"--> ERROR: bad line {line} in {wordBoundaryPath}");
@@ -1090,7 +1089,7 @@ public class ValidateLang : IStepFunc {
         if ("<<eos>>".Equals(phoneId)) {
           pinfo = "eos";
         } else {
-          word2Nonword.TryGetValue(phoneId, out pinfo);
+          phoneToBoundaryKind.TryGetValue(phoneId, out pinfo);
         }
 
         if (pinfo == null) {
@@ -1209,10 +1208,10 @@ public class ValidateLang : IStepFunc {
       }
 
       // If fstinfo output has no state count at all, this test is skipped rather than failed.
-      var itemArr = Regex.Match(fstInfoStdOut, "# of states\\s+(\\d+)");
-      if (itemArr.Success) {
+      var statesMatch = Regex.Match(fstInfoStdOut, "# of states\\s+(\\d+)");
+      if (statesMatch.Success) {
         int foundValue;
-        if (!int.TryParse(itemArr.Groups[1].Value, out foundValue) || foundValue == 0) {
+        if (!int.TryParse(statesMatch.Groups[1].Value, out foundValue) || foundValue == 0) {
           SetError($"--> ERROR: {gFstFileName} is empty");
         } else {
           BuildLMLogger.Info($"-- > {gFstFileName} has {foundValue}_states states");
@@ -1252,8 +1251,8 @@ public class ValidateLang : IStepFunc {
     var extRunner = new ExtRunner();
 
     // Create temporary file names
-    var t1fileName = Path.GetRandomFileName();
-    var t2fileName = Path.GetRandomFileName();
+    var composedFstPath = Path.GetRandomFileName();
+    var determinizedFstPath = Path.GetRandomFileName();
 
     var fstinfoOut = new List<string>();
 
@@ -1261,14 +1260,14 @@ public class ValidateLang : IStepFunc {
       var fsttablecomposeCmdArg = new[] {
         Path.Join(LangDir, "G.fst"),
         Path.Join(LangDir, "L_disambig.fst"),
-        t1fileName
+        composedFstPath
       };
-      extRunner.Run(FsttablecompseExePath, fsttablecomposeCmdArg).Wait();
+      extRunner.Run(FsttablecomposeExecPath, fsttablecomposeCmdArg).Wait();
 
-      var fstdeterminizestarCmdArg = new[] { t1fileName, t2fileName };
+      var fstdeterminizestarCmdArg = new[] { composedFstPath, determinizedFstPath };
       extRunner.Run(FstdeterminizestarExecPath, fstdeterminizestarCmdArg).Wait();
 
-      var fstInfoCmdArg = new[] { t2fileName };
+      var fstInfoCmdArg = new[] { determinizedFstPath };
       extRunner.Run(
           FstinfoExecPath,
           fstInfoCmdArg,
@@ -1287,8 +1286,8 @@ public class ValidateLang : IStepFunc {
       SetError("--> ERROR: fail to determinize L_disambig. G.  Output is:\n" + string.Join(' ', fstinfoOut));
       return;
     } finally {
-      File.Delete(t1fileName);
-      File.Delete(t2fileName);
+      File.Delete(composedFstPath);
+      File.Delete(determinizedFstPath);
     }
 
     // Passes when the state count starts with a non-zero digit. For example, "# of states 1234"
