@@ -148,16 +148,16 @@ public class CheckGProperties
             if (4 <= f.Length)
             {
                 // line involves ilabel and olabel
-                if (!int.TryParse(f[2], out var ilabelStr) ||
-                    !int.TryParse(f[3], out var olabelStr))
+                if (!int.TryParse(f[2], out var ilabel) ||
+                    !int.TryParse(f[3], out var olabel))
                 {
                     BuildLMLogger.Error($"CheckGProperties validating error: line {l} in G.fst contains invalid ID");
                     return false;
                 }
                 // Forbidden symbols are checked first, so an arc with <s> or </s> fails even when
                 // its other label is a disambiguation symbol.
-                if (forbiddenIdSet.Contains(ilabelStr) ||
-                    forbiddenIdSet.Contains(olabelStr))
+                if (forbiddenIdSet.Contains(ilabel) ||
+                    forbiddenIdSet.Contains(olabel))
                 {
                     BuildLMLogger.Error($"CheckGProperties validating error: line {l} in G.fst contains forbidden symbol <s> or </s>");
                     return false;
@@ -165,10 +165,10 @@ public class CheckGProperties
                 // A disambiguation input must map to epsilon output. For example, an arc whose
                 // input is the #0 id and whose output is 0 is saved, while the same arc with
                 // output 5 fails.
-                if (disambigIdSet.Contains(ilabelStr))
+                if (disambigIdSet.Contains(ilabel))
                 {
                     line2save.Add(l);
-                    if (olabelStr != 0)
+                    if (olabel != 0)
                     {
                         BuildLMLogger.Error($"CheckGProperties validating error: line {l} in G.fst has disambig on input but no epsilon on output");
                         return false;
@@ -177,14 +177,14 @@ public class CheckGProperties
                 }
                 // This branch comes after the disambiguation test, so it sees only plain epsilon
                 // inputs; these are saved as well and only raise a warning later.
-                if (ilabelStr == 0)
+                if (ilabel == 0)
                 {
                     line2save.Add(l);
                     foundZeroIlabel = true;
                     continue;
                 }
                 // Every other arc must carry the same label on both sides.
-                if (ilabelStr != olabelStr)
+                if (ilabel != olabel)
                 {
                     BuildLMLogger.Error($"CheckGProperties validating error: line {l} in G.fst has inputs and outputs different but input is not disambig symbol");
                     return false;

@@ -326,19 +326,19 @@ public class PrepareFst : StepBuilder
                 {
                     var key = "nonword";
 
-                    var lastChar = string.Empty;
+                    var suffix = string.Empty;
                     // Only the last two characters are checked, and only when the text is longer
                     // than two characters. Any line without a known suffix is labelled nonword.
                     // For example, "k_B" maps to begin, while a two-character line such as "_E"
                     // stays nonword.
                     if (2 < text.Length)
                     {
-                        lastChar = text.Substring(text.Length - 2);
+                        suffix = text.Substring(text.Length - 2);
                     }
 
-                    if (labels.ContainsKey(lastChar))
+                    if (labels.ContainsKey(suffix))
                     {
-                        key = labels[lastChar];
+                        key = labels[suffix];
                     }
 
                     writer.WriteLine($"{text} {key}");
@@ -377,7 +377,7 @@ public class PrepareFst : StepBuilder
             // Distinct keeps the order of first appearance, so ids follow the lexicon's order. For
             // example, three distinct words give <eps> 0, the words 1 to 3, #0 4, <s> 5 and </s>
             // 6.
-            var sedList = list.Distinct().ToArray();
+            var distinctWords = list.Distinct().ToArray();
 
             var index = 0;
 
@@ -385,7 +385,7 @@ public class PrepareFst : StepBuilder
                 new StreamWriter(new FileStream(OutputPath, FileMode.Create));
             // "\n" is written explicitly, so the table has LF line endings on every platform.
             writer.Write($"{"<eps>"} {index++}\n");
-            foreach (var str in sedList)
+            foreach (var str in distinctWords)
             {
                 writer.Write($"{str} {index++}\n");
             }
@@ -503,7 +503,7 @@ public class PrepareFst : StepBuilder
     {
         private string InSymbolPath { get; }
 
-        private string InLmPath { get; }
+        private string InSymbolTablePath { get; }
 
         private string OutIntPath { get; }
 
@@ -521,15 +521,15 @@ public class PrepareFst : StepBuilder
         /// シンボルコンバートクラス化
         /// </summary>
         /// <param name="inSymbolPath"></param>
-        /// <param name="inLmPath"></param>
+        /// <param name="inSymbolTablePath"></param>
         /// <param name="outIntPath"></param>
         /// <param name="startIndex">シンボル表上の1行目対応を記載するインデックス</param>
         /// <param name="endIndex">シンボル表上の最終行対応を記載するインデックス</param>
-        public CallSym2IntSimple(string inSymbolPath, string inLmPath, string outIntPath, int? startIndex,
+        public CallSym2IntSimple(string inSymbolPath, string inSymbolTablePath, string outIntPath, int? startIndex,
             int? endIndex)
         {
             InSymbolPath = inSymbolPath;
-            InLmPath = inLmPath;
+            InSymbolTablePath = inSymbolTablePath;
             OutIntPath = outIntPath;
             StartIndex = startIndex;
             EndIndex = endIndex;
@@ -537,7 +537,7 @@ public class PrepareFst : StepBuilder
 
         public void Exec()
         {
-            File.WriteAllLines(OutIntPath, Sym2Int.Convert(InSymbolPath, InLmPath, StartIndex, EndIndex));
+            File.WriteAllLines(OutIntPath, Sym2Int.Convert(InSymbolPath, InSymbolTablePath, StartIndex, EndIndex));
         }
     }
 
@@ -641,10 +641,10 @@ public class PrepareFst : StepBuilder
             Progress.Toward(42);
 
             // ここから一時的に生成したファイル
-            var tmpPath = OutFstPath + "_fst_tmp";
+            var compiledFstPath = OutFstPath + "_fst_tmp";
             // Both temporary files sit next to the output under fixed suffixes. They are deleted
             // only after all three tools have finished, so if a run throws, they stay behind.
-            var tmpPath2 = OutFstPath + "_fst_selfloop_tmp";
+            var selfLoopFstPath = OutFstPath + "_fst_selfloop_tmp";
 
             // The highest disambiguation symbol comes from lex_ndisambig: a stored 3 gives "#3".
             var fstLines = MakeLexiconFst.Execute(
@@ -664,7 +664,7 @@ public class PrepareFst : StepBuilder
                 "--keep_isymbols=false",
                 "--keep_osymbols=false",
                 "-",
-                FileUtil.EnclosePathStr(tmpPath)
+                FileUtil.EnclosePathStr(compiledFstPath)
             }, input: fstLines.ToArray()).Wait();
 
             // Adds self-loops using the ids from wdisambig_phones.int and wdisambig_words.int.
@@ -672,8 +672,8 @@ public class PrepareFst : StepBuilder
             {
                 FileUtil.EnclosePathStr(InPhonesIntPath),
                 FileUtil.EnclosePathStr(InWordsIntPath),
-                FileUtil.EnclosePathStr(tmpPath),
-                FileUtil.EnclosePathStr(tmpPath2)
+                FileUtil.EnclosePathStr(compiledFstPath),
+                FileUtil.EnclosePathStr(selfLoopFstPath)
             }).Wait();
 
             // Sorting arcs by output label writes the final L_disambig.fst. Each Wait keeps the
@@ -681,13 +681,13 @@ public class PrepareFst : StepBuilder
             Runner.Run(Path.Join("fstarcsort.exe"), new[]
             {
                 "--sort_type=olabel",
-                FileUtil.EnclosePathStr(tmpPath2),
+                FileUtil.EnclosePathStr(selfLoopFstPath),
                 FileUtil.EnclosePathStr(OutFstPath)
             }).Wait();
 
             // 一時ファイルを削除
-            File.Delete(tmpPath);
-            File.Delete(tmpPath2);
+            File.Delete(compiledFstPath);
+            File.Delete(selfLoopFstPath);
         }
     }
 

@@ -141,7 +141,7 @@ namespace Jp.Co.Telleza.LMBuilder.Be
         {
             // This flag only controls the "is OK" log line. The method still returns true when
             // content errors were found, and those reach Exec through HasError.
-            var TmpErrorFlag = true;
+            var allOk = true;
             BuildLMLogger.Info($"Checking {path} ...");
             try
             {
@@ -159,7 +159,7 @@ namespace Jp.Co.Telleza.LMBuilder.Be
                     if (phoneSetLine.Length == 0)
                     {
                         SetError($"--> ERROR: empty line in {path} (line {lineno})");
-                        TmpErrorFlag = false;
+                        allOk = false;
                     }
 
                     foreach (var phone in phoneSetLine)
@@ -169,7 +169,7 @@ namespace Jp.Co.Telleza.LMBuilder.Be
                         if (!phoneSets.Add(phone))
                         {
                             SetError($"--> ERROR: phone \"{phone}\" duplicates in {path} (line {lineno})");
-                            TmpErrorFlag = false;
+                            allOk = false;
                         }
 
                         // Rejected forms are a phone starting with "#", a phone ending in _B, _E,
@@ -177,7 +177,7 @@ namespace Jp.Co.Telleza.LMBuilder.Be
                         if (Regex.IsMatch(phone, "^#") || Regex.IsMatch(phone, "_[BESI]$") || "<eps>".Equals(phone))
                         {
                             SetError($"--> ERROR: phone \"{phone}\"  has disallowed written form");
-                            TmpErrorFlag = false;
+                            allOk = false;
                         }
                     }
                 }
@@ -189,7 +189,7 @@ namespace Jp.Co.Telleza.LMBuilder.Be
                     return false;
                 }
 
-                if (TmpErrorFlag)
+                if (allOk)
                 {
                     BuildLMLogger.Info($"--> {path} is OK");
                 }
@@ -215,7 +215,7 @@ namespace Jp.Co.Telleza.LMBuilder.Be
         /// <returns></returns>
         private bool CheckOptionalSilence(string path, HashSet<string> phoneSets)
         {
-            var TmpErrorFlag = true;
+            var allOk = true;
             BuildLMLogger.Info($"Checking {path} ...");
             try
             {
@@ -232,12 +232,12 @@ namespace Jp.Co.Telleza.LMBuilder.Be
                     if (1 < lineno || 1 != items.Length)
                     {
                         SetError($"--> ERROR: only 1 phone expected in {path}");
-                        TmpErrorFlag = false;
+                        allOk = false;
                     }
                     else if (!phoneSets.Contains(items[0]))
                     {
                         SetError($"--> ERROR: phone {items[0]} not found in {path}");
-                        TmpErrorFlag = false;
+                        allOk = false;
                     }
 
                 }
@@ -249,7 +249,7 @@ namespace Jp.Co.Telleza.LMBuilder.Be
                     return false;
                 }
 
-                if (TmpErrorFlag)
+                if (allOk)
                 {
                     BuildLMLogger.Info($"--> {path} is OK");
                 }
@@ -360,14 +360,14 @@ namespace Jp.Co.Telleza.LMBuilder.Be
                     }
 
                     // start of Perl: my @A = split(" \t\n\f\r")
-                    string[] pA;
+                    string[] fields;
                     // Splits on runs of whitespace. A line without whitespace becomes a single
                     // field.
-                    if (Regex.IsMatch(line, @"[ \t\n\f\r]+")) pA = Regex.Split(line, @"[ \t\n\f\r]+");
-                    else pA = new string[] { line };
+                    if (Regex.IsMatch(line, @"[ \t\n\f\r]+")) fields = Regex.Split(line, @"[ \t\n\f\r]+");
+                    else fields = new string[] { line };
                     // end
 
-                    if (0 == pA.Length)
+                    if (0 == fields.Length)
                     {
                         SetError($"--> ERROR: empty lexicon line in {path}");
                         wordIsOk = false;
@@ -375,7 +375,7 @@ namespace Jp.Co.Telleza.LMBuilder.Be
 
                     // The first field is the word. Sentence markers and <eps> are not allowed as
                     // lexicon words.
-                    var word = pA[0];
+                    var word = fields[0];
                     if ("<s>".Equals(word) || "</s>".Equals(word) || "<eps>".Equals(word))
                     {
                         SetError($"--> ERROR: lexicon.txt contains forbidden word {word}");
@@ -383,8 +383,8 @@ namespace Jp.Co.Telleza.LMBuilder.Be
                     }
 
                     // Drops the word. The next numProbCols fields must be probabilities.
-                    pA = pA[1..];
-                    foreach (var token in pA[0..numProbCols])
+                    fields = fields[1..];
+                    foreach (var token in fields[0..numProbCols])
                     {
                         // Each probability must parse and lie in (0, 1]. For example, 0.5 and 1
                         // pass, while 0 and 1.2 fail.
@@ -397,15 +397,15 @@ namespace Jp.Co.Telleza.LMBuilder.Be
 
                     // Skips both the probability and skipped columns, leaving only phones. In the
                     // silprob lexicon, "w 0.9 0.8 0.7 0.6 a b" leaves [a, b].
-                    pA = pA[(numProbCols + numSkippedCols)..];
-                    if (0 == pA.Length)
+                    fields = fields[(numProbCols + numSkippedCols)..];
+                    if (0 == fields.Length)
                     {
                         SetError($"--> ERROR: lexicon.txt contains word {word} with empty pronunciation.");
                         wordIsOk = false;
                     }
 
                     // Each phone must belong to one of the two phone sets loaded earlier.
-                    foreach (var phone in pA)
+                    foreach (var phone in fields)
                     {
                         if (!SilencePhoneSet.Contains(phone) && !NonSilencePhoneSet.Contains(phone))
                         {
@@ -440,27 +440,27 @@ namespace Jp.Co.Telleza.LMBuilder.Be
                 foreach (var line in File.ReadLines(path))
                 {
                     // start of Perl: my @A = split(" \t\n\f\r")
-                    string[] pA;
+                    string[] fields;
                     // Same whitespace splitting as the lexicon check.
-                    if (Regex.IsMatch(line, @"[ \t\n\f\r]+")) pA = Regex.Split(line, @"[ \t\n\f\r]+");
-                    else pA = new string[] { line };
+                    if (Regex.IsMatch(line, @"[ \t\n\f\r]+")) fields = Regex.Split(line, @"[ \t\n\f\r]+");
+                    else fields = new string[] { line };
                     // end
 
-                    if (pA.Length != 2)
+                    if (fields.Length != 2)
                     {
                         SetError($"--> ERROR: bad line \"{line}\"");
                         return false;
                     }
 
                     // The key decides the rule for the value.
-                    switch (pA[0])
+                    switch (fields[0])
                     {
                         case "<s>":
                         case "overall":
                             {
                                 // Sentence-start and overall entries are probabilities and must
                                 // lie in (0, 1].
-                                if (!double.TryParse(pA[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double pADouble) || !(0 < pADouble) || !(pADouble <= 1.0))
+                                if (!double.TryParse(fields[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double prob) || !(0 < prob) || !(prob <= 1.0))
                                 {
                                     SetError($"--> ERROR: bad probability in {path} \"{line}\"");
                                 }
@@ -471,7 +471,7 @@ namespace Jp.Co.Telleza.LMBuilder.Be
                             {
                                 // Sentence-end correction terms only need to be positive. For
                                 // example, 2.5 is accepted, while 0 and -1 are rejected.
-                                if (!double.TryParse(pA[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double pADouble) || pADouble <= 0)
+                                if (!double.TryParse(fields[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double pADouble) || pADouble <= 0)
                                 {
                                     SetError($"--> ERROR: bad correction term in {path} \"{line}\"");
                                 }
@@ -507,7 +507,7 @@ namespace Jp.Co.Telleza.LMBuilder.Be
         private void CheckLexiconPair(string lexPath1, int numProbCols1, int numSkippedCols1,
             string lexPath2, int numProbCols2, int numSkippedCols2)
         {
-            var tmpErrFlag = true;
+            var allOk = true;
             try
             {
                 // Both files are read whole because the lines are compared by index.
@@ -519,45 +519,45 @@ namespace Jp.Co.Telleza.LMBuilder.Be
                 if (lineList1.Length != lineList2.Length)
                 {
                     SetError($"--> ERROR: {lexPath1} and {lexPath2} have different number of lines");
-                    tmpErrFlag = false;
+                    allOk = false;
                 }
                 else
                 {
                     for (var i = 0; i < lineList1.Length; i++)
                     {
                         // start of Perl: my @A = split(" \t\n\f\r")
-                        string[] pA, pB;
+                        string[] fields1, fields2;
                         // Both lines use the same whitespace split as CheckLexicon, so their
                         // fields line up.
-                        if (Regex.IsMatch(lineList1[i], @"[ \t\n\f\r]+")) pA = Regex.Split(lineList1[i], @"[ \t\n\f\r]+");
-                        else pA = new string[] { lineList1[i] };
-                        if (Regex.IsMatch(lineList2[i], @"[ \t\n\f\r]+")) pB = Regex.Split(lineList2[i], @"[ \t\n\f\r]+");
-                        else pB = new string[] { lineList2[i] };
+                        if (Regex.IsMatch(lineList1[i], @"[ \t\n\f\r]+")) fields1 = Regex.Split(lineList1[i], @"[ \t\n\f\r]+");
+                        else fields1 = new string[] { lineList1[i] };
+                        if (Regex.IsMatch(lineList2[i], @"[ \t\n\f\r]+")) fields2 = Regex.Split(lineList2[i], @"[ \t\n\f\r]+");
+                        else fields2 = new string[] { lineList2[i] };
                         // end
 
-                        if (!pA[0].Equals(pB[0]))
+                        if (!fields1[0].Equals(fields2[0]))
                         {
                             SetError($"--> ERROR: {lexPath1} and {lexPath2} mismatch at line {(i + 1)}.sorting ?");
-                            tmpErrFlag = false;
+                            allOk = false;
                             break;
                         }
 
                         // Strips the word and each file's extra columns. For lexicon.txt "a x y"
                         // and lexiconp.txt "a 0.5 x y", this leaves [x, y] on both sides.
-                        pA = pA[(1 + numProbCols1 + numSkippedCols1)..];
-                        pB = pB[(1 + numProbCols2 + numSkippedCols2)..];
+                        fields1 = fields1[(1 + numProbCols1 + numSkippedCols1)..];
+                        fields2 = fields2[(1 + numProbCols2 + numSkippedCols2)..];
                         // Compares the phone sequences field by field and stops at the first
                         // mismatching line.
-                        if (!pA.SequenceEqual(pB))
+                        if (!fields1.SequenceEqual(fields2))
                         {
                             SetError($"--> ERROR: {lexPath1} and {lexPath2} mismatch at line {(i + 1)}.sorting ?");
-                            tmpErrFlag = false;
+                            allOk = false;
                             break;
                         }
                     }
                 }
 
-                if (tmpErrFlag)
+                if (allOk)
                 {
                     BuildLMLogger.Info($"--> lexicon pair {lexPath1} and {lexPath2} match");
                 }
@@ -578,33 +578,33 @@ namespace Jp.Co.Telleza.LMBuilder.Be
             BuildLMLogger.Info($"Checking {path} ...");
             try
             {
-                var TmpErrorFlag = true;
+                var allOk = true;
                 var lineno = 0;
                 // Each line is one question, that is, a set of phones that may appear together.
                 foreach (var line in File.ReadLines(path))
                 {
                     lineno++;
-                    var pA = line.Split(' ');
-                    if (0 == pA.Length)
+                    var fields = line.Split(' ');
+                    if (0 == fields.Length)
                     {
                         SetError($"--> ERROR: empty line in {path}");
-                        TmpErrorFlag = false;
+                        allOk = false;
                     }
 
                     int i;
                     // Every phone in a question must be a known silence or non-silence phone.
-                    for (i = 0; i < pA.Length; i++)
+                    for (i = 0; i < fields.Length; i++)
                     {
-                        var phn = pA[i];
+                        var phn = fields[i];
                         if (!SilencePhoneSet.Contains(phn) && !NonSilencePhoneSet.Contains(phn))
                         {
                             SetError($"--> ERROR: phone \"{phn}\" is not in {{, non}}silence.txt (line {lineno}, block {(i + 1)})");
-                            TmpErrorFlag = false;
+                            allOk = false;
                         }
                     }
                     // Duplicates within a question are removed before pairing.
-                    var tempHashSet = new HashSet<string>(pA);
-                    foreach (var phnGot in tempHashSet)
+                    var questionPhones = new HashSet<string>(fields);
+                    foreach (var phnGot in questionPhones)
                     {
                         // Pairs each phone in the question with every non-silence phone outside
                         // it, in both directions, because the question tells them apart. With
@@ -612,7 +612,7 @@ namespace Jp.Co.Telleza.LMBuilder.Be
                         // and (c,a).
                         foreach (var phnAll in phoneSets)
                         {
-                            if (!tempHashSet.Contains(phnAll))
+                            if (!questionPhones.Contains(phnAll))
                             {
                                 PhonePairSet.Add(new Tuple<string, string>(phnGot, phnAll));
                                 PhonePairSet.Add(new Tuple<string, string>(phnAll, phnGot));
@@ -624,7 +624,7 @@ namespace Jp.Co.Telleza.LMBuilder.Be
                 // An empty file is accepted. In that case no pairs are recorded, so any line with
                 // two or more phones fails the next check.
                 if (0 == lineno) BuildLMLogger.Info($"--> {path} is empty (this is OK)");
-                else if (TmpErrorFlag) BuildLMLogger.Info($"--> {path} is OK");
+                else if (allOk) BuildLMLogger.Info($"--> {path} is OK");
             }
             catch (Exception)
             {
@@ -649,10 +649,10 @@ namespace Jp.Co.Telleza.LMBuilder.Be
                 // been separated by some extra question.
                 foreach (var line in File.ReadLines(path))
                 {
-                    var pA = line.Split(' ');
-                    foreach (var phn1 in pA)
+                    var fields = line.Split(' ');
+                    foreach (var phn1 in fields)
                     {
-                        foreach (var phn2 in pA)
+                        foreach (var phn2 in fields)
                         {
                             // A failing pair is reported once for each order, because both (a,b)
                             // and (b,a) are checked.

@@ -75,10 +75,10 @@ public class MakeGraph : StepBuilder
     {
 
         public ComposeLGFst(
-            string inLDisamgigFstPath, string inGFstPath,
+            string inLDisambigFstPath, string inGFstPath,
             string outFstPath, ExtRunner? extRunner = null)
         {
-            InLDisamgigFstPath = inLDisamgigFstPath;
+            InLDisambigFstPath = inLDisambigFstPath;
             InGFstPath = inGFstPath;
             OutFstPath = outFstPath;
             // Runner is static, so passing an extRunner replaces it for every ComposeLGFst
@@ -98,20 +98,20 @@ public class MakeGraph : StepBuilder
             Runner.Run(
                 Path.Join("fsttablecompose.exe"),
                 new string[] {
-                    FileUtil.EnclosePathStr(InLDisamgigFstPath),
+                    FileUtil.EnclosePathStr(InLDisambigFstPath),
                     FileUtil.EnclosePathStr(InGFstPath),
                     FileUtil.EnclosePathStr(composeTmpFstPath),
                 })
                 .Wait();
 
-            var determinzeTmpFstPath = OutFstPath + "_determinze_tmp";
+            var determinizeTmpFstPath = OutFstPath + "_determinze_tmp";
             // --use-log=true makes determinization work in the log semiring.
             Runner.Run(
                 Path.Join("fstdeterminizestar.exe"),
                 new string[] {
                     "--use-log=true",
                     FileUtil.EnclosePathStr(composeTmpFstPath),
-                    FileUtil.EnclosePathStr(determinzeTmpFstPath),
+                    FileUtil.EnclosePathStr(determinizeTmpFstPath),
                 })
                 .Wait();
 
@@ -121,7 +121,7 @@ public class MakeGraph : StepBuilder
             Runner.Run(
                 Path.Join("fstminimizeencoded.exe"),
                 new string[] {
-                    FileUtil.EnclosePathStr(determinzeTmpFstPath),
+                    FileUtil.EnclosePathStr(determinizeTmpFstPath),
                     FileUtil.EnclosePathStr(minimizeEncodedTmpFstPath)
                 })
                 .Wait();
@@ -149,12 +149,12 @@ public class MakeGraph : StepBuilder
             // The intermediate files are removed only after the arc-sorted LG.fst has been
             // written.
             File.Delete(composeTmpFstPath);
-            File.Delete(determinzeTmpFstPath);
+            File.Delete(determinizeTmpFstPath);
             File.Delete(minimizeEncodedTmpFstPath);
             File.Delete(pushedTmpFstPath);
         }
 
-        string InLDisamgigFstPath { get; }
+        string InLDisambigFstPath { get; }
         string InGFstPath { get; }
         string OutFstPath { get; }
         static ExtRunner Runner { get; set; } = new ExtRunner();
@@ -336,13 +336,13 @@ public class MakeGraph : StepBuilder
                 })
                 .Wait();
 
-            var determinzeTmpFstPath = OutFstPath + "_determinze_tmp";
+            var determinizeTmpFstPath = OutFstPath + "_determinze_tmp";
             Runner.Run(
                 Path.Join("fstdeterminizestar.exe"),
                 new string[] {
                     "--use-log=true",
                     FileUtil.EnclosePathStr(composeTmpFstPath),
-                    FileUtil.EnclosePathStr(determinzeTmpFstPath)
+                    FileUtil.EnclosePathStr(determinizeTmpFstPath)
                 })
                 .Wait();
 
@@ -353,7 +353,7 @@ public class MakeGraph : StepBuilder
                 Path.Join("fstrmsymbols.exe"),
                 new string[] {
                     FileUtil.EnclosePathStr(InTidIntPath),
-                    FileUtil.EnclosePathStr(determinzeTmpFstPath),
+                    FileUtil.EnclosePathStr(determinizeTmpFstPath),
                     FileUtil.EnclosePathStr(rmSymTmpFstPath)
                 })
                 .Wait();
@@ -402,7 +402,7 @@ public class MakeGraph : StepBuilder
                 })
                 .Wait();
             File.Delete(composeTmpFstPath);
-            File.Delete(determinzeTmpFstPath);
+            File.Delete(determinizeTmpFstPath);
             File.Delete(rmSymTmpFstPath);
             File.Delete(epsilonTmpFstPath);
             File.Delete(minimizedTmpFstPath);
