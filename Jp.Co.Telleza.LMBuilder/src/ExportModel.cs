@@ -75,8 +75,7 @@ namespace Jp.Co.Telleza.LMBuilder {
             var options = new JsonSerializerOptions {
                 WriteIndented = true,
             };
-            var configJsonStr = JsonSerializer.Serialize(model, options);
-            return configJsonStr;
+            return JsonSerializer.Serialize(model, options);
         }
     }
 }

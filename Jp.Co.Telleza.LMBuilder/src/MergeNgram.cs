@@ -145,8 +145,8 @@ namespace Jp.Co.Telleza.LMBuilder {
                 // in the working directory.
                 decNgramPath = Path.Join(workingDir,
                     "base" + Path.GetFileNameWithoutExtension(baseNgramPath));
-                var decodeNGramPath = new DecodeNGram(baseNgramPath, decNgramPath);
-                decodeNGramPath.Exec();
+                var decodeStep = new DecodeNGram(baseNgramPath, decNgramPath);
+                decodeStep.Exec();
             }
 
             return decNgramPath;

@@ -94,14 +94,14 @@ namespace Jp.Co.Telleza.LMBuilder {
                     OutputDomainWordPath,
                     null,
                     (line, writer) => {
-                        var coment = line?.Trim();
+                        var trimmedLine = line?.Trim();
                         // 見出し語が無い行はスキップ
-                        if (string.IsNullOrWhiteSpace(coment) || coment.StartsWith("#")) {
+                        if (string.IsNullOrWhiteSpace(trimmedLine) || trimmedLine.StartsWith("#")) {
                             return true;
                         }
 
                         // 辞書に行を追加
-                        var words = Regex.Split(coment, WordDicSeparator);
+                        var words = Regex.Split(trimmedLine, WordDicSeparator);
                         // ElementAtOrDefault yields null for missing fields, so a one-field line
                         // fails the next check, and fields past the fourth are ignored.
                         var display = words.ElementAtOrDefault(0);
@@ -109,7 +109,7 @@ namespace Jp.Co.Telleza.LMBuilder {
                         var domainName = words.ElementAtOrDefault(2);
                         var priority = words.ElementAtOrDefault(3);
                         if (string.IsNullOrEmpty(display) || string.IsNullOrEmpty(reading)) {
-                            BuildLMLogger.Warn($"Invalid word format, Ignored. : {coment}");
+                            BuildLMLogger.Warn($"Invalid word format, Ignored. : {trimmedLine}");
                             return true;
                         }
 
@@ -120,7 +120,7 @@ namespace Jp.Co.Telleza.LMBuilder {
                         if (domain == null) {
                             domain = domains.DefaultItem;
                             BuildLMLogger.Warn(
-                                $"Domain {domainName} not found, Use {domain.Domain} domain. : {coment}");
+                                $"Domain {domainName} not found, Use {domain.Domain} domain. : {trimmedLine}");
                         }
 
                         // 優先度指定なしなら、ドメインの初期値を割り当てる

@@ -512,7 +512,7 @@ public class AddNewWords
         var line = string.Empty;
         // Tracks which keys already have dictionary lists, since Dictionary.Add throws on a
         // repeated key; later lines with the same key only append to the existing lists.
-        HashSet<string> setAddT = new();
+        HashSet<string> targetKeys = new();
         while ((line = reader.ReadLine()) != null)
         {
             // Fields are split on any run of whitespace, so tabs and multiple spaces both separate
@@ -539,19 +539,19 @@ public class AddNewWords
             // throws FormatException and ends the run, while non-positive weights are rejected
             // only when ReplaceNgramEntry uses them.
             var p = double.Parse(token[1], CultureInfo.InvariantCulture);
-            if (!setAddT.Contains(token[0]))
+            if (!targetKeys.Contains(token[0]))
             {
                 // Both lists are created together so that their indexes stay aligned for the key.
                 probList.Add(token[0], []);
                 newWordList.Add(token[0], []);
             }
 
-            setAddT.Add(token[0]);
+            targetKeys.Add(token[0]);
             probList[token[0]].Add(p);
             newWordList[token[0]].Add(newWords);
         }
 
-        targetList.AddRange(setAddT.ToList());
+        targetList.AddRange(targetKeys.ToList());
         // List.Sort uses the default culture-aware string comparer, and this order decides which
         // key ReplaceNgramEntry tries first.
         targetList.Sort();    //assending

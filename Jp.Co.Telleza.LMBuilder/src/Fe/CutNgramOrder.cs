@@ -87,13 +87,13 @@ namespace Jp.Co.Telleza.LMBuilder.Fe
                     //最後のカウント次数と一致するなら最後のbowも出力しない
                     if (currentNgram == ngramOrder)
                     {
-                        var entry2 = line.Split((string[])null, System.StringSplitOptions.RemoveEmptyEntries);
+                        var fields = line.Split((string[])null, System.StringSplitOptions.RemoveEmptyEntries);
                         // An entry holds a probability, ngramOrder words and an optional back-off.
                         // For example, with a limit of 2, "-1.2 a b -0.3" has 4 fields and becomes
                         // "-1.2 a b", while "-1.2 a b" has 3 fields and stays as it is.
-                        if (entry2.Length == (ngramOrder + 2))
+                        if (fields.Length == (ngramOrder + 2))
                         {
-                            returnStr = string.Join(" ", entry2.SkipLast(1));
+                            returnStr = string.Join(" ", fields.SkipLast(1));
                         }
                     }
                     yield return returnStr;

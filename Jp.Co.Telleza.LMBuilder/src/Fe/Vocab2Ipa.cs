@@ -62,17 +62,17 @@ namespace Jp.Co.Telleza.LMBuilder.Fe
 
             // File.ReadLines streams the file one line at a time, and an empty file yields an
             // empty map.
-            foreach (var x in File.ReadLines(dictionaryPath))
+            foreach (var line in File.ReadLines(dictionaryPath))
             {
                 // Casting null to string[] selects the Split(string[], options) overload, in which
                 // a null separator array means splitting on any whitespace. With
                 // RemoveEmptyEntries, leading, trailing and repeated spaces or tabs produce no
                 // empty tokens, so "  橋\t\tはし " gives exactly ["橋", "はし"].
-                var y = x.Split((string[]?)null, System.StringSplitOptions.RemoveEmptyEntries);
+                var fields = line.Split((string[]?)null, System.StringSplitOptions.RemoveEmptyEntries);
                 // A line with fewer than two tokens, including a blank line, makes this indexing
                 // throw IndexOutOfRangeException, which stops the whole load; tokens past the
                 // second are dropped.
-                var (word, kana) = (y[0], y[1]);
+                var (word, kana) = (fields[0], fields[1]);
 
                 // The first time a word appears, an empty set is created for it. Later lines for
                 // the same word then add to that set instead of replacing it.

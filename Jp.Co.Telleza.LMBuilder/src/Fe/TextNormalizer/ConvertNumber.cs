@@ -98,8 +98,7 @@ namespace Jp.Co.Telleza.LMBuilder.Fe.TextNormalizer
         private static string PickJosushi(string post, IReadOnlyCollection<string> josushiList)
         {
             // The list is sorted longest first, so the longest counter that prefixes post wins.
-            string josushi = josushiList.FirstOrDefault(word => post.StartsWith(word, StringComparison.Ordinal)) ?? string.Empty;
-            return josushi;
+            return josushiList.FirstOrDefault(word => post.StartsWith(word, StringComparison.Ordinal)) ?? string.Empty;
         }
 
         /// <summary>

@@ -21,8 +21,8 @@ namespace Jp.Co.Telleza.LMBuilder.Fe.TextNormalizer
 
         private static string ToFullwidth(string line)
         {
-            var ascii = new string(line.Select(c => '!' <= c && c <= '~' ? (char)(c + 0xFEE0) : c).ToArray());
-            return HalfwidthKana.Replace(ascii, m => m.Value.Normalize(NormalizationForm.FormKC));
+            var widened = new string(line.Select(c => '!' <= c && c <= '~' ? (char)(c + 0xFEE0) : c).ToArray());
+            return HalfwidthKana.Replace(widened, m => m.Value.Normalize(NormalizationForm.FormKC));
         }
     }
 }
