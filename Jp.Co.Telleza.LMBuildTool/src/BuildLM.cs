@@ -299,7 +299,6 @@ namespace Jp.Co.Telleza.LMBuildTool
 
         BuildLMLogger.Info("[3/3] 言語モデル出力 開始。");
 
-        new ExportModel();
         // The export combines the base model's am and conf folders with the built output and
         // writes it all into output/modelName.
         ExportModel.Export(modelName, amDir, Path.Join(baseModelDir, "conf"), workPath, buildLM.OutputWfstDir, outputModelPath);
