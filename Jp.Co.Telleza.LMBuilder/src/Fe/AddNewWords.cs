@@ -651,21 +651,13 @@ public class AddNewWords
 
     // ===== Admin Update START =====
     /// <summary>
-    /// Replace ngram entry
+    /// Replace ngram entry, trying only the target keys from startIndex on
     /// </summary>
     /// <param name="ngramEntry"></param>
     /// <param name="nGram"></param>
     /// <returns></returns>
     // ===== Admin Update END =====
-    private List<string> ReplaceNgramEntry(string ngramEntry, int nGram)
-    {
-        return ReplaceNgramEntry(ngramEntry, nGram, 0);
-    }
-
-    /// <summary>
-    /// Replace ngram entry, trying only the target keys from startIndex on
-    /// </summary>
-    private List<string> ReplaceNgramEntry(string ngramEntry, int nGram, int startIndex)
+    private List<string> ReplaceNgramEntry(string ngramEntry, int nGram, int startIndex = 0)
     {
         // Collects every variant of one ARPA line: for each target key found in it, one line per
         // domain word with the key replaced, each followed by the variants that recursion produces
