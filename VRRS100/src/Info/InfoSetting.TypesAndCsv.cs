@@ -631,13 +631,15 @@ namespace VRRS100.Info
 
             long enumValue;
 
+            string header = CreateHeader(HEADRE_SECURITY_USER);
+
             for (int i = 0; i < lines.Length; i++)
             {
                 // 空白行スキップ
                 if (lines[i].Length == 0) continue;
 
                 // ヘッダー行スキップ
-                if (lines[i] == CreateHeader(HEADRE_SECURITY_USER)) continue;
+                if (lines[i] == header) continue;
 
                 // Every row must have exactly as many columns as the export header. The first row
                 // that does not ends the loop, and rows after it are ignored.
