@@ -12,7 +12,8 @@ namespace VRRS100.Tests
 {
     /// <summary>
     /// The CTI API job: the service started as the README starts it (mono-service on a copy of its build output, its own
-    /// config on free ports) lists a recording it took in on the CTI port to a request with the API key.
+    /// config on free ports) lists a recording it took in on the CTI port to a request with the API key, and to none
+    /// without it, also when the config lets several clients in (multiClient).
     /// </summary>
     public class CtiJobTests : IDisposable
     {
@@ -53,8 +54,10 @@ namespace VRRS100.Tests
             }
         }
 
-        [Fact]
-        public void RecordGetOnTheCtiPortListsTheIndexRowsForTheApiKey()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void RecordGetOnTheCtiPortListsTheIndexRowsForTheApiKey(bool multiClient)
         {
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "SpeechFamily.sln"))) root = Path.GetDirectoryName(root);
@@ -65,7 +68,7 @@ namespace VRRS100.Tests
             string voice = Path.Combine(_dir, "voice");
             string api = string.Format("http://127.0.0.1:{0}/", FreePort()), cti = string.Format("http://127.0.0.1:{0}/", FreePort());
             File.WriteAllText(Path.Combine(app, "VR_RS100.config"), "{\"voicePath\":\"" + voice + "\",\"netWork\":{\"urlApiWVP\":\"" + api + "\",\"urlApiCTI\":\"" + cti +
-                "\",\"urlRubyDictation\":\"ws://127.0.0.1:" + FreePort() + "/\",\"urlRubyDictationModel\":\"http://127.0.0.1:" + FreePort() + "/\",\"multiClient\":false}}");
+                "\",\"urlRubyDictation\":\"ws://127.0.0.1:" + FreePort() + "/\",\"urlRubyDictationModel\":\"http://127.0.0.1:" + FreePort() + "/\",\"multiClient\":" + (multiClient ? "true" : "false") + "}}");
 
             ProcessStartInfo start = new ProcessStartInfo("mono-service", string.Format("--debug \"-d:{0}\" \"-l:{1}\" VR-RS100-Server.exe", app, Path.Combine(_dir, "svc.lock")))
                 { UseShellExecute = false, RedirectStandardOutput = true };

@@ -483,7 +483,7 @@ namespace VRRS100.Logic.Network
                     }
                     TypeApiClient client;
                     NameValueCollection headers = context.Request.Headers;
-                    if (VR_RS100.ConfigData.Data.NetWork.MultiClient == true)
+                    if (VR_RS100.ConfigData.Data.NetWork.MultiClient == true && listener.Prefixes.Contains(VR_RS100.ConfigData.Data.NetWork.UrlApiWVP))
                     {
                         client = TypeApiClient.Multi;
                     }
@@ -493,7 +493,8 @@ namespace VRRS100.Logic.Network
                     }
                     else
                     {
-                        client = TypeApiClient.CTI;
+                        // 外部連携ポートの要求は、複数クライアント時も外部連携・APIキーを確認する
+                        client = VR_RS100.ConfigData.Data.NetWork.MultiClient == true ? TypeApiClient.Multi : TypeApiClient.CTI;
                         if (VR_RS100.SettingData.ExternalCooperationUsage == false)
                         {
                             errorCode = TypeApiErrorCode.Common_NotUseCti;
