@@ -42,8 +42,10 @@ namespace VRRS100.Tests
             }
         }
 
-        [Fact]
-        public void RecordingInDownloadFolderIsIndexedAndTranscribed()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void RecordingInDownloadFolderIsIndexedAndTranscribed(bool engineStartsAfterTheTask)
         {
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "SpeechFamily.sln"))) root = Path.GetDirectoryName(root);
@@ -52,13 +54,17 @@ namespace VRRS100.Tests
             Run("bash", string.Format("\"{0}\" Draviria", Path.Combine(root, "stubs", "decoder", "install-model.sh")));
             int port = CtiJobTests.FreePort();
             string dll = Path.Combine(root, "Jp.Co.Telleza.RDService", "bin", "Debug", "net10.0", "RDService.dll");
-            _rdService = Process.Start(new ProcessStartInfo("dotnet", string.Format("\"{0}\" --urls http://127.0.0.1:{1}", dll, port)) { UseShellExecute = false, RedirectStandardOutput = true });
-            _rdService.BeginOutputReadLine();
-            for (int i = 0; ; i++)
+            Action startEngine = () =>
             {
-                try { new WebClient().DownloadString(string.Format("http://127.0.0.1:{0}/RubyDictationService/recognition/summary/-/-", port)); break; }
-                catch (WebException) when (i < 150) { Thread.Sleep(200); }
-            }
+                _rdService = Process.Start(new ProcessStartInfo("dotnet", string.Format("\"{0}\" --urls http://127.0.0.1:{1}", dll, port)) { UseShellExecute = false, RedirectStandardOutput = true });
+                _rdService.BeginOutputReadLine();
+                for (int i = 0; ; i++)
+                {
+                    try { new WebClient().DownloadString(string.Format("http://127.0.0.1:{0}/RubyDictationService/recognition/summary/-/-", port)); break; }
+                    catch (WebException) when (i < 150) { Thread.Sleep(200); }
+                }
+            };
+            if (!engineStartsAfterTheTask) startEngine();
 
             // The voice folder as InitProcess leaves it, and a stereo mu-law recording named as the devices name it:
             // 500 Hz on channel 0 and 1100 Hz on channel 1 are the stand-in model's 天気 and 田中.
@@ -94,6 +100,8 @@ namespace VRRS100.Tests
             Task<int> database = Task.Run(() => TaskIndexDBWrite.TaskDatabaseMain(cancel.Token, password));
             Task<int> transcribe = Task.Run(() => TaskTranscribe.TaskTranscribeMain(cancel.Token, password));
             VR_RS100._fileServer.FileServerMain();
+            // The engine unreachable when the task first connects: the task connects again once it is up.
+            if (engineStartsAfterTheTask) { Thread.Sleep(2000); startEngine(); }
 
             List<InfoIndex> rows = new List<InfoIndex>();
             bool indexedFirst = false;

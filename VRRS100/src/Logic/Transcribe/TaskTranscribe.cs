@@ -255,7 +255,9 @@ namespace VRRS100.Logic.Transcribe
                     // 言語モデルチェック
                     _nowModel = rubyDictation.UseModel;
 
-                    // While mode is ConnectFailed a pass does no work apart from the sleep.
+                    // While mode is ConnectFailed a pass does no work apart from the sleep; every
+                    // hundredth pass, while the service is believed alive, mode goes back to NoConnect
+                    // so that the next pass reconnects.
                     if (mode != TranscribeMode.ConnectFailed)
                     {
                         // 音声変換処理が中断可能な場合、音声認識対象インデックスをキュー確認
@@ -483,6 +485,11 @@ namespace VRRS100.Logic.Transcribe
                                 }
                             }
                         }
+                    }
+                    else if (RunCounterMain % 100 == 0 && _aliveService == true)
+                    {
+                        // 接続失敗後は、サービス稼働中であれば一定周回ごとに再接続する
+                        mode = TranscribeMode.NoConnect;
                     }
 
                     // The short sleep while audio is in flight or results are awaited keeps
@@ -938,8 +945,8 @@ namespace VRRS100.Logic.Transcribe
                     }
                     else
                     {
-                        // This method leaves ConnectFailed unchanged; only the sub loop's recovery
-                        // branch sets mode back to NoConnect.
+                        // This method leaves ConnectFailed unchanged; each loop sets mode back to
+                        // NoConnect itself (the sub loop after its service recovery).
                         mode = TranscribeMode.ConnectFailed;
 
                         // 音声認識エンジン接続失敗通知
