@@ -18,14 +18,12 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin.Matcher
 
         public void Add(string key, WordRecogNBestWord word)
         {
-            // Only the first entry for a pattern is stored; later lines with the same pattern are
-            // ignored.
+            // Each line with the same pattern adds its entry to that pattern's list.
             if (!SpottingWords.ContainsKey(key))
             {
                 SpottingWords[key] = new List<WordRecogNBestWord>();
-
-                SpottingWords[key].Add(word);
             }
+            SpottingWords[key].Add(word);
         }
     }
 }
