@@ -143,6 +143,23 @@ namespace VRRS100.Tests
             Assert.Equal(1, imported.User[2].AllowUserPasswordChange);
         }
 
+        [Fact]
+        public void SecurityCheckNamesTheUsersInvalidAuthorityFlag()
+        {
+            SettingSecurityUser user = new SettingSecurityUser
+            {
+                UserId = "u1", UserName = "u1", Protection = 1,
+                UserValidityPeriod = new SettingUserValidityPeriod { StartDate = 20240101, EndDate = 20241231 }, PasswordExpirationDate = new SettingPasswordExpirationDate(),
+                RecPlayOperationAuthority = new SettingRecPlayOperationAuthority { PlayFlag = 2 }, OtherOperationAuthority = new SettingOtherOperationAuthority()
+            };
+            SettingSecuritySettings settings = new SettingSecuritySettings { User = new[] { user } };
+
+            Assert.Contains("(再生フラグ)", new InfoSetting().CheckSecuritySettings(settings));
+            user.RecPlayOperationAuthority.PlayFlag = 0;
+            user.OtherOperationAuthority.AlarmClear = 2;
+            Assert.Contains("(アラーム解除)", new InfoSetting().CheckSecuritySettings(settings));
+        }
+
         [Theory]
         [InlineData("0,太郎\r\n")]
         [InlineData("5,太郎,タロウ\r\n")]

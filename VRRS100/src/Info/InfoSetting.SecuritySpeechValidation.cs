@@ -123,12 +123,13 @@ namespace VRRS100.Info
                         if (settings.User[i].RecPlayOperationAuthority != null)
                         {
                             CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_TEXT_EDIT_NAME, settings.User[i].RecPlayOperationAuthority.TextEdit, ref strMessage);
-                            CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_PLAY_FLAG_NAME, settings.User[i].RecPlayOperationAuthority.Memo, ref strMessage);
+                            CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_PLAY_FLAG_NAME, settings.User[i].RecPlayOperationAuthority.PlayFlag, ref strMessage);
+                            CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_MEMO_NAME, settings.User[i].RecPlayOperationAuthority.Memo, ref strMessage);
                             CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_CALL_REASON_NAME, settings.User[i].RecPlayOperationAuthority.CallReason, ref strMessage);
                             CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_CUSTOMER_INFORMATION_NAME, settings.User[i].RecPlayOperationAuthority.CustomerInformation, ref strMessage);
                             CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_WAV_COPY_NAME, settings.User[i].RecPlayOperationAuthority.WavCopy, ref strMessage);
                             CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_FILE_DELETE_NAME, settings.User[i].RecPlayOperationAuthority.FileDelete, ref strMessage);
-                            CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_TEXT_CONVERT_NAME, settings.User[i].RecPlayOperationAuthority.TextEdit, ref strMessage);
+                            CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_TEXT_CONVERT_NAME, settings.User[i].RecPlayOperationAuthority.TextConvert, ref strMessage);
                             CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_SUMMARY_NAME, settings.User[i].RecPlayOperationAuthority.Summary, ref strMessage);
                         }
                         else
@@ -141,12 +142,12 @@ namespace VRRS100.Info
                         if (settings.User[i].OtherOperationAuthority != null)
                         {
                             CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_SYSTEM_SETTINGS_NAME, settings.User[i].OtherOperationAuthority.SystemSettings, ref strMessage);
-                            CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_SECURITY_SETTINGS_NAME, settings.User[i].OtherOperationAuthority.SystemSettings, ref strMessage);
-                            CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_SPEECH_DICTIONARY_SETTINGS_NAME, settings.User[i].OtherOperationAuthority.SystemSettings, ref strMessage);
-                            CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_REGISTRATION_VALUE_LOG_NAME, settings.User[i].OtherOperationAuthority.SystemSettings, ref strMessage);
-                            CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_DATA_SAVE_TEXT_SAVE_NAME, settings.User[i].OtherOperationAuthority.SystemSettings, ref strMessage);
-                            CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_ANALYSIS_NAME, settings.User[i].OtherOperationAuthority.SystemSettings, ref strMessage);
-                            CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_ALARM_CLEAR_NAME, settings.User[i].OtherOperationAuthority.SystemSettings, ref strMessage);
+                            CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_SECURITY_SETTINGS_NAME, settings.User[i].OtherOperationAuthority.SecuritySettings, ref strMessage);
+                            CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_SPEECH_DICTIONARY_SETTINGS_NAME, settings.User[i].OtherOperationAuthority.SpeechDictionarySettings, ref strMessage);
+                            CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_REGISTRATION_VALUE_LOG_NAME, settings.User[i].OtherOperationAuthority.RegistrationValueLog, ref strMessage);
+                            CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_DATA_SAVE_TEXT_SAVE_NAME, settings.User[i].OtherOperationAuthority.DataSaveTextSave, ref strMessage);
+                            CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_ANALYSIS_NAME, settings.User[i].OtherOperationAuthority.Analysis, ref strMessage);
+                            CheckSettingEnabled(SETTING_DATA_SECURITY_AUTHORITY_ALARM_CLEAR_NAME, settings.User[i].OtherOperationAuthority.AlarmClear, ref strMessage);
                         }
                         else
                         {
