@@ -1159,7 +1159,7 @@ namespace VR_RS100_Download.Logic
                     this._ftpClient.Config.DataConnectionType = FtpDataConnectionType.PASVEX;       // データ接続の方法はPASVEX
                     // (FluentFTP 51+ has no SocketPollInterval: the socket poll it timed was removed) this._ftpClient.Config.SocketPollInterval = TIME_DATA_SOCKET_POLLING;
                     this._ftpClient.Config.EncryptionMode = FtpEncryptionMode.Explicit;             // セキュアな接続を使う
-                    this._ftpClient.Config.ValidateAnyCertificate = true;                           // サーバーの証明書をすべて受け入れる
+                    this._ftpClient.Config.ValidateAnyCertificate = false;                          // サーバーの証明書を検証する（信頼された証明書のみ受け入れる）
                     this._ftpClient.Config.LogToConsole = true;                                     // FTPログ:コンソール出力
 
                     // FTPSの通信設定
