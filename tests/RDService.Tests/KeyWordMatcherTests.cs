@@ -23,14 +23,6 @@ namespace RDService.Tests
         }
 
         [Fact]
-        public void Find_GivesEveryOutputOfLinesSharingAPattern()
-        {
-            var match = Assert.Single(new KeyWordMatcher(new List<string> { "^東京$ TOKYO place", "^東京$ 東京都 city" }, new WordSpotParam()).Find("東京", Words(0.9).Take(1).ToList(), 0));
-
-            Assert.Equal(new[] { "TOKYO", "東京都" }, match.KeyWords.Select(k => k.Output));
-        }
-
-        [Fact]
         public void Find_SkipsWordsBelowTheConfidenceThreshold()
         {
             Assert.Empty(new KeyWordMatcher(Keywords, new WordSpotParam { ConfidenceTh = 0.5 }).Find("東京駅前", Words(0.3), 0));

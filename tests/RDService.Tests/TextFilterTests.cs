@@ -76,10 +76,12 @@ namespace RDService.Tests
             Assert.Equal(new[] { "ああ", "い", "ああ" }, result.Contexts[0].NBest[0].Words.Select(w => w.Text));
         }
 
-        [Fact]
-        public void WordSpot_AddsTheSpottedKeywordsToTheContext()
+        [Theory]
+        [InlineData("^晴れ$ 晴天 weather\n", new[] { "晴天" })]
+        [InlineData("^晴れ$ 晴天 weather\n^晴れ$ 快晴 sky\n", new[] { "晴天", "快晴" })] // lines sharing a pattern
+        public void WordSpot_AddsTheSpottedKeywordsToTheContext(string lines, string[] outputs)
         {
-            using var keywords = new PluginFile("rdservice_tests_keywords.txt", "# pattern output tag\n^晴れ$ 晴天 weather\n");
+            using var keywords = new PluginFile("rdservice_tests_keywords.txt", "# pattern output tag\n" + lines);
             var plugin = new WordSpot();
             Assert.True(plugin.SetParam("keyword_file_name=rdservice_tests_keywords"));
 
@@ -87,7 +89,7 @@ namespace RDService.Tests
 
             var spot = Assert.Single(result.Contexts[0].WordSpots);
             Assert.Equal(2, spot.StartIndex);
-            Assert.Equal("晴天", Assert.Single(spot.KeyWords).Output);
+            Assert.Equal(outputs, spot.KeyWords.Select(k => k.Output));
             Assert.False(plugin.SetParam("same_tag_limit=21"));
         }
     }

@@ -398,7 +398,7 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin
                 {
                     existingKeywords.AddRange(keyword.KeyWords);
                 }
-                keywordList.AddRange(existingKeywords.Select(x => x.Word).ToList());
+                keywordList.AddRange(existingKeywords.Select(x => x.Word + "\t" + x.Output).ToList());
                 keywordDomainList.AddRange(existingKeywords.Select(x => x.Domain).ToList());
             }
             else
@@ -415,7 +415,7 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin
                     foreach (var spotword in word.KeyWords)
                     {
                         // 同じ出力は加えない
-                        if (!keywordList.Contains(spotword.Word))
+                        if (!keywordList.Contains(spotword.Word + "\t" + spotword.Output))
                         {
                             // フィルタ対象の場合は加えない
                             if (Params.SameTagLimit != null && keywordDomainList.Count(x => x == spotword.Domain) >= Params.SameTagLimit) { continue; }
@@ -425,10 +425,10 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin
                             // Example with limit 1: hits A then B, both tagged "place", keep only
                             // A.
                             addSpotWords.Add(spotword);
-                            // Word holds the keyword pattern from the file, not the output, so the
-                            // same pattern found again is dropped even if the matched text
-                            // differs.
-                            keywordList.Add(spotword.Word);
+                            // Word holds the keyword pattern from the file; the same pattern found
+                            // again with the same output is dropped, while lines sharing a pattern
+                            // keep their own outputs.
+                            keywordList.Add(spotword.Word + "\t" + spotword.Output);
                             keywordDomainList.Add(spotword.Domain);
                         }
                     }
