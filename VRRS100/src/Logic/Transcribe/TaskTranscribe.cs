@@ -256,8 +256,8 @@ namespace VRRS100.Logic.Transcribe
                     _nowModel = rubyDictation.UseModel;
 
                     // While mode is ConnectFailed a pass does no work apart from the sleep; every
-                    // hundredth pass, while the service is believed alive, mode goes back to NoConnect
-                    // so that the next pass reconnects.
+                    // hundredth pass (about every 10 s) mode goes back to NoConnect so that the next
+                    // pass reconnects.
                     if (mode != TranscribeMode.ConnectFailed)
                     {
                         // 音声変換処理が中断可能な場合、音声認識対象インデックスをキュー確認
@@ -486,9 +486,9 @@ namespace VRRS100.Logic.Transcribe
                             }
                         }
                     }
-                    else if (RunCounterMain % 100 == 0 && _aliveService == true)
+                    else if (RunCounterMain % 100 == 0)
                     {
-                        // 接続失敗後は、サービス稼働中であれば一定周回ごとに再接続する
+                        // 接続失敗後は、一定周回ごとに再接続する
                         mode = TranscribeMode.NoConnect;
                     }
 
