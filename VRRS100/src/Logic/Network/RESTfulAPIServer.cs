@@ -483,13 +483,9 @@ namespace VRRS100.Logic.Network
                     }
                     TypeApiClient client;
                     NameValueCollection headers = context.Request.Headers;
-                    if (VR_RS100.ConfigData.Data.NetWork.MultiClient == true && listener.Prefixes.Contains(VR_RS100.ConfigData.Data.NetWork.UrlApiWVP))
+                    if (listener.Prefixes.Contains(VR_RS100.ConfigData.Data.NetWork.UrlApiWVP))
                     {
-                        client = TypeApiClient.Multi;
-                    }
-                    else if (listener.Prefixes.Contains(VR_RS100.ConfigData.Data.NetWork.UrlApiWVP))
-                    {
-                        client = TypeApiClient.WebVoicePlayer;
+                        client = VR_RS100.ConfigData.Data.NetWork.MultiClient == true ? TypeApiClient.Multi : TypeApiClient.WebVoicePlayer;
                     }
                     else
                     {
