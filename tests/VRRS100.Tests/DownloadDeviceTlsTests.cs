@@ -39,7 +39,7 @@ namespace VRRS100.Tests
             TranscriptionJobTests.Run("openssl", string.Format("pkcs12 -export -inkey \"{0}\" -in \"{1}\" -out \"{2}\" -passout pass:x -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1", key, cert, pfx));
             X509Certificate2 serverCert = new X509Certificate2(pfx, "x");
 
-            // A device answering explicit FTPS (220, AUTH TLS -> 234), that records each command it reads after the handshake.
+            // A device answering explicit FTPS (220, AUTH TLS -> 234), that records the first command it reads after the handshake.
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             List<string> commandsOverTls = new List<string>();

@@ -390,7 +390,7 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin
             // These lists are seeded from the spots already in src, so the duplicate and tag
             // checks span every call made for one context.
             var existingKeywords = new List<WordRecogNBestWord>();
-            var keywordList = new List<string>();
+            var keywordList = new List<(string Word, string Output)>();
             var keywordDomainList = new List<string>();
             if(src != null)
             {
@@ -398,7 +398,7 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin
                 {
                     existingKeywords.AddRange(keyword.KeyWords);
                 }
-                keywordList.AddRange(existingKeywords.Select(x => x.Word + "\t" + x.Output).ToList());
+                keywordList.AddRange(existingKeywords.Select(x => (x.Word, x.Output)).ToList());
                 keywordDomainList.AddRange(existingKeywords.Select(x => x.Domain).ToList());
             }
             else
@@ -415,7 +415,7 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin
                     foreach (var spotword in word.KeyWords)
                     {
                         // 同じ出力は加えない
-                        if (!keywordList.Contains(spotword.Word + "\t" + spotword.Output))
+                        if (!keywordList.Contains((spotword.Word, spotword.Output)))
                         {
                             // フィルタ対象の場合は加えない
                             if (Params.SameTagLimit != null && keywordDomainList.Count(x => x == spotword.Domain) >= Params.SameTagLimit) { continue; }
@@ -428,7 +428,7 @@ namespace Jp.Co.Telleza.RDService.KaldiDraviriaEngine.Plugin
                             // Word holds the keyword pattern from the file; the same pattern found
                             // again with the same output is dropped, while lines sharing a pattern
                             // keep their own outputs.
-                            keywordList.Add(spotword.Word + "\t" + spotword.Output);
+                            keywordList.Add((spotword.Word, spotword.Output));
                             keywordDomainList.Add(spotword.Domain);
                         }
                     }
